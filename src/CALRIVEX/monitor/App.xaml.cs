@@ -1,7 +1,7 @@
 namespace CALRIVEX.monitor
 {
-    using CALRIVEX.monitor.WriteLog;
-    using CALRIVEX.Lib.WriteLog;
+    using ASM970.monitor.WriteLog;
+    using ASM970.Lib.WriteLog;
     using System;
     using System.Windows;
     using System.Windows.Threading;

@@ -1,0 +1,109 @@
+namespace ASM970.Lib.RemoteTransObject
+{
+    /// <summary>イベント種別</summary>
+    public enum EventNo
+    {
+        EVENT_NONE = 0,
+        EVENT_MONITOR = 1,
+    }
+
+    /// <summary>コントローラからモニタへの指示</summary>
+    public enum Function
+    {
+        START = 0,
+        END = 1,
+        REQUEST_CONN = 2,
+        REGISTRY_CHANGE_INFOMATION = 3,
+        RESIZE = 4,
+        MONITOR_SELECT = 5,
+        SYNC_MON_CMD = 6,
+        SYNC_MON_TIME = 7,
+        CONNCT_REQUEST_ACCEPT = 8,
+        INFO_CHANGE = 9,
+        HEALTH_STATUS_NOTICE = 10,
+        HEALTH_STATUS = 11,
+        CHANGE_IPADDRESS = 12,
+        CHG_RECREDD_INFO = 13,
+        CHG_ASR500CAMID = 14,
+        EVENT_CAM_CTRL = 15,
+    }
+
+    /// <summary>モニタからコントローラへの通知番号</summary>
+    public static class FuncNo
+    {
+        public const int ClientViewSelect = 7;
+        public const int ClientNotifySendStop = 18;
+        public const int ExecPlayingBack = 31;
+        public const int ClientFaceTrackingEnd = 33;
+        public const int ClientFaceThumbOperate = 34;
+        public const int NoticeScreenPosition = 41;
+    }
+
+    public static class FunctionNumber
+    {
+        public const int ChgPlayBackSync = 35;
+        public const int SyncPlayTarget = 36;
+    }
+
+    public enum MINTEvent
+    {
+        GETHEALTH_INFO = 37,
+        REQUEST_VIEW_NOTICE = 38,
+    }
+
+    public enum MonitorFunction
+    {
+        MonitorStateNotice = 38,
+    }
+
+    public enum DelegateType
+    {
+        MonitorDivNotice = 10,
+        MonitorLock = 14,
+        OsdDispSwitching = 15,
+        OutputSwitching = 16,
+        AudioOutputMute = 17,
+        Logout = 22,
+    }
+
+    /// <summary>ASR 系レコーダ種別</summary>
+    public enum MINTDeviceType1
+    {
+        TYPE_NO = 0,
+        NS202 = 1,
+        Other = 4,
+    }
+
+    public enum EndReason
+    {
+        NONE = 0,
+        CLOSINGFORM = 1,
+        LOGOUT = 2,
+    }
+
+    public static class CommonTransObject
+    {
+        public const int MONITOR_NORMAL = 0;
+        public const int MONITOR_SELECT = 1;
+        /// <summary>音声送信が可能な機器種別</summary>
+        public const int DT_PoECAMERA = 10;
+        public const int DT_P1BOX = 11;
+    }
+
+    /// <summary>再生時刻通知の区分</summary>
+    public static class PlayTimeNotice
+    {
+        public enum SyncState
+        {
+            NOSYNCPLAY = 0,
+            SYNCPLAY = 1,
+        }
+
+        public enum PlayMode
+        {
+            NORMAL = 0,
+            SYNC = 1,
+            PLAYING = 2,
+        }
+    }
+}
