@@ -1,10 +1,54 @@
 // Stand-in for the controller program (not part of this product's code here).
+// コントローラの代わり: コントローラのチャネルで受けたメッセージを1行ずつ表示し、
+// 起動通知(FunctionNo 0)にモニタウィンドウのチャネルへ START を返す。
+// 引数: <モニタのチャネル名> [CGIポート] [ローカルIP] [サーバIP]
+using System;
+using System.Threading.Tasks;
+using ASM970.Lib.RemoteTransObject;
+using ASM970.monitor.RemoteTransObject;
+
 namespace ASM970.Controller
 {
     internal static class Program
     {
         private static void Main(string[] args)
         {
+            int port = args.Length > 1 ? int.Parse(args[1]) : 8080;
+            string localIP = args.Length > 2 ? args[2] : "127.0.0.1";
+            string serverIP = args.Length > 3 ? args[3] : "127.0.0.1";
+
+            ClsClient mc = new ClsClient();
+            mc.ChannelName = args[0];
+            mc.make_client_channel();
+
+            ClsServer ms = new ClsServer();
+            ms.SendReceiveMessage += eventMsg =>
+            {
+                Console.WriteLine("Recv EventNo:{0} FunctionNo:{1} Window:{2} View:{3} OnOff:{4}",
+                    eventMsg.EventNo, eventMsg.FunctionNo, eventMsg.MonitorWindowNumber, eventMsg.MonViewNum, eventMsg.OnOff);
+                if (eventMsg.FunctionNo == 0)
+                {
+                    // モニタは起動通知の送信中なので、返信は別スレッドで行う
+                    Task.Run(() => Console.WriteLine("START sent: " + mc.sendmessage(MakeStart(port, localIP, serverIP))));
+                }
+            };
+            ms.create_server_channel(ClsRemoteObject.CONTROLLER_CHANNEL);
+
+            Console.WriteLine("Listening on ipc://" + ClsRemoteObject.CONTROLLER_CHANNEL + "/" + ClsRemoteObject.OBJECT_URI + " (Enter to quit)");
+            Console.ReadLine();
+            ms.Delete_server();
+            mc.Delete_Client();
+        }
+
+        private static EventObj MakeStart(int port, string localIP, string serverIP)
+        {
+            EventObj ev = new EventObj();
+            ev.EventNo = (int)EventNo.EVENT_MONITOR;
+            ev.FunctionNo = (int)Function.START;
+            ev.StartNotice = new ClsStartNotice { PortNo = port, LocalIPAddress = localIP, ASC970ServerIPAddress = serverIP };
+            ev.OperationLogParam = "\"ASM970\",\"" + localIP + "\",\"admin\",\"1\",\"Monitor\"";
+            ev.MonDivNotice = new clsMonitorDivNotification { MonitorDivID = 4, MonitorDispPattern = 0 };
+            return ev;
         }
     }
 }
