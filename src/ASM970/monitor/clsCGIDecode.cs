@@ -11,7 +11,7 @@ using ASM970.Lib.WriteLog;
 namespace ASM970.monitor
 {
 
-    public class ClsCGIDecode
+    public partial class ClsCGIDecode
     {
         #region execute program type
 
