@@ -7,25 +7,25 @@ namespace ASM970.Lib.RemoteTransObject
         EVENT_MONITOR = 1,
     }
 
-    /// <summary>コントローラからモニタへの指示</summary>
+    /// <summary>コントローラからモニタへの指示(モニタからの通知番号と重ならない値)</summary>
     public enum Function
     {
-        START = 0,
-        END = 1,
-        REQUEST_CONN = 2,
-        REGISTRY_CHANGE_INFOMATION = 3,
-        RESIZE = 4,
-        MONITOR_SELECT = 5,
-        SYNC_MON_CMD = 6,
-        SYNC_MON_TIME = 7,
-        CONNCT_REQUEST_ACCEPT = 8,
-        INFO_CHANGE = 9,
-        HEALTH_STATUS_NOTICE = 10,
-        HEALTH_STATUS = 11,
-        CHANGE_IPADDRESS = 12,
-        CHG_RECREDD_INFO = 13,
-        CHG_ASR500CAMID = 14,
-        EVENT_CAM_CTRL = 15,
+        START = 100,
+        END = 101,
+        REQUEST_CONN = 102,
+        REGISTRY_CHANGE_INFOMATION = 103,
+        RESIZE = 104,
+        MONITOR_SELECT = 105,
+        SYNC_MON_CMD = 106,
+        SYNC_MON_TIME = 107,
+        CONNCT_REQUEST_ACCEPT = 108,
+        INFO_CHANGE = 109,
+        HEALTH_STATUS_NOTICE = 110,
+        HEALTH_STATUS = 111,
+        CHANGE_IPADDRESS = 112,
+        CHG_RECREDD_INFO = 113,
+        CHG_ASR500CAMID = 114,
+        EVENT_CAM_CTRL = 115,
     }
 
     /// <summary>モニタからコントローラへの通知番号</summary>
