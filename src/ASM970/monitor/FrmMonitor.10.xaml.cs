@@ -13,7 +13,6 @@ namespace ASM970.monitor
     using ASM970.Lib.WriteLog;
     using ASM970.Lib.EvApi;
     using ASM970.Lib.ResolveHost;
-    using ASM970.monitor.PTZControl;
     using ASM970.monitor.ImageWindow;
     using ASM970.Lib.RegistryAccess;
     using ASM970.monitor.WriteLog;
@@ -24,7 +23,6 @@ namespace ASM970.monitor
     using Brushes = System.Windows.Media.Brushes;
     using Button = System.Windows.Controls.Button;
     using Color = System.Windows.Media.Color;
-    using Frame = ASM970.monitor.ImageWindow.Frame;
     using Image = System.Windows.Controls.Image;
     using Label = System.Windows.Controls.Label;
     using Point = System.Windows.Point;

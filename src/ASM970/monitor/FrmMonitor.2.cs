@@ -6,14 +6,11 @@ using System.Windows.Threading;
 
 using ASM970.Lib.XML;
 using ASM970.Lib.Common;
-using ASM970.Lib.Registry;
 using ASM970.Lib.WriteLog;
-using ASM970.Lib.RecordWriter;
 using ASM970.monitor.WriteLog;
 using ASM970.monitor.RemoteTransObject;
 using ASM970.monitor.ImageWindow;
 using ASM970ControlOCX;
-using ASM970.Audio;
 using ASM970.Lib.RemoteTransObject;
 using ASM970.Lib.OperationLog;
 

@@ -17,8 +17,6 @@ using ASM970.Lib.WriteLog;
 using ASM970.monitor.ImageWindow;
 using ASM970.monitor.WriteLog;
 using Microsoft.Win32;
-using ASM970.Ctrl.LPanel;
-using ASM970.Lib.Ipropsapi;
 using System.Windows.Threading;
 using ASM970.Lib.OperationLog;
 

@@ -13,14 +13,12 @@ using WinForms = System.Windows.Forms;
 using MonitorResource = ASM970.monitor.Properties.Resources;
 using ASM970.monitor.ImageWindow;
 using Common600 = ASM970.Lib.Common;
-using Common80011200 = ASM970.MonCommon;
 using System.Windows.Threading;
 using System.Drawing.Imaging;
 
 using DrawingColor = System.Drawing.Color;
 using System.Windows.Controls.Primitives;
 using ASM970.monitor.RemoteTransObject;
-using ASM970.monitor.RegistryControlMonitorSetting;
 using System.Management;
 
 namespace ASM970.monitor
@@ -37,7 +35,7 @@ namespace ASM970.monitor
         /// <param name="contRet">実行結果</param>
         void opePlayLiveFailed(int viewNum, int contRet)
         {
-            OutputLog.OutputLog(string.Format("[call]opePlayLiveFailed:viewNum[{0}]", viewNum), WriteLog.LogLevel.INFO);
+            OutputLog.OutputLog(string.Format("[call]opePlayLiveFailed:viewNum[{0}]", viewNum), ASM970.Lib.WriteLog.LogLevel.INFO);
             // The black display setting is reset together with the image clear, so the cleared
             // state is not applied a second time.
             if (UserViewCtrls[viewNum].SettingBlackDisp)
@@ -84,7 +82,7 @@ namespace ASM970.monitor
                     if (lView.getPlayIconState == 0)
                     {
                         lView.ErrorMarkVisible = Visibility.Visible;
-                        OutputLog.OutputLog(string.Format("lView.ConnectFlg[{0}]", lView.ConnectFlg), WriteLog.LogLevel.INFO);
+                        OutputLog.OutputLog(string.Format("lView.ConnectFlg[{0}]", lView.ConnectFlg), ASM970.Lib.WriteLog.LogLevel.INFO);
                         if (lView.ConnectFlg)
                         {
                             lView.PlayControl(1, 1, 0);
@@ -105,12 +103,12 @@ namespace ASM970.monitor
                             // LiveHDR管理用ディクショナリのKeyにこのIPAddrが存在するか調べる
                             if (LiveHDRManageUID.ContainsKey(lView.IPAddr))
                             {
-                                OutputLog.OutputLog(string.Format("LiveHDRManageUID key IPA[{0}]", lView.IPAddr), WriteLog.LogLevel.INFO);
+                                OutputLog.OutputLog(string.Format("LiveHDRManageUID key IPA[{0}]", lView.IPAddr), ASM970.Lib.WriteLog.LogLevel.INFO);
 
                                 // 存在する場合は管理ディクショナリから削除
                                 LiveHDRManageUID.Remove(lView.IPAddr);
 
-                                OutputLog.OutputLog(string.Format("LiveHDRManageUID Remove IPA[{0}]", lView.IPAddr), WriteLog.LogLevel.INFO);
+                                OutputLog.OutputLog(string.Format("LiveHDRManageUID Remove IPA[{0}]", lView.IPAddr), ASM970.Lib.WriteLog.LogLevel.INFO);
 
                                 if (LiveHDRManageIPA.ContainsKey(lView.IPAddr))
                                 {
@@ -119,14 +117,14 @@ namespace ASM970.monitor
 
                                     OutputLog.OutputLog(string.Format("MyOnError LiveHDRManageIPA[{0}] nConnect数[{1}]",
                                         lView.IPAddr,
-                                        nConnect), WriteLog.LogLevel.INFO);
+                                        nConnect), ASM970.Lib.WriteLog.LogLevel.INFO);
 
                                     //通信しているのが自分だけであれば消える事を許す
                                     if (nConnect == 0)
                                     {
                                         lView.Close();
                                         LiveHDRManageIPA.Remove(lView.IPAddr);
-                                        OutputLog.OutputLog(string.Format("LiveHDRManageIPA.Remove IPA[{0}]", lView.IPAddr), WriteLog.LogLevel.INFO);
+                                        OutputLog.OutputLog(string.Format("LiveHDRManageIPA.Remove IPA[{0}]", lView.IPAddr), ASM970.Lib.WriteLog.LogLevel.INFO);
                                     }
                                     //通信しているのが自分以外にアリ
                                     else if (nConnect > 0)
@@ -176,12 +174,12 @@ namespace ASM970.monitor
                                                         }
                                                         OutputLog.OutputLog(string.Format("###MyOnError LiveHDRManageIPA[{0}] nConnect数[{1}]",
                                                             lView.IPAddr,
-                                                            LiveHDRManageIPA[lView.IPAddr]), WriteLog.LogLevel.INFO);
+                                                            LiveHDRManageIPA[lView.IPAddr]), ASM970.Lib.WriteLog.LogLevel.INFO);
                                                         //通信中のものがないため、インスタンス破棄（音声受信解除もこれで消えている）
                                                         uView.Close();
                                                         LiveHDRManageIPA.Remove(lView.IPAddr);
                                                         OutputLog.OutputLog(string.Format("###LiveHDRManageIPA.Remove IPA[{0}]",
-                                                            lView.IPAddr), WriteLog.LogLevel.INFO);
+                                                            lView.IPAddr), ASM970.Lib.WriteLog.LogLevel.INFO);
                                                         if (uView.ErrorMarkVisible != Visibility.Visible)
                                                         {
                                                             uView.ErrorMarkVisible = Visibility.Visible;
@@ -208,11 +206,11 @@ namespace ASM970.monitor
                                                         }
                                                         OutputLog.OutputLog(string.Format("###MyOnError LiveHDRManageIPA[{0}] nConnect数[{1}]",
                                                             lView.IPAddr,
-                                                            LiveHDRManageIPA[lView.IPAddr]), WriteLog.LogLevel.INFO);
+                                                            LiveHDRManageIPA[lView.IPAddr]), ASM970.Lib.WriteLog.LogLevel.INFO);
                                                         uView.DisConnect();
                                                         LiveHDRManageIPA[lView.IPAddr]--;
                                                         OutputLog.OutputLog(string.Format("###LiveHDRManage Delete IPA[{0}] Count[{1}]",
-                                                            lView.IPAddr, LiveHDRManageIPA[lView.IPAddr]), WriteLog.LogLevel.INFO);
+                                                            lView.IPAddr, LiveHDRManageIPA[lView.IPAddr]), ASM970.Lib.WriteLog.LogLevel.INFO);
                                                         if (uView.ErrorMarkVisible != Visibility.Visible)
                                                         {
                                                             uView.ErrorMarkVisible = Visibility.Visible;
@@ -228,7 +226,7 @@ namespace ASM970.monitor
                                         lView.Close();
                                         LiveHDRManageIPA.Remove(lView.IPAddr);
                                         OutputLog.OutputLog(string.Format("###[Error]LiveHDRManageIPA.Remove IPA[{0}]",
-                                            lView.IPAddr), WriteLog.LogLevel.INFO);
+                                            lView.IPAddr), ASM970.Lib.WriteLog.LogLevel.INFO);
                                     }
                                 }
                                 else
@@ -239,7 +237,7 @@ namespace ASM970.monitor
                             else
                             {
                                 OutputLog.OutputLog(string.Format("LiveHDRManageUID no key IPA[{0}]",
-                                    lView.IPAddr), WriteLog.LogLevel.INFO);
+                                    lView.IPAddr), ASM970.Lib.WriteLog.LogLevel.INFO);
                             }
                         }
                     }
@@ -372,7 +370,7 @@ namespace ASM970.monitor
                                                 }
                                                 OutputLog.OutputLog(string.Format("MyOnError SyncPlayManageIPAddr[{0}] nConnect数[{1}]",
                                                     tmpIpAdd,
-                                                    SyncPlayManageIPAddr[lView.IPAddr]), WriteLog.LogLevel.INFO);
+                                                    SyncPlayManageIPAddr[lView.IPAddr]), ASM970.Lib.WriteLog.LogLevel.INFO);
                                                 //通信中のものがないため、インスタンス破棄（音声受信解除もこれで消えている）
                                                 uview.Close();
                                                 SyncPlayManageIPAddr.Remove(tmpIpAdd);
@@ -380,7 +378,7 @@ namespace ASM970.monitor
                                                 uview.HttpTimeout = 5;
                                                 uview.SkipRecordGap = 1;
                                                 OutputLog.OutputLog(string.Format("SyncPlayManageIPAddr.Remove IPA[{0}]",
-                                                    tmpIpAdd), WriteLog.LogLevel.INFO);
+                                                    tmpIpAdd), ASM970.Lib.WriteLog.LogLevel.INFO);
                                                 if (uview.ErrorMarkVisible != Visibility.Visible)
                                                 {
                                                     uview.ErrorMarkVisible = Visibility.Visible;
@@ -406,14 +404,14 @@ namespace ASM970.monitor
                                                 }
                                                 OutputLog.OutputLog(string.Format("MyOnError SyncPlayManageIPAddr[{0}] nConnect数[{1}]",
                                                     tmpIpAdd,
-                                                    SyncPlayManageIPAddr[tmpIpAdd]), WriteLog.LogLevel.INFO);
+                                                    SyncPlayManageIPAddr[tmpIpAdd]), ASM970.Lib.WriteLog.LogLevel.INFO);
                                                 uview.DisConnect();
                                                 //ローカル保存後のController.Init初期化により変わっている値を、定義値に戻す
                                                 uview.HttpTimeout = 5;
                                                 uview.SkipRecordGap = 1;
                                                 SyncPlayManageIPAddr[tmpIpAdd]--;
                                                 OutputLog.OutputLog(string.Format("SyncPlayManageIPAddr Delete IPA[{0}] Count[{1}]",
-                                                    tmpIpAdd, SyncPlayManageIPAddr[tmpIpAdd]), WriteLog.LogLevel.INFO);
+                                                    tmpIpAdd, SyncPlayManageIPAddr[tmpIpAdd]), ASM970.Lib.WriteLog.LogLevel.INFO);
                                                 if (uview.ErrorMarkVisible != Visibility.Visible)
                                                 {
                                                     uview.ErrorMarkVisible = Visibility.Visible;

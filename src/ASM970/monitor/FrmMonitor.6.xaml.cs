@@ -12,15 +12,12 @@ using System.Text;
 using System.Net.NetworkInformation;
 using System.Windows.Controls.Primitives;
 using ASM970.monitor;
-using ASM970.monitor.Dictionary;
 using ASM970.monitor.ImageWindow;
 using System.Windows.Forms;
-using Evsator.CommonLib.Base;
 using ASM970.monitor.WriteLog;
 using ASM970.Lib.WriteLog;
 using Timer = System.Threading.Timer;
 using ASM970.monitor.RemoteTransObject;
-using Evsator.CommonLib.Command.Repository.Receive.CGI.PSAPI;
 using ASM970.Lib.CmdCodeSpec;
 
 namespace ASM970.monitor

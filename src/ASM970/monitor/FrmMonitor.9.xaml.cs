@@ -16,7 +16,6 @@ using System.Windows.Threading;
 using Microsoft.Win32;
 using ASM970.Lib.RemoteTransObject;
 using ASM970.Lib.EvApi;
-using ASM970Exam;
 using ASM970.monitor.ImageWindow;
 
 namespace ASM970.monitor
@@ -1138,32 +1137,4 @@ namespace ASM970.monitor
         #endregion
     }
 
-    #region "RecRdd Class"
-    /// <summary>
-    /// レコーダーでの再生情報（From,To）
-    /// </summary>
-    public class ClsPlaybackList
-    {
-        public DateTime fromDateTime;
-        public DateTime toDateTime;
-
-        /// <summary>
-        /// 時刻が開始～終了時刻内でtrue
-        /// </summary>
-        /// <param name="utcDateTimeNow"></param>
-        /// <returns></returns>
-        public bool IsBetweenFromTo(DateTime utcDateTimeNow)
-        {
-            bool ret = false;
-            // Both ends are inclusive. The default range from DateTime.MinValue to
-            // DateTime.MaxValue holds every time.
-            if (this.fromDateTime <= utcDateTimeNow && utcDateTimeNow <= this.toDateTime)
-            {
-                ret = true;
-            }
-
-            return ret;
-        }
-    }
-    #endregion
 }

@@ -14,10 +14,8 @@ using System.Security.Principal;
 using ASM970.monitor.ImageWindow;
 using ASM970.monitor.WriteLog;
 using ASM970.Lib.WriteLog;
-using RemoteTransObject;
 
 
-using ASM970.Lib.Common.RegistryControl;
 using ASM970.Lib.XML;
 
 namespace ASM970.monitor

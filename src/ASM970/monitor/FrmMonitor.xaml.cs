@@ -13,13 +13,10 @@ using System.Threading;
 using System.Data.SqlClient;
 
 using ASM970.monitor.RemoteTransObject;
-using ASM970.Lib.Operator;
 using ASM970.Lib.RegistryAccess;
 using ASM970.monitor.ImageWindow;
-using ASM970.monitor.SnapshotControl;
 using ASM970.monitor.WriteLog;
 using Microsoft.Win32;
-using ASM970.monitor.ASR500_MonitorAPI;
 using ASM970.Lib.EvApi;
 using ASM970.Lib.Common;
 using ASM970.Lib.ipropsapi;

@@ -16,15 +16,8 @@ using ASM970.Lib.Common;
 using ASM970.Lib.ipropsapi;
 using ASM970.Lib.RemoteTransObject;
 using ASM970.Lib.WriteLog;
-using ASM970.use;
-using ASM970.control.Lib;
 using Microsoft.Win32;
 using ASM970.monitor.ImageWindow;
-using ASM970.control.USER;
-using ASM970.monitor.UserRegister;
-using Lib_resolveHost;
-using ASM970.Lib.TimerServices;
-using Lib_CodecControl;
 using System.Xml.Linq;
 
 namespace ASM970.monitor
