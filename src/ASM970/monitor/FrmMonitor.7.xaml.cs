@@ -196,11 +196,11 @@ namespace ASM970.monitor
                 // A position more than one recommended screen size off to the negative side is
                 // reset to 0, so the window reopens on a visible screen. For example, with a width
                 // of 1920, a Left of -2000 is saved as 0, while -1000 is kept.
-                if (iTop < this.Recommended_Res_Height * -1)
+                if (iTop < Recommended_Res_Height * -1)
                 {
                     iTop = 0;
                 }
-                if (iLeft < this.Recommended_Res_Width * -1)
+                if (iLeft < Recommended_Res_Width * -1)
                 {
                     iLeft = 0;
                 }
