@@ -169,7 +169,7 @@ namespace ASM970.Lib.ipropsapi
                     connections.Remove(conn.Uid);
                     foreach (PSAPIPlayer p in conn.Users)
                     {
-                        if (p != this && p.status != STATUS_STOP)
+                        if (p != this && p.status != STATUS_STOP && p.status != STATUS_ERROR)
                         {
                             p.SetStop();
                             p.status = STATUS_ERROR;
@@ -383,13 +383,17 @@ namespace ASM970.Lib.ipropsapi
             DateTime at;
             lock (Gate)
             {
+                if (status != STATUS_CONNECTING && status != STATUS_PLAY)
+                {
+                    return;
+                }
                 if (status == STATUS_CONNECTING)
                 {
                     status = target;
                     posAt = DateTime.Now;
                     raised = status;
                 }
-                else if (status == STATUS_PLAY && !reverse && CurrentPos() >= DateTime.Now)
+                else if (!reverse && CurrentPos() >= DateTime.Now)
                 {
                     // 録画の終わり(現在時刻)に着いたら一時停止する
                     pos = DateTime.Now;
