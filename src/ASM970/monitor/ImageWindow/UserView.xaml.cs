@@ -54,10 +54,6 @@ namespace ASM970.monitor.ImageWindow
         private int pictureFitMode;
         private bool quadVisible;
         private int quadArea = -1;
-        private int maxStreamNum;
-        private int devMaxChannel;
-        private readonly Dictionary<int, int[]> h264DecMaxRate = new Dictionary<int, int[]>();
-        private DataTable asr500CamID;
 
         public UserView(int monitorWindowNumber)
         {
@@ -239,41 +235,23 @@ namespace ASM970.monitor.ImageWindow
             setMulticastAutoStartAndInetMode();
         }
 
-        /// <summary>このチャンネルの最大ストリーム数を ImageInfoList から取る</summary>
+        // 以下はベンダーのデコーダの調整値(最大ストリーム数、最大チャンネル、ASR500 カメラ ID 表、
+        // H.264 デコード上限)。代役のデコーダはこれらで動作が変わらないので、何もしない。
         public void opeSetImageInfo(string ipa, int dispCh)
         {
-            maxStreamNum = 0;
-            foreach (ClsImageInfo info in ImageInfoList ?? new List<ClsImageInfo>())
-            {
-                if (info.IPAddress == ipa && info.Channel == dispCh)
-                {
-                    maxStreamNum = info.MaxStreamNum;
-                }
-            }
         }
 
-        /// <summary>機器の最大チャンネル番号を ImageInfoList から取る</summary>
         public void SetDevMaxChannel()
         {
-            devMaxChannel = 0;
-            foreach (ClsImageInfo info in ImageInfoList ?? new List<ClsImageInfo>())
-            {
-                if (info.IPAddress == IPAddr)
-                {
-                    devMaxChannel = Math.Max(devMaxChannel, info.Channel);
-                }
-            }
         }
 
         public void updateASR500CamID(DataTable t)
         {
-            asr500CamID = t;
         }
 
-        /// <summary>H.264 デコードの上限(tier 1-4 ソフトウェア, 11-14 QSV)</summary>
+        /// <summary>tier 1-4 ソフトウェア, 11-14 QSV</summary>
         public void SetH264DecMaxRate(int tier, int resolution, int maxRate)
         {
-            h264DecMaxRate[tier] = new[] { resolution, maxRate };
         }
         #endregion
 
