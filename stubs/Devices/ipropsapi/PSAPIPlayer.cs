@@ -62,6 +62,7 @@ namespace ASM970.Lib.ipropsapi
         }
 
         public event EventHandler<OnStatusArgs> OnStatus;
+        /// <summary>録画の区切りに着いた(録画は現在時刻まで切れ目なく続くので、終わりに着いた時だけ)</summary>
         public event EventHandler<OnRecordStatusArg> OnRecordStatus;
         public event EventHandler<OnErrorArgs> OnError;
 
@@ -210,7 +211,8 @@ namespace ASM970.Lib.ipropsapi
             return ERR_OK;
         }
 
-        public int Pause()
+        /// <summary>一時停止する。notify が false なら状態を通知しない。</summary>
+        public int Pause(bool notify = true)
         {
             lock (Gate)
             {
@@ -223,7 +225,10 @@ namespace ASM970.Lib.ipropsapi
                 status = STATUS_PAUSE;
                 timer.Change(Timeout.Infinite, Timeout.Infinite);
             }
-            RaiseStatus(STATUS_PAUSE);
+            if (notify)
+            {
+                RaiseStatus(STATUS_PAUSE);
+            }
             return ERR_OK;
         }
 
@@ -289,7 +294,6 @@ namespace ASM970.Lib.ipropsapi
                 timer.Change(POLL_MS, POLL_MS);
             }
             RaiseStatus(STATUS_PLAY);
-            RaiseRecord(time);
             return ERR_OK;
         }
 
@@ -416,10 +420,6 @@ namespace ASM970.Lib.ipropsapi
             {
                 OnRecordStatus?.Invoke(this, new OnRecordStatusArg(PlayBackControl.REC_MODE_NO_REC, at.ToString(TimeFormat, CultureInfo.InvariantCulture), ""));
             }
-            else if (raised == STATUS_PLAY)
-            {
-                RaiseRecord(at);
-            }
         }
 
         private void Attach(Connection c)
@@ -480,13 +480,6 @@ namespace ASM970.Lib.ipropsapi
         private void RaiseStatus(int s)
         {
             OnStatus?.Invoke(this, new OnStatusArgs(s));
-        }
-
-        /// <summary>過去の位置はリアルタイム録画あり、未来は録画なし。</summary>
-        private void RaiseRecord(DateTime at)
-        {
-            int recType = at <= DateTime.Now ? PlayBackControl.REC_MODE_REALTIME : PlayBackControl.REC_MODE_NO_REC;
-            OnRecordStatus?.Invoke(this, new OnRecordStatusArg(recType, at.ToString(TimeFormat, CultureInfo.InvariantCulture), ""));
         }
     }
 }

@@ -237,7 +237,8 @@ namespace ASM970.monitor.ImageWindow
             set
             {
                 quadVisible = value;
-                UpdateQuadFrame();
+                // CGI の分割変更(受信スレッド)からも設定される
+                Dispatcher.Invoke(new Action(UpdateQuadFrame));
             }
         }
 

@@ -24,6 +24,8 @@ namespace ASM970.monitor.ImageWindow
         private const int METHOD_PLAYLIVE = 4;
         private const int METHOD_PLAY = 5;
         private const int METHOD_AUDIOSEND = 43;
+        /// <summary>エラー通知の機能番号(CGI受信エラーと同じ)</summary>
+        private const int FUNC_ERROR = 2;
         /// <summary>PlayControl: ライブ停止</summary>
         private const int CMD_STOP_LIVE = 1;
         private const string FrameTimeFormat = "yyyy/MM/dd HH:mm:ss";
@@ -176,9 +178,10 @@ namespace ASM970.monitor.ImageWindow
             return Pack(METHOD_PLAYCONTROL, ret);
         }
 
+        /// <summary>同期の時刻合わせのための一時停止(再生状態は通知しない)</summary>
         public void MultiSyncPause()
         {
-            player.Pause();
+            player.Pause(false);
         }
 
         /// <summary>同期再生の時刻合わせ(time は "yyyy/MM/ddUHH:mm:ss")</summary>
@@ -211,10 +214,10 @@ namespace ASM970.monitor.ImageWindow
             get { return player.Speed; }
         }
 
-        /// <summary>表示中の画像の時刻 "yyyy/MM/dd HH:mm:ss"(画像が無ければ空)</summary>
+        /// <summary>表示中の画像の時刻 "yyyy/MM/dd HH:mm:ss"(ASR500 は UTC、画像が無ければ空)</summary>
         public string GetFrameTime
         {
-            get { return player.HasPicture ? player.Position.ToString(FrameTimeFormat, CultureInfo.InvariantCulture) : ""; }
+            get { return player.HasPicture ? (DeviceType == DEVICE_TYPE_ASR500 ? player.Position.ToUniversalTime() : player.Position).ToString(FrameTimeFormat, CultureInfo.InvariantCulture) : ""; }
         }
 
         public DateTime GetFrameTimeForSync(out bool isBackup)
@@ -403,6 +406,7 @@ namespace ASM970.monitor.ImageWindow
                 return;
             }
             EventObj obj = new EventObj();
+            obj.FunctionNo = FUNC_ERROR;
             obj.MonitorWindowNumber = monitorWindowNumber;
             obj.ErrorNotice = new ClsErrorNotice { MonitorNo = viewNum, IPAddress = IPAddr, ErrorCode = code, ErrorCodeFull = code, ErrorMes = message };
             MyOnError?.Invoke(this, obj);
