@@ -289,7 +289,6 @@ namespace ASM970.Lib.ipropsapi
                 timer.Change(POLL_MS, POLL_MS);
             }
             RaiseStatus(STATUS_PLAY);
-            RaiseRecord(time);
             return ERR_OK;
         }
 
@@ -412,13 +411,10 @@ namespace ASM970.Lib.ipropsapi
                 return;
             }
             RaiseStatus(raised);
+            // 録画状態は録画の切れ目でだけ通知する(録画は現在まで途切れないので、終わりの「録画なし」だけ)
             if (end)
             {
                 OnRecordStatus?.Invoke(this, new OnRecordStatusArg(PlayBackControl.REC_MODE_NO_REC, at.ToString(TimeFormat, CultureInfo.InvariantCulture), ""));
-            }
-            else if (raised == STATUS_PLAY)
-            {
-                RaiseRecord(at);
             }
         }
 
@@ -443,7 +439,11 @@ namespace ASM970.Lib.ipropsapi
             {
                 Freeze();
             }
-            status = STATUS_STOP;
+            // 異常は次の開始まで残す(映像が取れないままなので、ウィンドウが再接続する)
+            if (status != STATUS_ERROR)
+            {
+                status = STATUS_STOP;
+            }
             AudioSending = false;
             timer.Change(Timeout.Infinite, Timeout.Infinite);
         }
@@ -480,13 +480,6 @@ namespace ASM970.Lib.ipropsapi
         private void RaiseStatus(int s)
         {
             OnStatus?.Invoke(this, new OnStatusArgs(s));
-        }
-
-        /// <summary>過去の位置はリアルタイム録画あり、未来は録画なし。</summary>
-        private void RaiseRecord(DateTime at)
-        {
-            int recType = at <= DateTime.Now ? PlayBackControl.REC_MODE_REALTIME : PlayBackControl.REC_MODE_NO_REC;
-            OnRecordStatus?.Invoke(this, new OnRecordStatusArg(recType, at.ToString(TimeFormat, CultureInfo.InvariantCulture), ""));
         }
     }
 }
