@@ -416,6 +416,7 @@ namespace ASM970.Lib.ipropsapi
                 return;
             }
             RaiseStatus(raised);
+            // 録画状態は録画の切れ目でだけ通知する(録画は現在まで途切れないので、終わりの「録画なし」だけ)
             if (end)
             {
                 OnRecordStatus?.Invoke(this, new OnRecordStatusArg(PlayBackControl.REC_MODE_NO_REC, at.ToString(TimeFormat, CultureInfo.InvariantCulture), ""));
@@ -443,7 +444,11 @@ namespace ASM970.Lib.ipropsapi
             {
                 Freeze();
             }
-            status = STATUS_STOP;
+            // 異常は次の開始まで残す(映像が取れないままなので、ウィンドウが再接続する)
+            if (status != STATUS_ERROR)
+            {
+                status = STATUS_STOP;
+            }
             AudioSending = false;
             timer.Change(Timeout.Infinite, Timeout.Infinite);
         }
