@@ -1,7 +1,7 @@
 // Stand-in for the controller program (not part of this product's code here).
 // コントローラの代わり: モニタウィンドウ(隣の ASM970.monitor.exe、ウィンドウ番号 0)を起動し、
 // コントローラのチャネルで受けたメッセージを1行ずつ表示し、起動通知(FunctionNo 0)に START を返す。
-// 終了時はウィンドウへ END を送る。
+// ウィンドウからの終了要求(FunctionNo 22)と自身の終了時はウィンドウへ END を送る。
 // 引数: <モニタのチャネル名> [CGIポート] [ローカルIP] [サーバIP]
 using System;
 using System.Diagnostics;
@@ -34,6 +34,11 @@ namespace ASM970.Controller
                     // モニタは起動通知の送信中なので、返信は別スレッドで行う
                     Task.Run(() => Console.WriteLine("START sent: " + mc.sendmessage(MakeStart(port, localIP, serverIP))));
                 }
+                else if (eventMsg.FunctionNo == (int)DelegateType.Logout)
+                {
+                    // ウィンドウを閉じる/ログアウトの要求(EndFromMonitor)には END で応える
+                    Task.Run(() => mc.sendmessage(MakeEnd()));
+                }
             };
             ms.create_server_channel(ClsRemoteObject.CONTROLLER_CHANNEL);
 
@@ -41,9 +46,14 @@ namespace ASM970.Controller
             // ウィンドウは起動通知をこのチャネルへ送るので、待ち受けの後に起動する
             Process.Start(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "ASM970.monitor.exe"), args[0] + " 0");
             Console.ReadLine();
-            mc.sendmessage(new EventObj { EventNo = (int)EventNo.EVENT_MONITOR, FunctionNo = (int)Function.END });
+            mc.sendmessage(MakeEnd());
             ms.Delete_server();
             mc.Delete_Client();
+        }
+
+        private static EventObj MakeEnd()
+        {
+            return new EventObj { EventNo = (int)EventNo.EVENT_MONITOR, FunctionNo = (int)Function.END };
         }
 
         private static EventObj MakeStart(int port, string localIP, string serverIP)
