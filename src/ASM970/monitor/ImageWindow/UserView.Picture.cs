@@ -281,10 +281,14 @@ namespace ASM970.monitor.ImageWindow
             DrawPrivacyMask();
         }
 
-        /// <summary>マスクを消す。マスク対象は残すので opeSetPrivacyMaskOnPlay で出し直せる(playProc はここでは使わない)。</summary>
-        public void OpeClearPrivacyMask(bool playProc = false)
+        /// <summary>マスクを消す。keepTarget が false ならマスク対象も忘れる。</summary>
+        public void OpeClearPrivacyMask(bool keepTarget = false)
         {
             MaskLayer.Children.Clear();
+            if (!keepTarget)
+            {
+                maskIPAddr = null;
+            }
         }
 
         private void DrawPrivacyMask()
