@@ -1,8 +1,11 @@
 // Stand-in for the controller program (not part of this product's code here).
-// コントローラの代わり: コントローラのチャネルで受けたメッセージを1行ずつ表示し、
-// 起動通知(FunctionNo 0)にモニタウィンドウのチャネルへ START を返す。
+// コントローラの代わり: モニタウィンドウ(隣の ASM970.monitor.exe、ウィンドウ番号 0)を起動し、
+// コントローラのチャネルで受けたメッセージを1行ずつ表示し、起動通知(FunctionNo 0)に START を返す。
+// ウィンドウからの終了要求(FunctionNo 22)と自身の終了時はウィンドウへ END を送る。
 // 引数: <モニタのチャネル名> [CGIポート] [ローカルIP] [サーバIP]
 using System;
+using System.Diagnostics;
+using System.IO;
 using System.Threading.Tasks;
 using ASM970.Lib.RemoteTransObject;
 using ASM970.monitor.RemoteTransObject;
@@ -31,13 +34,26 @@ namespace ASM970.Controller
                     // モニタは起動通知の送信中なので、返信は別スレッドで行う
                     Task.Run(() => Console.WriteLine("START sent: " + mc.sendmessage(MakeStart(port, localIP, serverIP))));
                 }
+                else if (eventMsg.FunctionNo == (int)DelegateType.Logout)
+                {
+                    // ウィンドウを閉じる/ログアウトの要求(EndFromMonitor)には END で応える
+                    Task.Run(() => mc.sendmessage(MakeEnd()));
+                }
             };
             ms.create_server_channel(ClsRemoteObject.CONTROLLER_CHANNEL);
 
             Console.WriteLine("Listening on ipc://" + ClsRemoteObject.CONTROLLER_CHANNEL + "/" + ClsRemoteObject.OBJECT_URI + " (Enter to quit)");
+            // ウィンドウは起動通知をこのチャネルへ送るので、待ち受けの後に起動する
+            Process.Start(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "ASM970.monitor.exe"), args[0] + " 0");
             Console.ReadLine();
+            mc.sendmessage(MakeEnd());
             ms.Delete_server();
             mc.Delete_Client();
+        }
+
+        private static EventObj MakeEnd()
+        {
+            return new EventObj { EventNo = (int)EventNo.EVENT_MONITOR, FunctionNo = (int)Function.END };
         }
 
         private static EventObj MakeStart(int port, string localIP, string serverIP)
