@@ -1,11 +1,9 @@
 // Stand-in for the controller program (not part of this product's code here).
-// コントローラの代わり: モニタウィンドウ(隣の ASM970.monitor.exe、ウィンドウ番号 0)を起動し、
-// コントローラのチャネルで受けたメッセージを1行ずつ表示し、起動通知(FunctionNo 0)に START を返す。
+// コントローラの代わり: コントローラのチャネルで受けたメッセージを1行ずつ表示し、
+// 起動通知(FunctionNo 0)にモニタウィンドウのチャネルへ START を返す。
 // ウィンドウからの終了要求(FunctionNo 22)と自身の終了時はウィンドウへ END を送る。
 // 引数: <モニタのチャネル名> [CGIポート] [ローカルIP] [サーバIP]
 using System;
-using System.Diagnostics;
-using System.IO;
 using System.Threading.Tasks;
 using ASM970.Lib.RemoteTransObject;
 using ASM970.monitor.RemoteTransObject;
@@ -43,8 +41,6 @@ namespace ASM970.Controller
             ms.create_server_channel(ClsRemoteObject.CONTROLLER_CHANNEL);
 
             Console.WriteLine("Listening on ipc://" + ClsRemoteObject.CONTROLLER_CHANNEL + "/" + ClsRemoteObject.OBJECT_URI + " (Enter to quit)");
-            // ウィンドウは起動通知をこのチャネルへ送るので、待ち受けの後に起動する
-            Process.Start(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "ASM970.monitor.exe"), args[0] + " 0");
             Console.ReadLine();
             mc.sendmessage(MakeEnd());
             ms.Delete_server();
