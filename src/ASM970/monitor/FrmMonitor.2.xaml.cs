@@ -674,7 +674,7 @@ namespace ASM970.monitor
             if (!this.Dispatcher.CheckAccess())
             {
                 PSAPISet_Delegate aa = new PSAPISet_Delegate(opePSAPISet);
-                aa(PSAPISettingList);
+                this.Dispatcher.Invoke(aa, PSAPISettingList);
             }
             else
             {

@@ -443,7 +443,11 @@ namespace ASM970.Lib.ipropsapi
             {
                 Freeze();
             }
-            status = STATUS_STOP;
+            // 映像を失った(-1)ままなら次の開始まで残す(ウィンドウの再接続の目印)
+            if (status != STATUS_ERROR)
+            {
+                status = STATUS_STOP;
+            }
             AudioSending = false;
             timer.Change(Timeout.Infinite, Timeout.Infinite);
         }

@@ -281,14 +281,10 @@ namespace ASM970.monitor.ImageWindow
             DrawPrivacyMask();
         }
 
-        /// <summary>マスクを消す。keepTarget が false ならマスク対象も忘れる。</summary>
+        /// <summary>マスクを消す。対象は覚えたままで、opeSetPrivacyMaskOnPlay で戻せる(引数は使わない)。</summary>
         public void OpeClearPrivacyMask(bool keepTarget = false)
         {
             MaskLayer.Children.Clear();
-            if (!keepTarget)
-            {
-                maskIPAddr = null;
-            }
         }
 
         private void DrawPrivacyMask()
