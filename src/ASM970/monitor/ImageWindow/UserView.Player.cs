@@ -361,6 +361,7 @@ namespace ASM970.monitor.ImageWindow
             if (frame != null)
             {
                 Picture.Source = BitmapSource.Create(player.Width, player.Height, 96, 96, PixelFormats.Bgr32, null, frame, player.Width * 4);
+                SettingBlackDisp = SettingDisp = false;
                 Overlay.Height = player.Height;
                 UpdateQuadFrame();
             }

@@ -302,14 +302,14 @@ namespace ASM970.monitor.ImageWindow
             SyncMark.Visibility = v;
         }
 
-        /// <summary>「設定中」表示</summary>
+        /// <summary>「設定中」表示(次の画像で消える)</summary>
         public bool SettingDisp
         {
             get { return SettingMark.Visibility == Visibility.Visible; }
             set { SettingMark.Visibility = value ? Visibility.Visible : Visibility.Hidden; }
         }
 
-        /// <summary>切替中の黒表示</summary>
+        /// <summary>切替中の黒表示(次の画像で消える)</summary>
         public bool SettingBlackDisp
         {
             get { return BlackCover.Visibility == Visibility.Visible; }
