@@ -25,10 +25,11 @@ namespace ASM970.Lib.ipropsapi
         public const int ERR_CLOSED = -1010;
 
         public const int STATUS_ERROR = -1;
-        public const int STATUS_LIVE = 0;
+        /// <summary>停止(配信が終わった)</summary>
+        public const int STATUS_STOP = 0;
         public const int STATUS_PAUSE = 1;
         public const int STATUS_PLAY = 2;
-        public const int STATUS_STOP = 3;
+        public const int STATUS_LIVE = 3;
         public const int STATUS_CONNECTING = 4;
 
         private const int CONNECT_MS = 300;
