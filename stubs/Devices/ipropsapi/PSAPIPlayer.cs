@@ -73,6 +73,8 @@ namespace ASM970.Lib.ipropsapi
         public string Password { get; set; }
         /// <summary>0 JPEG, 1 MPEG-4, 3 H.264(H.264 は 16:9)</summary>
         public int StreamFormat { get; set; }
+        /// <summary>要求された画像の幅(0 = 640)</summary>
+        public int Resolution { get; set; }
         public int Channel { get; private set; }
         public bool Mute { get; set; }
         public bool AudioSending { get; private set; }
@@ -102,12 +104,12 @@ namespace ASM970.Lib.ipropsapi
 
         public int Width
         {
-            get { return 640; }
+            get { return Resolution > 0 ? Resolution : 640; }
         }
 
         public int Height
         {
-            get { return StreamFormat == 3 ? 360 : 480; }
+            get { return StreamFormat == 3 ? Width * 9 / 16 : Width * 3 / 4; }
         }
 
         /// <summary>表示中の画像の時刻(ライブは現在時刻、再生は再生位置)</summary>

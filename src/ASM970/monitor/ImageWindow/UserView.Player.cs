@@ -365,7 +365,7 @@ namespace ASM970.monitor.ImageWindow
             {
                 Picture.Source = BitmapSource.Create(player.Width, player.Height, 96, 96, PixelFormats.Bgr32, null, frame, player.Width * 4);
                 SettingBlackDisp = SettingDisp = false;
-                Overlay.Height = player.Height;
+                Overlay.Height = 640 * player.Height / player.Width;
                 UpdateQuadFrame();
             }
         }
@@ -456,6 +456,7 @@ namespace ASM970.monitor.ImageWindow
             player.UserName = UserName;
             player.Password = Password;
             player.StreamFormat = StreamFormat;
+            player.Resolution = StreamFormat == 3 ? H264Resolution : (StreamFormat == 1 ? MPEG4Resolution : JPEGResolution);
         }
 
         private int Started(int method, int ret)
