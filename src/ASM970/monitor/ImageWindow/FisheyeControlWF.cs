@@ -104,6 +104,17 @@ namespace ASM970.monitor.ImageWindow
             y = (int)Math.Round(cropPos[area - 1].Y * imgH);
         }
 
+        /// <summary>閉じる(分割変更の CGI 受信スレッドからも呼ばれる)</summary>
+        public new void Close()
+        {
+            if (InvokeRequired)
+            {
+                Invoke(new Action(Close));
+                return;
+            }
+            base.Close();
+        }
+
         protected override void OnShown(EventArgs e)
         {
             base.OnShown(e);

@@ -5,6 +5,7 @@ using System.Windows.Input;
 using System.Windows.Media;
 using System.Windows.Shapes;
 using ASM970.Lib.RemoteTransObject;
+using WinForms = System.Windows.Forms;
 
 namespace ASM970.monitor.ImageWindow
 {
@@ -98,6 +99,41 @@ namespace ASM970.monitor.ImageWindow
         private OnMouseArgs MouseArgs(MouseEventArgs e)
         {
             Point p = e.GetPosition(PictureArea);
+            return new OnMouseArgs((int)p.X, (int)p.Y);
+        }
+
+        // ASR500 のライブは WinForms のパネルが画像エリアを覆い、WPF のマウスイベントが届かないので、同じイベントを上げる
+        private void AsrPanel_MouseDoubleClick(object sender, WinForms.MouseEventArgs e)
+        {
+            if (e.Button == WinForms.MouseButtons.Left)
+            {
+                MyUserDblClicked?.Invoke(this, AsrMouseArgs(e));
+            }
+        }
+
+        private void AsrPanel_MouseUp(object sender, WinForms.MouseEventArgs e)
+        {
+            if (MouseUpEnable == 1 && e.Button == WinForms.MouseButtons.Left)
+            {
+                MyUserViewClicked?.Invoke(this, AsrMouseArgs(e));
+            }
+            else if (e.Button == WinForms.MouseButtons.Right)
+            {
+                if (MouseUpEnable == 1)
+                {
+                    MyUserViewRButtonClicked?.Invoke(this, AsrMouseArgs(e));
+                }
+                UserView_ContextMenuOpening(this, null);
+                PopupMenu.PlacementTarget = this;
+                PopupMenu.IsOpen = true;
+            }
+        }
+
+        /// <summary>パネルの位置を WPF の経路と同じ画像エリアの座標にする</summary>
+        private OnMouseArgs AsrMouseArgs(WinForms.MouseEventArgs e)
+        {
+            System.Drawing.Point s = asrHost.Child.PointToScreen(e.Location);
+            Point p = PictureArea.PointFromScreen(new Point(s.X, s.Y));
             return new OnMouseArgs((int)p.X, (int)p.Y);
         }
 

@@ -62,7 +62,11 @@ namespace ASM970.monitor.ImageWindow
             osd = new[] { Osd1, Osd2, Osd3 };
             ivMarks = new[] { IVMark1, IVMark2, IVMark3, IVMark4, IVMark5 };
             // ASR500 のマルチライブが描画するウィンドウ
-            asrHost = new WindowsFormsHost { Child = new System.Windows.Forms.Panel { BackColor = System.Drawing.Color.Black }, Visibility = Visibility.Collapsed };
+            System.Windows.Forms.Panel asrPanel = new System.Windows.Forms.Panel { BackColor = System.Drawing.Color.Black };
+            asrPanel.MouseUp += AsrPanel_MouseUp;
+            asrPanel.MouseDoubleClick += AsrPanel_MouseDoubleClick;
+            asrPanel.MouseWheel += (s, e) => MyUserViewMouseWheel?.Invoke(this, new OnMouseWArgs(e.Delta));
+            asrHost = new WindowsFormsHost { Child = asrPanel, Visibility = Visibility.Collapsed };
             PictureArea.Children.Insert(1, asrHost);
             playTimer = new DispatcherTimer { Interval = TimeSpan.FromSeconds(1) };
             playTimer.Tick += (s, e) => TimeText.Text = getNowTime;
