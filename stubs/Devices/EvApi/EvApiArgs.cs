@@ -10,8 +10,6 @@ namespace ASM970.Lib.EvApi
         EX_REALTIMEVIEWING = 0,
         /// <summary>ライブ停止</summary>
         LIVE,
-        /// <summary>停止</summary>
-        STOP,
     }
 
     /// <summary>エラー詳細</summary>

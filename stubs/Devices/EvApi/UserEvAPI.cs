@@ -30,14 +30,11 @@ namespace ASM970.Lib.EvApi
         public enum INTERRUPT_CONTROL
         {
             ON = 1,
-            OFF = 0,
         }
 
         private readonly List<MonitorInfo> monitors = new List<MonitorInfo>();
-        private IntPtr currentMonitor = IntPtr.Zero;
         private bool opened;
         private bool live;
-        private IntPtr audioMonitor = IntPtr.Zero;
 
         public string IPAddr { get; set; }
         public ushort Port { get; set; }
@@ -53,7 +50,7 @@ namespace ASM970.Lib.EvApi
         public int PSAPIPlayStatusEnable { get; set; }
 
         public int AudioRcvEnable { get; set; }
-        /// <summary>INTERRUPT_CONTROL の値</summary>
+        /// <summary>1 = ミュート(INTERRUPT_CONTROL.ON)</summary>
         public int Mute { get; set; }
         public int FastLiveMode { get; set; }
 
@@ -116,16 +113,11 @@ namespace ASM970.Lib.EvApi
         public void DelMonitorInfo(IntPtr hwnd)
         {
             monitors.RemoveAll(m => m.WindowHandle == hwnd);
-            if (currentMonitor == hwnd)
-            {
-                currentMonitor = IntPtr.Zero;
-            }
         }
 
-        /// <summary>以降の画像操作の対象ウィンドウを選ぶ。</summary>
+        /// <summary>以降の画像操作の対象ウィンドウを選ぶ(画像は無地なので、対象は覚えない)。</summary>
         public void SetCurrentMonitor(IntPtr hwnd)
         {
-            currentMonitor = hwnd;
         }
 
         public int GetMonitorInfoNum()
@@ -149,9 +141,9 @@ namespace ASM970.Lib.EvApi
             return 0;
         }
 
+        /// <summary>音声を受けるモニターを選ぶ(音声は無いので、何もしない)。</summary>
         public void MultiAudioRcvEnable(IntPtr hwnd)
         {
-            audioMonitor = hwnd;
         }
 
         /// <summary>カレントモニターの画像位置を取得する。</summary>
@@ -179,7 +171,7 @@ namespace ASM970.Lib.EvApi
         {
         }
 
-        /// <summary>EX_REALTIMEVIEWING でライブ開始、LIVE / STOP でライブ停止。</summary>
+        /// <summary>EX_REALTIMEVIEWING でライブ開始、LIVE でライブ停止。</summary>
         public int PlayControl(PLAY_COMMAND cmd, int speed)
         {
             if (!CheckOpened())

@@ -3,7 +3,7 @@ using System;
 
 namespace ASM970.Lib.ipropsapi
 {
-    /// <summary>再生状態の通知(-1 異常, 0 ライブ, 1 一時停止, 2 再生)</summary>
+    /// <summary>再生状態の通知(PSAPIPlayer.STATUS_*: -1 異常, 0 停止, 1 一時停止, 2 再生, 3 ライブ)</summary>
     public class OnStatusArgs : EventArgs
     {
         public OnStatusArgs(int status)

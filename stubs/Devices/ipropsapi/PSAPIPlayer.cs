@@ -75,9 +75,7 @@ namespace ASM970.Lib.ipropsapi
         public int StreamFormat { get; set; }
         /// <summary>要求された画像の幅(0 = 640)</summary>
         public int Resolution { get; set; }
-        public int Channel { get; private set; }
         public bool Mute { get; set; }
-        public bool AudioSending { get; private set; }
 
         /// <summary>STATUS_* の値</summary>
         public int Status
@@ -192,13 +190,13 @@ namespace ASM970.Lib.ipropsapi
 
         public int PlayLive(int ch)
         {
-            return Start(ch, STATUS_LIVE, DateTime.Now);
+            return Start(STATUS_LIVE, DateTime.Now);
         }
 
         /// <summary>録画再生を始める。start が null なら 1 分前から。</summary>
         public int Play(int ch, DateTime? start)
         {
-            return Start(ch, STATUS_PLAY, start ?? DateTime.Now.AddMinutes(-1));
+            return Start(STATUS_PLAY, start ?? DateTime.Now.AddMinutes(-1));
         }
 
         public int Stop()
@@ -267,15 +265,12 @@ namespace ASM970.Lib.ipropsapi
         {
             lock (Gate)
             {
-                int ret = CheckPlayback();
+                int ret = Pause(false);
                 if (ret != ERR_OK)
                 {
                     return ret;
                 }
-                Freeze();
                 pos = pos.AddSeconds(forward ? 1 : -1);
-                status = STATUS_PAUSE;
-                timer.Change(Timeout.Infinite, Timeout.Infinite);
             }
             RaiseStatus(STATUS_PAUSE);
             return ERR_OK;
@@ -309,7 +304,6 @@ namespace ASM970.Lib.ipropsapi
                 {
                     return ERR_NOT_CONNECTED;
                 }
-                AudioSending = on;
             }
             return ERR_OK;
         }
@@ -356,7 +350,7 @@ namespace ASM970.Lib.ipropsapi
             timer.Dispose();
         }
 
-        private int Start(int ch, int to, DateTime from)
+        private int Start(int to, DateTime from)
         {
             lock (Gate)
             {
@@ -372,7 +366,6 @@ namespace ASM970.Lib.ipropsapi
                     }
                     Attach(new Connection());
                 }
-                Channel = ch;
                 target = to;
                 pos = from;
                 speed = 1;
@@ -452,7 +445,6 @@ namespace ASM970.Lib.ipropsapi
             {
                 status = STATUS_STOP;
             }
-            AudioSending = false;
             timer.Change(Timeout.Infinite, Timeout.Infinite);
         }
 

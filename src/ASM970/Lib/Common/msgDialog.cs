@@ -10,9 +10,6 @@ namespace ASM970.Lib.Common
     public enum iconSelect
     {
         MB_ICONSTOP = 0x10,
-        MB_ICONQUESTION = 0x20,
-        MB_ICONEXCLAMATION = 0x30,
-        MB_ICONINFORMATION = 0x40,
     }
 
     /// <summary>
@@ -20,7 +17,7 @@ namespace ASM970.Lib.Common
     /// </summary>
     public class msgDialog : Window
     {
-        /// <param name="icon">アイコン</param>
+        /// <param name="icon">アイコン(停止アイコンのみ)</param>
         /// <param name="owner">親ウィンドウ(null = なし)</param>
         /// <param name="caption">タイトル</param>
         /// <param name="msgParams">message に埋め込む値({0}…、null = なし)</param>
@@ -39,7 +36,7 @@ namespace ASM970.Lib.Common
             image.Height = 32;
             image.Margin = new Thickness(16, 16, 8, 8);
             image.VerticalAlignment = VerticalAlignment.Top;
-            image.Source = Imaging.CreateBitmapSourceFromHIcon(getIcon(icon).Handle, Int32Rect.Empty, BitmapSizeOptions.FromEmptyOptions());
+            image.Source = Imaging.CreateBitmapSourceFromHIcon(SystemIcons.Hand.Handle, Int32Rect.Empty, BitmapSizeOptions.FromEmptyOptions());
 
             TextBlock text = new TextBlock();
             text.Text = (msgParams == null) ? message : string.Format(message, msgParams);
@@ -66,21 +63,6 @@ namespace ASM970.Lib.Common
             root.Children.Add(body);
             root.Children.Add(ok);
             Content = root;
-        }
-
-        private static Icon getIcon(iconSelect icon)
-        {
-            switch (icon)
-            {
-                case iconSelect.MB_ICONQUESTION:
-                    return SystemIcons.Question;
-                case iconSelect.MB_ICONEXCLAMATION:
-                    return SystemIcons.Exclamation;
-                case iconSelect.MB_ICONINFORMATION:
-                    return SystemIcons.Information;
-                default:
-                    return SystemIcons.Hand;
-            }
         }
     }
 }

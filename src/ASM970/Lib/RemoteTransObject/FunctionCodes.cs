@@ -3,7 +3,6 @@ namespace ASM970.Lib.RemoteTransObject
     /// <summary>イベント種別</summary>
     public enum EventNo
     {
-        EVENT_NONE = 0,
         EVENT_MONITOR = 1,
     }
 
@@ -76,7 +75,6 @@ namespace ASM970.Lib.RemoteTransObject
 
     public enum EndReason
     {
-        NONE = 0,
         CLOSINGFORM = 1,
         LOGOUT = 2,
     }

@@ -203,8 +203,7 @@ namespace ASM970.monitor.ImageWindow
                 {
                     return player.Status;
                 }
-                evMonitorInfoUpdate?.Invoke(this, EventArgs.Empty);
-                return ASR500PlayStatus == 1 ? PSAPIPlayer.STATUS_LIVE : PSAPIPlayer.STATUS_ERROR;
+                return AsrPlayStatus();
             }
         }
 
@@ -433,11 +432,18 @@ namespace ASM970.monitor.ImageWindow
 
         public void ASR500_OnPlayStatusDirectCall(object sender, PSAPIPlayStatusArgs e)
         {
-            evMonitorInfoUpdate?.Invoke(this, EventArgs.Empty);
+            int status = AsrPlayStatus();
             if (OnPlayStatusEnable == 1)
             {
-                MyUserViewPlayStatus?.Invoke(this, new OnStatusArgs(ASR500PlayStatus == 1 ? PSAPIPlayer.STATUS_LIVE : PSAPIPlayer.STATUS_ERROR));
+                MyUserViewPlayStatus?.Invoke(this, new OnStatusArgs(status));
             }
+        }
+
+        /// <summary>ウィンドウに ASR500PlayStatus を取り直させ、デコーダの再生状態の値で返す</summary>
+        private int AsrPlayStatus()
+        {
+            evMonitorInfoUpdate?.Invoke(this, EventArgs.Empty);
+            return ASR500PlayStatus == 1 ? PSAPIPlayer.STATUS_LIVE : PSAPIPlayer.STATUS_ERROR;
         }
 
         private void StopAsrLive(int speed)

@@ -1,6 +1,6 @@
 using System;
 using System.IO;
-using Microsoft.Win32;
+using ASM970.Lib.RegistryAccess;
 using ASM970.Lib.WriteLog;
 
 namespace ASM970.monitor.WriteLog
@@ -19,21 +19,7 @@ namespace ASM970.monitor.WriteLog
         public ClsOutputLog(int monitorWindowNumber)
         {
             this.monitorWindowNumber = monitorWindowNumber;
-            outputLevel = LogLevel.INFO;
-            try
-            {
-                using (RegistryKey key = Registry.CurrentUser.OpenSubKey(REG_KEY))
-                {
-                    object value = (key == null) ? null : key.GetValue("LogLevel");
-                    if (value is int && Enum.IsDefined(typeof(LogLevel), value))
-                    {
-                        outputLevel = (LogLevel)value;
-                    }
-                }
-            }
-            catch (Exception)
-            {
-            }
+            outputLevel = (LogLevel)new ClsRegAccess().getRegData(REG_KEY, "LogLevel", (int)LogLevel.INFO, (int)LogLevel.ALL, (int)LogLevel.CRITICAL);
         }
 
         /// <summary>ログ出力先フォルダ</summary>
