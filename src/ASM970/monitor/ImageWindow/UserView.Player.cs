@@ -58,8 +58,7 @@ namespace ASM970.monitor.ImageWindow
         public int Open()
         {
             ApplyTarget();
-            int ret = player.Open();
-            return ret > 0 ? ret : Pack(METHOD_OPEN, ret);
+            return Pack(METHOD_OPEN, player.Open());
         }
 
         /// <summary>録画再生用に、設定済みの接続先への接続を開く(0 以上 = 正常)</summary>
