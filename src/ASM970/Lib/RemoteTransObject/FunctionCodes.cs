@@ -83,9 +83,9 @@ namespace ASM970.Lib.RemoteTransObject
     {
         public const int MONITOR_NORMAL = 0;
         public const int MONITOR_SELECT = 1;
-        /// <summary>音声送信が可能な機器種別</summary>
-        public const int DT_PoECAMERA = 10;
-        public const int DT_P1BOX = 11;
+        /// <summary>音声送信が可能な機器種別(CGI で決まる DeviceType: カメラ直結 2、エンコーダボックス 3)</summary>
+        public const int DT_PoECAMERA = 2;
+        public const int DT_P1BOX = 3;
     }
 
     /// <summary>再生時刻通知の区分</summary>

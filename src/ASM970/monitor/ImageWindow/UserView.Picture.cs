@@ -32,6 +32,7 @@ namespace ASM970.monitor.ImageWindow
         private readonly Point[] fcropPos = new Point[4];
         private int fcropZoom;
         private bool faceEnabled;
+        private bool faceRegEnabled;
 
         #region マウス
         private void PictureArea_MouseLeftButtonDown(object sender, MouseButtonEventArgs e)
@@ -172,8 +173,9 @@ namespace ASM970.monitor.ImageWindow
                 case ClsMonOpLang.ActionItemType.RectCropMode_Fisheye:
                 case ClsMonOpLang.ActionItemType.TripleCropMode_Fisheye:
                     return IsFisheyeCamera();
-                case ClsMonOpLang.ActionItemType.FaceAuthentiation:
                 case ClsMonOpLang.ActionItemType.FaceEnrollment:
+                    return faceEnabled && faceRegEnabled;
+                case ClsMonOpLang.ActionItemType.FaceAuthentiation:
                 case ClsMonOpLang.ActionItemType.FaceOneTimeTracking:
                 case ClsMonOpLang.ActionItemType.FaceContinuousTracking:
                 case ClsMonOpLang.ActionItemType.ImageCapture:
@@ -478,6 +480,7 @@ namespace ASM970.monitor.ImageWindow
         public void FaceDetectInitialize(bool isFaceReg)
         {
             faceEnabled = true;
+            faceRegEnabled = isFaceReg;
         }
 
         /// <summary>顔検出・追跡の処理中か</summary>
@@ -502,10 +505,10 @@ namespace ASM970.monitor.ImageWindow
             return false;
         }
 
-        /// <summary>追跡を始める。追跡する顔が無いので、すぐ終了を通知する。</summary>
+        /// <summary>追跡を始める。追跡する顔が無いので、ウィンドウが開始を送った後に終了を通知する。</summary>
         public void StartFaceTrack(int mode)
         {
-            FaceTrackingEndEvent?.Invoke(this, EventArgs.Empty);
+            Dispatcher.BeginInvoke(new Action(() => FaceTrackingEndEvent?.Invoke(this, EventArgs.Empty)));
         }
         #endregion
     }

@@ -42,7 +42,14 @@ namespace ASM970.monitor.ImageWindow
             player = new PSAPIPlayer();
             player.OnStatus += Player_OnStatus;
             player.OnRecordStatus += Player_OnRecordStatus;
-            player.OnError += (s, e) => Dispatcher.BeginInvoke(new Action(() => RaiseError(e.ErrorCode, e.Message)));
+            // 通知が届くまでに開き直して再生していれば、古いエラーは上げない
+            player.OnError += (s, e) => Dispatcher.BeginInvoke(new Action(() =>
+            {
+                if (player.Status == PSAPIPlayer.STATUS_ERROR)
+                {
+                    RaiseError(e.ErrorCode, e.Message);
+                }
+            }));
         }
 
         public void Dispose()
