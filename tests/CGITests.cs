@@ -84,6 +84,17 @@ public class CGITests
     }
 
     [Fact]
+    public void LiveRequestWithTrailingSeparatorIsTaken()
+    {
+        ClsCGIDecode cgi = StartServer();
+        Send("/cgi-bin/live.cgi?SCREEN=1&PATTERN=0&POS1IP4=127.0.0.1/ch2&");
+        cgi.CGIServerStop();
+
+        Assert.Equal(new[] { "MonDiv", "PSAPISetting" }, events);
+        Assert.Equal(2, psapi[0].CHNo);
+    }
+
+    [Fact]
     public void PlayRequestCarriesCommandTimeAndStepToItsScreens()
     {
         ClsCGIDecode cgi = StartServer();

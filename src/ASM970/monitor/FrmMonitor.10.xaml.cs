@@ -94,9 +94,10 @@ namespace ASM970.monitor
                 UserEvAPI.MonitorInfo minfo = new UserEvAPI.MonitorInfo();
                 for (int num = 0; num < ASR500MultiLiveCtrls[IP].GetMonitorInfoNum(); num++)
                 {
-                    minfo = ASR500MultiLiveCtrls[IP].GetMonitorInfo(num);
-                    if (minfo.WindowHandle == CtrlHwnd)
+                    UserEvAPI.MonitorInfo info = ASR500MultiLiveCtrls[IP].GetMonitorInfo(num);
+                    if (info.WindowHandle == CtrlHwnd)
                     {
+                        minfo = info;
                         break;
                     }
                 }

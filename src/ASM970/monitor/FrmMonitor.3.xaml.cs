@@ -126,9 +126,9 @@ namespace ASM970.monitor
                         opeAudioStop(viewNum);
                         ret = UserViewCtrls[viewNum].PlayControl(1, (int)PAUSE_PLAY_IMAGE.PAUSE_LIVE, 0);
                         OutputLog.OutputLog("opeChkCGI:viewNum[" + viewNum + "] PlayControl(1,1,0) ret[" + ret + "]", ASM970.Lib.WriteLog.LogLevel.TRACE);
-                        // Only a successful stop releases the recorder connection and blanks the
-                        // view. On failure ConnectFlg is still cleared, so the next start treats
-                        // the view as disconnected.
+                        // The recorder share is released either way, and ConnectFlg is cleared, so
+                        // the next start treats the view as disconnected. Only a successful stop
+                        // blanks the view.
                         if (ret == (int)MpegDll.MPEG_ERR_OK)
                         {
                             opeDisConncetHDR(viewNum);
@@ -138,6 +138,7 @@ namespace ASM970.monitor
                         else
                         {
                             OutputLog.OutputLog("opeChkCGI:viewNum[" + viewNum + "]Live Stop Failed", ASM970.Lib.WriteLog.LogLevel.TRACE);
+                            opeDisConncetHDR(viewNum);
                             UserViewCtrls[viewNum].ConnectFlg = false;
                         }
                         return;

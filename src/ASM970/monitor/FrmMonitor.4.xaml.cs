@@ -48,7 +48,7 @@ namespace ASM970.monitor
             UserViewCtrls[viewNum].ConnectFlg = false;
             UserViewCtrls[viewNum].ErrorMarkVisible = Visibility.Visible;
             //contRet=-99の場合、音声チャネル不足等による失敗なので、映像は再生を継続
-            if (contRet == -99)
+            if (contRet != -99)
             {
                 UserView lView = UserViewCtrls[viewNum];
 

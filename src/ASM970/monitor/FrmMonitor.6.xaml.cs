@@ -378,7 +378,7 @@ namespace ASM970.monitor
                                 this.setResolutionALL( setView.viewNum );
                                 this.setPlayRate( setView.viewNum );
                                 this.setMpeg4H264Port( setView.viewNum );
-                                if ( !isNeedResetData )
+                                if ( setView.getSyncMarkVisible != Visibility.Visible )
                                 {
                                     setView.Play( setView.DispCH, setView.SpecialPlayTime, 0 );
 
@@ -419,10 +419,6 @@ namespace ASM970.monitor
                             }
                             else
                             {
-                                if ( isNeedResetData )
-                                {
-                                    isNeedResetData = false;
-                                }
                                 // When a playback open fails, the view falls back to live, but
                                 // only if live settings are stored for it.
                                 if ( !String.IsNullOrEmpty( setView.ViewPSAPISet.IPAddress ) ) 	// Live用の情報がある

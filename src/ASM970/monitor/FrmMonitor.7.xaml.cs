@@ -69,6 +69,7 @@ namespace ASM970.monitor
                 opeStopServer();
 
                 //プロセス監視タイマ処理
+                processTimer.Stop();
                 processTimer.Tick -= new EventHandler(processTimer_Tick);
                 processTimer = null;
 

@@ -126,7 +126,7 @@ namespace ASM970.monitor
                                 UserViewCtrls[chNo].Password = SyncPlaySetList[viewNum].PassWD;
 
                                 //MulticastAutoConf Set
-                                if ((chNo > 0) && (chNo < MAX_COUNT_VIEW))
+                                if ((chNo >= 0) && (chNo < MAX_COUNT_VIEW))
                                 {
                                     UserViewCtrls[chNo].MulticastAutoConf = 1;
                                 }

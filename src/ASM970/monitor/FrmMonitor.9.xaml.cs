@@ -343,11 +343,14 @@ namespace ASM970.monitor
                 {
 
                     lSyncPlaySetList[Idx].IPAddress = (string)row["BackupIPA"];
-                    // If BackupPort is not an integer, TryParse sets backupPort to 0, overwriting
-                    // the 80 assigned here. The cast also throws when the column is DBNull, and
-                    // the catch below then leaves the rest of the entry unchanged.
-                    int backupPort = 80;
-                    Int32.TryParse((string)row["BackupPort"], out backupPort);
+                    // If BackupPort is not an integer, the port falls back to 80. The cast throws
+                    // when the column is DBNull, and the catch below then leaves the rest of the
+                    // entry unchanged.
+                    int backupPort;
+                    if (!Int32.TryParse((string)row["BackupPort"], out backupPort))
+                    {
+                        backupPort = 80;
+                    }
                     lSyncPlaySetList[Idx].PortNum = backupPort;
                     lSyncPlaySetList[Idx].UserName = (string)row["BackupUsername"];
                     lSyncPlaySetList[Idx].PassWD = (string)row["BackupPassword"];
@@ -391,8 +394,11 @@ namespace ASM970.monitor
                     if ((short)row["RedundantStatus"] == 1)
                     {
                         lSyncPlaySetList[Idx].IPAddress = (string)row["BackupIPA"];
-                        int backupPort = 80;
-                        Int32.TryParse((string)row["BackupPort"], out backupPort);
+                        int backupPort;
+                        if (!Int32.TryParse((string)row["BackupPort"], out backupPort))
+                        {
+                            backupPort = 80;
+                        }
                         lSyncPlaySetList[Idx].PortNum = backupPort;
                     }
                     break;
@@ -996,6 +1002,15 @@ namespace ASM970.monitor
             // thread.
             if (!ASR500MultiLiveCtrls.ContainsKey(IPA))
             {
+                string ipv4 = "";
+                ASM970.Lib.ResolveHost.ClsResolveHostName resoveHost = new ASM970.Lib.ResolveHost.ClsResolveHostName();
+                if (!resoveHost.ResolveHostName(UserViewCtrls[viewNum].IPAddr, TIMER_RESOLVEHOST_VAL, ref ipv4))
+                {
+                    OutputLog.OutputLog("ASR500: FrmMonitor, ASR500_PlayLive ResolveHostName: Error:" + false, ASM970.Lib.WriteLog.LogLevel.DEBUG);
+                    // If the name cannot be resolved, no control is created, so a later call
+                    // sets it up again.
+                    return;
+                }
 
                 ASR500MultiLiveCtrls[IPA] = new UserEvAPI();
 
@@ -1021,15 +1036,6 @@ namespace ASM970.monitor
                     this.Dispatcher.Invoke(act);
                 }
 
-                string ipv4 = "";
-                ASM970.Lib.ResolveHost.ClsResolveHostName resoveHost = new ASM970.Lib.ResolveHost.ClsResolveHostName();
-                if (!resoveHost.ResolveHostName(UserViewCtrls[viewNum].IPAddr, TIMER_RESOLVEHOST_VAL, ref ipv4))
-                {
-                    OutputLog.OutputLog("ASR500: FrmMonitor, ASR500_PlayLive ResolveHostName: Error:" + false, ASM970.Lib.WriteLog.LogLevel.DEBUG);
-                    // If the name cannot be resolved, the control stays in the dictionary without
-                    // a connection. A later call skips setup and opens it with no address set.
-                    return;
-                }
                 ASR500MultiLiveCtrls[IPA].IPAddr = ipv4;
                 ASR500MultiLiveCtrls[IPA].Port = (UInt16)(UserViewCtrls[viewNum].HttpPort);
                 ASR500MultiLiveCtrls[IPA].UserName = UserViewCtrls[viewNum].UserName;

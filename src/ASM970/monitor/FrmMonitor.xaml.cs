@@ -621,9 +621,8 @@ namespace ASM970.monitor
                     }
                 }
                 int tCropWidth = 0, tCropHeight = 0;
-                // The crop size is applied only if it could be computed; on failure tCropWidth and
-                // tCropHeight stay 0, yet those zeros are still passed to the other matching views
-                // below.
+                // The crop size is applied only if it could be computed, here and to the other
+                // matching views below.
                 tRet = GetFisheyeCropSize(tInfo.ImageWidth, tInfo.ImageHeight, tInfo.CropStyle, out tCropWidth, out tCropHeight);
                 if (tRet == 0)
                 {
@@ -654,7 +653,10 @@ namespace ASM970.monitor
                         string cKey = ctrl.IPAddr + " " + ctrl.DispCH.ToString();
                         if (cKey.Equals(key) && ctrl.IsVisible)
                         {
-                            ctrl.SetFCropSize(tCropWidth, tCropHeight, tInfo.ImageWidth, tInfo.ImageHeight);
+                            if (tRet == 0)
+                            {
+                                ctrl.SetFCropSize(tCropWidth, tCropHeight, tInfo.ImageWidth, tInfo.ImageHeight);
+                            }
                             ctrl.SetFCropPos(1, tInfo.Area1.xPos, tInfo.Area1.yPos, tInfo.ImageWidth, tInfo.ImageHeight);
                             ctrl.SetFCropPos(2, tInfo.Area2.xPos, tInfo.Area2.yPos, tInfo.ImageWidth, tInfo.ImageHeight);
                             ctrl.SetFCropPos(3, tInfo.Area3.xPos, tInfo.Area3.yPos, tInfo.ImageWidth, tInfo.ImageHeight);

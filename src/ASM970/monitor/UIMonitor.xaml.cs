@@ -759,9 +759,7 @@ OutputLog.OutputLog("###DateTime.TryParse(RegistDate, out dtRegist) TRUE", LogLe
                                 case ".jfif":
                                     break; //デフォルトのフィルタリングとのこと
                                 default: //拡張子が違う場合
-                                    // Replace changes every place the extension text appears in
-                                    // the full path, not only the end of the name.
-                                    tmpFileName = tmpFileName.Replace( tmpExt, ".jpg" );
+                                    tmpFileName = Path.ChangeExtension( tmpFileName, ".jpg" );
                                     break;
                             }
                         }
@@ -784,7 +782,7 @@ OutputLog.OutputLog("###DateTime.TryParse(RegistDate, out dtRegist) TRUE", LogLe
                                 case ".bmp":
                                     break; //デフォルトのフィルタリングとのこと
                                 default: //拡張子が違う場合
-                                    tmpFileName = tmpFileName.Replace( tmpExt, ".bmp" );
+                                    tmpFileName = Path.ChangeExtension( tmpFileName, ".bmp" );
                                     break;
                             }
                         }
@@ -884,10 +882,9 @@ OutputLog.OutputLog("###DateTime.TryParse(RegistDate, out dtRegist) TRUE", LogLe
             {
                 //nd4のlogicalIDを取得
                 XElement xe = XElement.Parse( xmlStr );
-                // A Recorder without a Model attribute makes Value throw, which the outer catch
-                // takes, so the remaining recorders in that XML are not read.
+                // A Recorder without a Model attribute is passed over.
                 IEnumerable<XElement> q = xe.Descendants( "Recorder" )
-                                            .Where( n => n.Attribute( "Model" ).Value.Contains( "ND4" ) );
+                                            .Where( n => ( (string)n.Attribute( "Model" ) ?? "" ).Contains( "ND4" ) );
                 foreach ( var n in q )
                 {
                     try

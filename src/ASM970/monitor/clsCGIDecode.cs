@@ -302,13 +302,13 @@ namespace ASM970.monitor
             for (int i = 0; i < strCGI.Length; i++)
             {
                 string work = strCGI[i][0];
-                // The flag is reset for each item, so the result reflects the last item examined.
-                correct = false;
 
                 //USR,PASSWD者s対策の為
                 //原因はSimm2のURLENCODEの問題でスペースが入る為と思われる
                 //次のSIMMでは修正がかかっている為、このタイミングでOKとする
                 if (strCGI[i].Length == 1) break;
+                // The flag is reset for each item examined, so the items before a break stand.
+                correct = false;
 
                 switch (state)
                 {
@@ -426,7 +426,7 @@ namespace ASM970.monitor
                                 val = getNumInString(lstrResult) - 1;
 
                                 //画面数以上なら無視（通常は16面移行はエラーとしている）
-                                if (val < 0 || val > MAX_MONITOR_INDEX) break;
+                                if (val < 0 || val > MAX_MONITOR_INDEX) { httpFlag = false; break; }
 
                                 switch (j)
                                 {
@@ -466,7 +466,7 @@ namespace ASM970.monitor
                                             if (dicPSAPISet.ContainsKey(val))
                                             {
                                                 dicPSAPISet[val].CHNo = PSAPI.CHNo;
-                                                dicPSAPISet[val].DeviceType = PSAPI.DeviceType;
+                                                if (PSAPI.DeviceType != -1) dicPSAPISet[val].DeviceType = PSAPI.DeviceType;
                                                 dicPSAPISet[val].IPAddress = PSAPI.IPAddress;
                                             }
                                             else

@@ -16,7 +16,7 @@ namespace CALRIVEX.monitor
             // Handled stops WPF's default crash handling so the log is written first; the process
             // still ends below.
             e.Handled = true;
-            Output.OutputLog("[Error]Application_DispatcherUnhandledException ExceptionMessage:" + e.Exception.Message + "\nExceptionStackTrace:" + e.Exception.StackTrace + "\nSource:" + e.Exception.Source + "\nToString:" + e.Exception.ToString() + "\n" + e.Exception.TargetSite.Module.ToString(), LogLevel.Error);
+            Output.OutputLog("[Error]Application_DispatcherUnhandledException ExceptionMessage:" + e.Exception.Message + "\nExceptionStackTrace:" + e.Exception.StackTrace + "\nSource:" + e.Exception.Source + "\nToString:" + e.Exception.ToString() + "\n" + e.Exception.TargetSite?.Module.ToString(), LogLevel.Error);
             Output = null;
             // Exit code -1 marks the abnormal end; pending dispatcher work never runs.
             Environment.Exit(-1);
