@@ -208,7 +208,7 @@ namespace ASM970.Lib.EvApi
         {
             if (PSAPIPlayStatusEnable == 1)
             {
-                evPSAPIPlayStatus?.Invoke(this, new PSAPIPlayStatusArgs(info.CameraIndex));
+                if (evPSAPIPlayStatus != null) evPSAPIPlayStatus(this, new PSAPIPlayStatusArgs(info.CameraIndex));
             }
         }
 
@@ -216,7 +216,7 @@ namespace ASM970.Lib.EvApi
         {
             if (ErrorEnable == 1)
             {
-                evError?.Invoke(this, new ErrorArgs(code, description, new uint[0]));
+                if (evError != null) evError(this, new ErrorArgs(code, description, new uint[0]));
             }
         }
     }

@@ -183,7 +183,7 @@ namespace ASM970.Lib.ipropsapi
             }
             foreach (PSAPIPlayer p in lost)
             {
-                p.OnError?.Invoke(p, new OnErrorArgs(ERR_CLOSED, "Connection closed"));
+                if (p.OnError != null) p.OnError(p, new OnErrorArgs(ERR_CLOSED, "Connection closed"));
             }
             return ERR_OK;
         }
@@ -415,7 +415,7 @@ namespace ASM970.Lib.ipropsapi
             // 録画状態は録画の切れ目でだけ通知する(録画は現在まで途切れないので、終わりの「録画なし」だけ)
             if (end)
             {
-                OnRecordStatus?.Invoke(this, new OnRecordStatusArg(PlayBackControl.REC_MODE_NO_REC, at.ToString(TimeFormat, CultureInfo.InvariantCulture), ""));
+                if (OnRecordStatus != null) OnRecordStatus(this, new OnRecordStatusArg(PlayBackControl.REC_MODE_NO_REC, at.ToString(TimeFormat, CultureInfo.InvariantCulture), ""));
             }
         }
 
@@ -479,7 +479,7 @@ namespace ASM970.Lib.ipropsapi
 
         private void RaiseStatus(int s)
         {
-            OnStatus?.Invoke(this, new OnStatusArgs(s));
+            if (OnStatus != null) OnStatus(this, new OnStatusArgs(s));
         }
     }
 }

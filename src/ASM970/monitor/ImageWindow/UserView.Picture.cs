@@ -39,7 +39,7 @@ namespace ASM970.monitor.ImageWindow
         {
             if (e.ClickCount == 2)
             {
-                MyUserDblClicked?.Invoke(this, MouseArgs(e));
+                if (MyUserDblClicked != null) MyUserDblClicked(this, MouseArgs(e));
                 return;
             }
             if (IproForDragzoom == true && MouseMoveEnable == 1)
@@ -76,11 +76,11 @@ namespace ASM970.monitor.ImageWindow
             }
             if (!drag.IsEmpty && drag.Width >= DRAG_MIN && drag.Height >= DRAG_MIN)
             {
-                MyDragZoom?.Invoke(this, new ClsDragZoom { StartX = (int)drag.Left, StartY = (int)drag.Top, EndX = (int)drag.Right, EndY = (int)drag.Bottom });
+                if (MyDragZoom != null) MyDragZoom(this, new ClsDragZoom { StartX = (int)drag.Left, StartY = (int)drag.Top, EndX = (int)drag.Right, EndY = (int)drag.Bottom });
             }
             else
             {
-                MyUserViewClicked?.Invoke(this, MouseArgs(e));
+                if (MyUserViewClicked != null) MyUserViewClicked(this, MouseArgs(e));
             }
         }
 
@@ -88,13 +88,13 @@ namespace ASM970.monitor.ImageWindow
         {
             if (MouseUpEnable == 1)
             {
-                MyUserViewRButtonClicked?.Invoke(this, MouseArgs(e));
+                if (MyUserViewRButtonClicked != null) MyUserViewRButtonClicked(this, MouseArgs(e));
             }
         }
 
         private void PictureArea_MouseWheel(object sender, MouseWheelEventArgs e)
         {
-            MyUserViewMouseWheel?.Invoke(this, new OnMouseWArgs(e.Delta));
+            if (MyUserViewMouseWheel != null) MyUserViewMouseWheel(this, new OnMouseWArgs(e.Delta));
         }
 
         private OnMouseArgs MouseArgs(MouseEventArgs e)
@@ -108,7 +108,7 @@ namespace ASM970.monitor.ImageWindow
         {
             if (e.Button == WinForms.MouseButtons.Left)
             {
-                MyUserDblClicked?.Invoke(this, AsrMouseArgs(e));
+                if (MyUserDblClicked != null) MyUserDblClicked(this, AsrMouseArgs(e));
             }
         }
 
@@ -116,13 +116,13 @@ namespace ASM970.monitor.ImageWindow
         {
             if (MouseUpEnable == 1 && e.Button == WinForms.MouseButtons.Left)
             {
-                MyUserViewClicked?.Invoke(this, AsrMouseArgs(e));
+                if (MyUserViewClicked != null) MyUserViewClicked(this, AsrMouseArgs(e));
             }
             else if (e.Button == WinForms.MouseButtons.Right)
             {
                 if (MouseUpEnable == 1)
                 {
-                    MyUserViewRButtonClicked?.Invoke(this, AsrMouseArgs(e));
+                    if (MyUserViewRButtonClicked != null) MyUserViewRButtonClicked(this, AsrMouseArgs(e));
                 }
                 UserView_ContextMenuOpening(this, null);
                 PopupMenu.PlacementTarget = this;
@@ -155,7 +155,7 @@ namespace ASM970.monitor.ImageWindow
                 if (IsMenuShown(type))
                 {
                     MenuItem item = new MenuItem { Header = type.ToString(), Tag = type };
-                    item.Click += (s, a) => MyPopupMenu?.Invoke(this, (int)(ClsMonOpLang.ActionItemType)((MenuItem)s).Tag);
+                    item.Click += (s, a) => { if (MyPopupMenu != null) MyPopupMenu(this, (int)(ClsMonOpLang.ActionItemType)((MenuItem)s).Tag); };
                     PopupMenu.Items.Add(item);
                 }
             }
@@ -206,7 +206,7 @@ namespace ASM970.monitor.ImageWindow
             {
                 if (DeviceType == DEVICE_TYPE_ASR500)
                 {
-                    evGetPicturePosition?.Invoke(this, EventArgs.Empty);
+                    if (evGetPicturePosition != null) evGetPicturePosition(this, EventArgs.Empty);
                 }
                 Rect r = Overlay.TransformToAncestor(PictureArea).TransformBounds(new Rect(0, 0, Overlay.Width, Overlay.Height));
                 PicturePosTopX = (int)r.Left;
@@ -508,7 +508,7 @@ namespace ASM970.monitor.ImageWindow
         /// <summary>追跡を始める。追跡する顔が無いので、ウィンドウが開始を送った後に終了を通知する。</summary>
         public void StartFaceTrack(int mode)
         {
-            Dispatcher.BeginInvoke(new Action(() => FaceTrackingEndEvent?.Invoke(this, EventArgs.Empty)));
+            Dispatcher.BeginInvoke(new Action(() => { if (FaceTrackingEndEvent != null) FaceTrackingEndEvent(this, EventArgs.Empty); }));
         }
         #endregion
     }

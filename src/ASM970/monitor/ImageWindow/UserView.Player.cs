@@ -103,7 +103,7 @@ namespace ASM970.monitor.ImageWindow
             {
                 asrLive = true;
                 asrHost.Visibility = Visibility.Visible;
-                evPlayLive?.Invoke(this, EventArgs.Empty);
+                if (evPlayLive != null) evPlayLive(this, EventArgs.Empty);
                 return (int)MpegDll.MPEG_ERR_OK;
             }
             ApplyTarget();
@@ -269,7 +269,7 @@ namespace ASM970.monitor.ImageWindow
         private void ConfirmTimer_Tick(object sender, EventArgs e)
         {
             confirmTimer.Stop();
-            MyPlayStatusConfirm?.Invoke(this, player.Status == PSAPIPlayer.STATUS_PAUSE ? 1 : 0);
+            if (MyPlayStatusConfirm != null) MyPlayStatusConfirm(this, player.Status == PSAPIPlayer.STATUS_PAUSE ? 1 : 0);
         }
 
         public bool bgwIsBusy
@@ -299,7 +299,7 @@ namespace ASM970.monitor.ImageWindow
             TimeText.Text = "";
             if (DeviceType == DEVICE_TYPE_ASR500)
             {
-                evClearImage?.Invoke(this, EventArgs.Empty);
+                if (evClearImage != null) evClearImage(this, EventArgs.Empty);
             }
         }
 
@@ -355,7 +355,7 @@ namespace ASM970.monitor.ImageWindow
         {
             if (asrLive)
             {
-                evSaveImage?.Invoke(this, new EventArgsString(path));
+                if (evSaveImage != null) evSaveImage(this, new EventArgsString(path));
             }
             else
             {
@@ -385,11 +385,11 @@ namespace ASM970.monitor.ImageWindow
                 if (OnImageRefreshEnable == 1)
                 {
                     OnImageRefreshEnable = 0;
-                    MyUserViewImageRefresh?.Invoke(this, new NONEArgs());
+                    if (MyUserViewImageRefresh != null) MyUserViewImageRefresh(this, new NONEArgs());
                 }
                 if (OnPlayStatusEnable == 1)
                 {
-                    MyUserViewPlayStatus?.Invoke(this, e);
+                    if (MyUserViewPlayStatus != null) MyUserViewPlayStatus(this, e);
                 }
             }));
         }
@@ -400,7 +400,7 @@ namespace ASM970.monitor.ImageWindow
             {
                 if (OnRecordStatusEnable == 1)
                 {
-                    MyUserRecordStates?.Invoke(this, e);
+                    if (MyUserRecordStates != null) MyUserRecordStates(this, e);
                 }
             }));
         }
@@ -415,7 +415,7 @@ namespace ASM970.monitor.ImageWindow
             obj.FunctionNo = FUNC_ERROR;
             obj.MonitorWindowNumber = monitorWindowNumber;
             obj.ErrorNotice = new ClsErrorNotice { MonitorNo = viewNum, IPAddress = IPAddr, ErrorCode = code, ErrorCodeFull = code, ErrorMes = message };
-            MyOnError?.Invoke(this, obj);
+            if (MyOnError != null) MyOnError(this, obj);
         }
 
         /// <summary>ASR500 が描画するウィンドウのハンドル</summary>
@@ -427,7 +427,7 @@ namespace ASM970.monitor.ImageWindow
         /// <summary>ASR500 のマルチライブにこの画面が登録されているか</summary>
         public bool IsASR500Visible()
         {
-            evCheckMonitorInfoRegisterd?.Invoke(this, EventArgs.Empty);
+            if (evCheckMonitorInfoRegisterd != null) evCheckMonitorInfoRegisterd(this, EventArgs.Empty);
             return ASR500MulitLiveMonitorInfoRegisterd;
         }
 
@@ -441,14 +441,14 @@ namespace ASM970.monitor.ImageWindow
             int status = AsrPlayStatus();
             if (OnPlayStatusEnable == 1)
             {
-                MyUserViewPlayStatus?.Invoke(this, new OnStatusArgs(status));
+                if (MyUserViewPlayStatus != null) MyUserViewPlayStatus(this, new OnStatusArgs(status));
             }
         }
 
         /// <summary>ウィンドウに ASR500PlayStatus を取り直させ、デコーダの再生状態の値で返す</summary>
         private int AsrPlayStatus()
         {
-            evMonitorInfoUpdate?.Invoke(this, EventArgs.Empty);
+            if (evMonitorInfoUpdate != null) evMonitorInfoUpdate(this, EventArgs.Empty);
             return ASR500PlayStatus == 1 ? PSAPIPlayer.STATUS_LIVE : PSAPIPlayer.STATUS_ERROR;
         }
 
@@ -456,7 +456,7 @@ namespace ASM970.monitor.ImageWindow
         {
             asrLive = false;
             asrHost.Visibility = Visibility.Collapsed;
-            evPlayControl?.Invoke(this, new PlayControlArgs(PLAY_COMMAND.LIVE, speed));
+            if (evPlayControl != null) evPlayControl(this, new PlayControlArgs(PLAY_COMMAND.LIVE, speed));
         }
         #endregion
 

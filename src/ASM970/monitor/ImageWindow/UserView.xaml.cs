@@ -65,7 +65,7 @@ namespace ASM970.monitor.ImageWindow
             System.Windows.Forms.Panel asrPanel = new System.Windows.Forms.Panel { BackColor = System.Drawing.Color.Black };
             asrPanel.MouseUp += AsrPanel_MouseUp;
             asrPanel.MouseDoubleClick += AsrPanel_MouseDoubleClick;
-            asrPanel.MouseWheel += (s, e) => MyUserViewMouseWheel?.Invoke(this, new OnMouseWArgs(e.Delta));
+            asrPanel.MouseWheel += (s, e) => { if (MyUserViewMouseWheel != null) MyUserViewMouseWheel(this, new OnMouseWArgs(e.Delta)); };
             asrHost = new WindowsFormsHost { Child = asrPanel, Visibility = Visibility.Collapsed };
             PictureArea.Children.Insert(1, asrHost);
             playTimer = new DispatcherTimer { Interval = TimeSpan.FromSeconds(1) };
@@ -73,7 +73,7 @@ namespace ASM970.monitor.ImageWindow
             confirmTimer = new DispatcherTimer { Interval = TimeSpan.FromSeconds(1) };
             confirmTimer.Tick += ConfirmTimer_Tick;
             bgw.DoWork += Bgw_DoWork;
-            bgw.RunWorkerCompleted += (s, e) => OnStopLive?.Invoke(this, EventArgs.Empty);
+            bgw.RunWorkerCompleted += (s, e) => { if (OnStopLive != null) OnStopLive(this, EventArgs.Empty); };
             ViewPSAPISet = new ClsPSAPISetting();
             IPAddr = "";
             DispCH = 1;
@@ -344,7 +344,7 @@ namespace ASM970.monitor.ImageWindow
                 }
                 if (DeviceType == DEVICE_TYPE_ASR500)
                 {
-                    evMute?.Invoke(this, EventArgs.Empty);
+                    if (evMute != null) evMute(this, EventArgs.Empty);
                 }
             }
         }
@@ -448,7 +448,7 @@ namespace ASM970.monitor.ImageWindow
 
         private void InfoBar_MouseLeftButtonUp(object sender, System.Windows.Input.MouseButtonEventArgs e)
         {
-            OnInforBarClick?.Invoke(this, e);
+            if (OnInforBarClick != null) OnInforBarClick(this, e);
         }
     }
 }
