@@ -129,7 +129,7 @@ namespace ASM970.monitor
         /// 機種別
         /// Encoder（世代が古い順）：GXE5
         /// </summary>
-        private string[] Encorder = new string[] { "GXE5", "NT3" };
+        private string[] Encoder = new string[] { "GXE5", "NT3" };
         /// <summary>
         /// Recorder：HD500
         /// </summary>
@@ -790,9 +790,9 @@ namespace ASM970.monitor
             if (!String.IsNullOrEmpty(model))
             {
                 //Encoder
-                for (int i = 0; i < Encorder.Length; i++)
+                for (int i = 0; i < Encoder.Length; i++)
                 {
-                    if (model.Contains(Encorder[i]))
+                    if (model.Contains(Encoder[i]))
                     {
                         deviceType = DEVICE_TYPE_GXE5;
                         return deviceType;

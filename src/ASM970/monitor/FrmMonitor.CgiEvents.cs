@@ -477,16 +477,16 @@ namespace ASM970.monitor
                 }
 
                 int currentPlayState = this.UserViewCtrls[timeCalibrationViewNum].getPlayIconState;
-                int PlayDirect = 0;
+                int playDirection = 0;
 
                 // States 2 and 5, the slow-play cases below, restart in direction 1; all other
                 // states restart in direction 0.
                 if ( (currentPlayState == 2) || (currentPlayState == 5) )
                 {
-                    PlayDirect = 1;
+                    playDirection = 1;
                 }
 
-                opeGetRestrtTime( currentPlayState, PlayDirect );
+                opeGetRestrtTime( currentPlayState, playDirection );
                 // Re-applies the reference view's play state to every running sync view and
                 // reports it, so all of them keep the same mode after the restart.
                 this.OnSyncPlayViewList.ForEach( viewNum =>
@@ -632,14 +632,14 @@ namespace ASM970.monitor
                 for ( int alarmNo = 0; alarmNo < AVMDInfo.det.Length; alarmNo++ )
                 {
                     Action dispatcherAction = null;
-                    OperationCode Ope = OperationCode.Cancel;
+                    OperationCode operation = OperationCode.Cancel;
                     if ( AVMDInfo.det[alarmNo].Equals( "TRUE" ) )
                     {
-                        Ope = OperationCode.Alarm;
+                        operation = OperationCode.Alarm;
                     }
                     if ( this.UserViewCtrls[AVMDInfo.chnl].Dispatcher.CheckAccess() )
                     {
-                        this.UserViewCtrls[AVMDInfo.chnl].SetIntelligentView( alarmNo + 1, Ope );
+                        this.UserViewCtrls[AVMDInfo.chnl].SetIntelligentView( alarmNo + 1, operation );
                     }
                     else
                     {
@@ -647,7 +647,7 @@ namespace ASM970.monitor
                         {
                             dispatcherAction = () =>
                             {
-                                this.UserViewCtrls[AVMDInfo.chnl].SetIntelligentView( alarmNo + 1, Ope );
+                                this.UserViewCtrls[AVMDInfo.chnl].SetIntelligentView( alarmNo + 1, operation );
                             };
                         }
                         // Invoke is synchronous, so the lambda reads alarmNo before the loop
@@ -782,11 +782,11 @@ namespace ASM970.monitor
             }
             else
             {
-                Action Audio = () =>
+                Action audioAction = () =>
                 {
                     this.opeAudio( AudioInfo );
                 };
-                this.Dispatcher.Invoke( Audio );
+                this.Dispatcher.Invoke( audioAction );
             }
         }
 

@@ -168,13 +168,13 @@ namespace ASM970.monitor
                 }
                 // ASR500 MultiLive用　ココまで
 
-                int i_chCtrl = 0;
-                for (i_chCtrl = 0; i_chCtrl < this.MonitorGrid.Children.Count; i_chCtrl++)
+                int childIndex = 0;
+                for (childIndex = 0; childIndex < this.MonitorGrid.Children.Count; childIndex++)
                 {
-                    if (this.MonitorGrid.Children[i_chCtrl] == null)
+                    if (this.MonitorGrid.Children[childIndex] == null)
                         continue;
 
-                    UserView view = this.MonitorGrid.Children[i_chCtrl] as UserView;
+                    UserView view = this.MonitorGrid.Children[childIndex] as UserView;
                     if (view != null)
                     {
                         // The view is dropped from UserViewCtrls as well as from the grid, so the
@@ -185,7 +185,7 @@ namespace ASM970.monitor
                         view = null;
                         // Stepped back for the same reason: the removed view's slot is taken by
                         // the next child.
-                        i_chCtrl--;
+                        childIndex--;
                     }
                 }
 

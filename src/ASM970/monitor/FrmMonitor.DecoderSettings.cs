@@ -439,7 +439,7 @@ namespace ASM970.monitor
         /// <param name="ch">カメラch</param>
         private ClsImageInfo getImageInfo(string IPA, int ch)
         {
-            ClsImageInfo returnMaxStreamMode = null;
+            ClsImageInfo imageInfo = null;
             if (!string.IsNullOrEmpty(IPA) && ImageInfoList != null)
             {
                 foreach (ClsImageInfo iterImageInfo in ImageInfoList)
@@ -448,12 +448,12 @@ namespace ASM970.monitor
                     // returned for an empty address or when no list is set.
                     if (IPA.Equals(iterImageInfo.IPAddress) && ch.Equals(iterImageInfo.Channel))
                     {
-                        returnMaxStreamMode = iterImageInfo;
+                        imageInfo = iterImageInfo;
                         break;
                     }
                 }
             }
-            return returnMaxStreamMode;
+            return imageInfo;
         }
 
         /// <summary>
@@ -463,10 +463,10 @@ namespace ASM970.monitor
         /// <param name="ch">カメラch</param>
         public int getMaxStreamNumber(string IPA, int CH)
         {
-            ClsImageInfo returnMaxStreamMode = getImageInfo(IPA, CH);
-            if (returnMaxStreamMode != null)
+            ClsImageInfo imageInfo = getImageInfo(IPA, CH);
+            if (imageInfo != null)
             {
-                return returnMaxStreamMode.MaxStreamNum;
+                return imageInfo.MaxStreamNum;
             }
             // -1 means no image information has been reported for this address and channel.
             return -1;
@@ -479,13 +479,13 @@ namespace ASM970.monitor
         {
             OutputLog.OutputLog("[CALL]setQuickSyncVideo(" + viewNum.ToString() + ")", LogLevel.INFO);
 
-            int IsQSVEnable = this.m_QuickSyncVideo;
+            int h264DecType = this.m_QuickSyncVideo;
 
             // Hardware decoding is only kept for view 0 with DecResolutionMode 0. Every other view
             // is forced off.
             if (viewNum != 0 || UserViewCtrls[viewNum].DecResolutionMode != 0)
             {
-                IsQSVEnable = 0;
+                h264DecType = 0;
                 OutputLog.OutputLog("[CALL]setQuickSyncVideo(" + viewNum.ToString() + ")QSVOFF!!", LogLevel.INFO);
             }
 
@@ -497,16 +497,16 @@ namespace ASM970.monitor
             // decoding off.
             if(osverChk < 1)
             {
-                IsQSVEnable = 0;
+                h264DecType = 0;
             }
 
             // The decoder type is assigned only when it differs from the current one, so an
             // unchanged setting is not applied again.
-            if (UserViewCtrls[viewNum].H264DecType != IsQSVEnable)
+            if (UserViewCtrls[viewNum].H264DecType != h264DecType)
             {
                 // QSVPanel 設定済のQSV利用モードと異なる場合、利用モードを変更して設定しなおす。
-                OutputLog.OutputLog("PS-API No" + viewNum.ToString() + " H264DecType:" + IsQSVEnable, LogLevel.INFO);
-                UserViewCtrls[viewNum].H264DecType = IsQSVEnable;
+                OutputLog.OutputLog("PS-API No" + viewNum.ToString() + " H264DecType:" + h264DecType, LogLevel.INFO);
+                UserViewCtrls[viewNum].H264DecType = h264DecType;
             }
 
             OutputLog.OutputLog("[CALL]setQuickSyncVideo(" + viewNum.ToString() + ")H264DecType(" +
@@ -519,12 +519,12 @@ namespace ASM970.monitor
         /// </summary>
         private void clearQuickSyncVideo(int viewNum)
         {
-            int IsQSVEnable = 0;
-            if (UserViewCtrls[viewNum].H264DecType != IsQSVEnable)
+            int h264DecType = 0;
+            if (UserViewCtrls[viewNum].H264DecType != h264DecType)
             {
                 // QSVPanel 設定済のQSV利用モードと異なる場合、利用モードを変更して設定しなおす。
-                OutputLog.OutputLog("PS-API No" + viewNum.ToString() + " H264DecType clear :" + IsQSVEnable, LogLevel.INFO);
-                UserViewCtrls[viewNum].H264DecType = IsQSVEnable;
+                OutputLog.OutputLog("PS-API No" + viewNum.ToString() + " H264DecType clear :" + h264DecType, LogLevel.INFO);
+                UserViewCtrls[viewNum].H264DecType = h264DecType;
             }
         }
 

@@ -830,7 +830,7 @@ namespace ASM970.monitor
             cropWidth = 1024; // X方向切り出しサイズ(デフォルト値)
             cropHeight = 768; // Y方向切り出しサイズ(デフォルト値)
 
-            string TriKeyName = "SOFTWARE\\Lorvolin\\ASM970\\Monitor\\FisheyeControl\\SinglePTZInitialCropSize";
+            string cropSizeRegKey = "SOFTWARE\\Lorvolin\\ASM970\\Monitor\\FisheyeControl\\SinglePTZInitialCropSize";
             // An unmatched resolution keeps these values: "Crop2048x1536" with a default of
             // "512x384". For quad PTZ, the key still switches to the quad path.
             string Crop = "Crop2048x1536";
@@ -841,7 +841,7 @@ namespace ASM970.monitor
             if (ImageCorrectStyle == ImageCorrectID.SINGLE_PTZ)
             {
                 // 単画面PTZ
-                TriKeyName = "SOFTWARE\\Lorvolin\\ASM970\\Monitor\\FisheyeControl\\SinglePTZInitialCropSize";
+                cropSizeRegKey = "SOFTWARE\\Lorvolin\\ASM970\\Monitor\\FisheyeControl\\SinglePTZInitialCropSize";
 
                 if ((ImageWidth == 2048) && (ImageHeight == 1536))
                 {
@@ -881,7 +881,7 @@ namespace ASM970.monitor
             else if (ImageCorrectStyle == ImageCorrectID.QUAD_PTZ)
             {
                 // 4画面PTZ
-                TriKeyName = "SOFTWARE\\Lorvolin\\ASM970\\Monitor\\FisheyeControl\\QuadPTZIInitialCropSize";
+                cropSizeRegKey = "SOFTWARE\\Lorvolin\\ASM970\\Monitor\\FisheyeControl\\QuadPTZIInitialCropSize";
 
                 if ((ImageWidth == 2048) && (ImageHeight == 1536))
                 {
@@ -922,7 +922,7 @@ namespace ASM970.monitor
             }
             else
             {
-                TriKeyName = "SOFTWARE\\Lorvolin\\ASM970\\Monitor\\FisheyeControl\\SinglePTZInitialCropSize";
+                cropSizeRegKey = "SOFTWARE\\Lorvolin\\ASM970\\Monitor\\FisheyeControl\\SinglePTZInitialCropSize";
 
                 if ((ImageWidth == 2048) && (ImageHeight == 1536))
                 {
@@ -962,7 +962,7 @@ namespace ASM970.monitor
 
             try
             {
-                result = pClsRegAccess.getRegData(TriKeyName, Crop, Default);
+                result = pClsRegAccess.getRegData(cropSizeRegKey, Crop, Default);
 
                 if (0 < result.Length)
                 {

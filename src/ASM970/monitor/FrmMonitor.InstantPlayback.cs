@@ -48,7 +48,7 @@ namespace ASM970.monitor
             // commands.
             OutputLog.OutputLog("[call]opeInsMultiPlay:viewNum[" + viewNum.ToString() + "]", LogLevel.TRACE);
             //RD メソッド跨ぎ回避
-            bool bef = false;
+            bool wasPlayback = false;
 
             /* 設定値がそろっていて、UserViewCtrl上で操作可能であれば実行する */
             if (!UserViewCtrls[viewNum].NowSetting)
@@ -62,11 +62,11 @@ namespace ASM970.monitor
 
                 if (UserViewCtrls[viewNum].getPlayIconState == (byte)VideoStatus.PREVIEW)
                 {
-                    bef = false;
+                    wasPlayback = false;
                 }
                 else
                 {
-                    bef = true;
+                    wasPlayback = true;
                 }
 
                 // ret holds the device result. Playback calls treat any value above -1 as success,
@@ -131,12 +131,12 @@ namespace ASM970.monitor
                                     else
                                     {
                                         //エラーを見て次の行動を決定
-                                        long firstreturn = ret / 10000000 * 1000 + ret % 1000;
+                                        long errorCode = ret / 10000000 * 1000 + ret % 1000;
                                         // For -1003, the request is handed to the background
                                         // worker instead of being retried here. The worker is
                                         // started only if it is idle, and the method leaves with
                                         // the busy flag cleared.
-                                        if (firstreturn == -1003)
+                                        if (errorCode == -1003)
                                         {
                                             UserViewCtrls[viewNum].ViewPSAPISet = PSAPISet;
                                             if (!UserViewCtrls[viewNum].bgwIsBusy)
@@ -238,12 +238,12 @@ namespace ASM970.monitor
                                         {
                                             date[1] = date[1].Replace(dt.TimeSeparator, DateTimeFormatInfo.InvariantInfo.TimeSeparator);
                                         }
-                                        String dispStr = date[0] + "U" + date[1];
+                                        String startTime = date[0] + "U" + date[1];
 
                                         // A non-null time string asks for playback from that
                                         // moment. Passing null, as for PLAY and GOTOLAST, lets the
                                         // device pick the start point.
-                                        ret = UserViewCtrls[viewNum].Play(PSAPISet.CHNo, dispStr, 0);
+                                        ret = UserViewCtrls[viewNum].Play(PSAPISet.CHNo, startTime, 0);
 
                                         date = null;
                                     }
@@ -449,9 +449,9 @@ namespace ASM970.monitor
                                         {
                                             date[1] = date[1].Replace(dt.TimeSeparator, DateTimeFormatInfo.InvariantInfo.TimeSeparator);
                                         }
-                                        String dispStr = date[0] + "U" + date[1];
+                                        String startTime = date[0] + "U" + date[1];
 
-                                        ret = UserViewCtrls[viewNum].Play(PSAPISet.CHNo, dispStr, 0);
+                                        ret = UserViewCtrls[viewNum].Play(PSAPISet.CHNo, startTime, 0);
 
                                         date = null;
                                     }
@@ -541,9 +541,9 @@ namespace ASM970.monitor
                     }
                     else
                     {//再生状態からの遷移
-                        // deftmp carries the speed the device reports back, so the fast icon shows
+                        // playSpeed carries the speed the device reports back, so the fast icon shows
                         // the speed actually set.
-                        int deftmp = 0;
+                        int playSpeed = 0;
                         try
                         {
                             // Face frames are cleared only with face mode on, on pane 0, for a
@@ -1034,9 +1034,9 @@ namespace ASM970.monitor
                                     // shows PLAY, not FF.
                                     if (PSAPISet.STEP != VideoSpeedDef.SPEED_NORMAL)
                                     {
-                                        deftmp = UserViewCtrls[viewNum].GetPlaySpeed;
+                                        playSpeed = UserViewCtrls[viewNum].GetPlaySpeed;
                                         //RD ADD busy
-                                        UserViewCtrls[viewNum].setPlayIconState((byte)VideoStatus.FF, deftmp);
+                                        UserViewCtrls[viewNum].setPlayIconState((byte)VideoStatus.FF, playSpeed);
                                         CgiDecoeder.setPlayState(viewNum, CgiDecoeder.CGIPLAYStatus[(int)VideoStatus.FF]);
                                         UserViewCtrls[viewNum].setPlayConfirmStart();
                                     }
@@ -1063,9 +1063,9 @@ namespace ASM970.monitor
                                     // does not restart playback confirmation.
                                     if (PSAPISet.STEP != VideoSpeedDef.SPEED_NORMAL)
                                     {
-                                        deftmp = UserViewCtrls[viewNum].GetPlaySpeed;
+                                        playSpeed = UserViewCtrls[viewNum].GetPlaySpeed;
                                         //RD ADD busy
-                                        UserViewCtrls[viewNum].setPlayIconState((byte)VideoStatus.REW, deftmp);
+                                        UserViewCtrls[viewNum].setPlayIconState((byte)VideoStatus.REW, playSpeed);
                                         CgiDecoeder.setPlayState(viewNum, CgiDecoeder.CGIPLAYStatus[(int)VideoStatus.REW]);
                                         UserViewCtrls[viewNum].setPlayConfirmStart();
                                     }
@@ -1248,7 +1248,7 @@ namespace ASM970.monitor
                     }
                 }
                 // 再生ボタンから強引に転換
-                if (!bef)
+                if (!wasPlayback)
                 {
                     // NDより再生リストに登録
                     RecRdd_SetPlaybackListWhenInsMultiPlay(viewNum, PSAPISet);

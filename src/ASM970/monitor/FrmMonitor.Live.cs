@@ -24,7 +24,7 @@ namespace ASM970.monitor
         /// </summary>
         private void UpdateIPAforHlsCheck()
         {
-            var addIPPort = false;
+            var listChanged = false;
             // Keys are view indices, not addresses. A view whose IPAddr becomes empty keeps its
             // old entry, because nothing here removes keys.
             for (int i = 0; i < UserViewCtrls.Count; i++)
@@ -36,14 +36,14 @@ namespace ASM970.monitor
                     if (!_HlsChkIPAPortList.ContainsKey(i))
                     {
                         _HlsChkIPAPortList.Add(i, ipaPort);
-                        addIPPort = true;
+                        listChanged = true;
                     }
                     else
                     {
                         if (_HlsChkIPAPortList[i] != ipaPort)
                         {
                             _HlsChkIPAPortList[i] = ipaPort;
-                            addIPPort = true;
+                            listChanged = true;
                         }
                     }
                     ipaPort = null;
@@ -51,7 +51,7 @@ namespace ASM970.monitor
             }
             // The request always carries the whole table, not just the new entries, so the
             // receiver gets the complete current list each time.
-            if (addIPPort)
+            if (listChanged)
             {//Check対象のIPAが追加されたので、送信する
                 var evt = new EventObj();
                 evt.EventNo = 0;
@@ -218,14 +218,14 @@ namespace ASM970.monitor
                             else
                             {
                                 // BUG124332040
-                                Int64 _id = ret / (Int64)10000000;
+                                Int64 methodNo = ret / (Int64)10000000;
                                 // The error code is rebuilt from the upper digits and the last
-                                // three digits. For example, ret 120000005 gives _id 12 and _error
+                                // three digits. For example, ret 120000005 gives methodNo 12 and errorNo
                                 // 5, so errorCode is 12005. Because of C# truncating division, a
                                 // negative ret keeps its sign in both parts: -120000005 gives
                                 // -12005.
-                                Int64 _error = ret % 1000;
-                                Int64 errorCode = (_id * 1000) + _error;
+                                Int64 errorNo = ret % 1000;
+                                Int64 errorCode = (methodNo * 1000) + errorNo;
                                 // On a parameter error the setting is handed to the background
                                 // worker to retry, and the rest of the setup is skipped.
                                 if(errorCode == (Int64)MpegDll.PARAMETER_ERROR)
@@ -362,9 +362,9 @@ namespace ASM970.monitor
                 else
                 {
                     //BUG124332040
-                    Int64 _id = ret / (Int64)1e7;
-                    Int64 _error = ret % 1000;
-                    Int64 errorCode = (_id * 1000) + _error;
+                    Int64 methodNo = ret / (Int64)1e7;
+                    Int64 errorNo = ret % 1000;
+                    Int64 errorCode = (methodNo * 1000) + errorNo;
                     if (errorCode == (Int64)MpegDll.PARAMETER_ERROR)
                     {
                         UserViewCtrls[viewNum].ViewPSAPISet = lPSAPISet;
@@ -604,8 +604,8 @@ namespace ASM970.monitor
             OutputLog.OutputLog("[Call]opeSetSmoothFastPlay viewNum[" + viewNum + "]", ASM970.Lib.WriteLog.LogLevel.TRACE);
             ASM970.Lib.RegistryAccess.ClsRegAccess cls = new ASM970.Lib.RegistryAccess.ClsRegAccess();
             short MaxView = 0;
-            int tmpKey;
-            int tmpKeyDef;
+            int sleep4OrLess;
+            int sleepOther;
 
 
             switch (Now_Div_Id)
@@ -668,16 +668,16 @@ namespace ASM970.monitor
 
             // Both sleep values default to 0 when absent. 4-way and smaller splits use
             // StoredSleep4OrLess, and larger splits use StoredSleepOther.
-            tmpKey = cls.getRegData("SOFTWARE\\Lorvolin\\ASM970\\Monitor\\Play", "StoredSleep4OrLess", 0, 0, int.MaxValue);
-            tmpKeyDef = cls.getRegData("SOFTWARE\\Lorvolin\\ASM970\\Monitor\\Play", "StoredSleepOther", 0, 0, int.MaxValue);
+            sleep4OrLess = cls.getRegData("SOFTWARE\\Lorvolin\\ASM970\\Monitor\\Play", "StoredSleep4OrLess", 0, 0, int.MaxValue);
+            sleepOther = cls.getRegData("SOFTWARE\\Lorvolin\\ASM970\\Monitor\\Play", "StoredSleepOther", 0, 0, int.MaxValue);
 
             if (MaxView <= 4)
             {
-                UserViewCtrls[viewNum].SleepMilliseconds = tmpKey;
+                UserViewCtrls[viewNum].SleepMilliseconds = sleep4OrLess;
             }
             else
             {
-                UserViewCtrls[viewNum].SleepMilliseconds = tmpKeyDef;
+                UserViewCtrls[viewNum].SleepMilliseconds = sleepOther;
             }
 
             //PTZ bug-124331877 S
@@ -909,13 +909,13 @@ namespace ASM970.monitor
         /// Connects the view to its recorder if needed and starts live. Hidden views are skipped
         /// entirely. Exceptions are logged and not propagated.
         /// </summary>
-        private void opeLiveLocal(int viewNum, bool nesProcSend)
+        private void opeLiveLocal(int viewNum, bool sendViewNotice)
         {
             //ライブ表示設定
 
             try
             {
-                OutputLog.OutputLog("[call]opeLiveLocal:viewNum[" + viewNum + "]nesProcSend[" + nesProcSend + "]", ASM970.Lib.WriteLog.LogLevel.TRACE);
+                OutputLog.OutputLog("[call]opeLiveLocal:viewNum[" + viewNum + "]sendViewNotice[" + sendViewNotice + "]", ASM970.Lib.WriteLog.LogLevel.TRACE);
 
                 UserViewCtrls[viewNum].blackPicture = false;
 
@@ -977,8 +977,8 @@ namespace ASM970.monitor
                         }
                         else
                         {
-                            var newUid = LiveHDRManageUID[ipAddress];
-                            ret = UserViewCtrls[viewNum].Connect(newUid);
+                            var sharedUid = LiveHDRManageUID[ipAddress];
+                            ret = UserViewCtrls[viewNum].Connect(sharedUid);
 
                             if (LiveHDRManageIPA.ContainsKey(ipAddress))
                             {
@@ -1024,7 +1024,7 @@ namespace ASM970.monitor
 
                         // When called from opeLive, the notice is sent only when the view switched
                         // from a non-stop state. A fresh connection does not send it.
-                        if (nesProcSend)
+                        if (sendViewNotice)
                         {
                             //カメラオペレート権統合
                             EventObj evt = new EventObj();

@@ -139,15 +139,15 @@ namespace ASM970.monitor
                                         {
                                             if (!lView.Equals(uView))
                                             {
-                                                int PlayIconState = 0;
-                                                PlayIconState = uView.getPlayIconState;
+                                                int playIconState = 0;
+                                                playIconState = uView.getPlayIconState;
 
                                                 // Only visible live views on the same address share
                                                 // the failed connection. Each of them is stopped and
                                                 // marked with an error as well.
                                                 if (uView.IPAddr.Equals(lView.IPAddr) &&
                                                     uView.IsVisible &&
-                                                    PlayIconState == 0)
+                                                    playIconState == 0)
                                                 {
                                                     // Each other view on the same recorder is released
                                                     // one at a time, so the shared count drops by one

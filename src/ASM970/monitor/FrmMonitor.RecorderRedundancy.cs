@@ -591,32 +591,32 @@ namespace ASM970.monitor
                                         // sent.
                                         if (NowSelectViewNum < 0 || NowSelectViewNum >= MAX_COUNT_VIEW)
                                         {
-                                            EventObj testNewEvObj000 = new EventObj();
-                                            testNewEvObj000.FunctionNo = ASM970.Lib.RemoteTransObject.FuncNo.ClientViewSelect;
-                                            testNewEvObj000.MonSelectNotice = new clsMonSelectNotification();
-                                            testNewEvObj000.MonSelectNotice.MonitorCh = i;
+                                            EventObj selectViewEvObj = new EventObj();
+                                            selectViewEvObj.FunctionNo = ASM970.Lib.RemoteTransObject.FuncNo.ClientViewSelect;
+                                            selectViewEvObj.MonSelectNotice = new clsMonSelectNotification();
+                                            selectViewEvObj.MonSelectNotice.MonitorCh = i;
                                             if (mc != null)
                                             {
                                                 OutputLog.OutputLog("[post]mc.sendMes FuncNo.7", ASM970.Lib.WriteLog.LogLevel.DEBUG);
-                                                testNewEvObj000.MonitorWindowNumber = this.MonitorWindowNumber;
-                                                mc.sendmessage(testNewEvObj000);
+                                                selectViewEvObj.MonitorWindowNumber = this.MonitorWindowNumber;
+                                                mc.sendmessage(selectViewEvObj);
 
                                             }
-                                            testNewEvObj000.MonSelectNotice = null;
-                                            testNewEvObj000 = null;
+                                            selectViewEvObj.MonSelectNotice = null;
+                                            selectViewEvObj = null;
 
                                             Thread.Sleep(30);
                                         }
 
-                                        EventObj testNewEvObj111 = new EventObj();
-                                        testNewEvObj111.FunctionNo = ASM970.Lib.RemoteTransObject.FuncNo.ClientNotifySendStop;
-                                        testNewEvObj111.OnOff = false;
+                                        EventObj sendStopEvObj = new EventObj();
+                                        sendStopEvObj.FunctionNo = ASM970.Lib.RemoteTransObject.FuncNo.ClientNotifySendStop;
+                                        sendStopEvObj.OnOff = false;
                                         if (mc != null)
                                         {
-                                            testNewEvObj111.MonitorWindowNumber = this.MonitorWindowNumber;
-                                            mc.sendmessage(testNewEvObj111);
+                                            sendStopEvObj.MonitorWindowNumber = this.MonitorWindowNumber;
+                                            mc.sendmessage(sendStopEvObj);
                                         }
-                                        testNewEvObj111 = null;
+                                        sendStopEvObj = null;
 
                                         OutputLog.OutputLog("### RecRddControlTimer_Tick AUTOSTOP!! SyncPlayback View=" + i.ToString() + " playDateTime=" + nowPlayUtcTime.ToString("yyyy/MM/dd HH:mm:ss") + " fromDateTime=" + _RecRddPlaybackList[i].fromDateTime.ToString("yyyy/MM/dd HH:mm:ss") + " toDateTime=" + _RecRddPlaybackList[i].toDateTime.ToString("yyyy/MM/dd HH:mm:ss"), ASM970.Lib.WriteLog.LogLevel.DEBUG);
                                         for (int j = 0; j < MAX_COUNT_VIEW; j++)
@@ -633,19 +633,19 @@ namespace ASM970.monitor
                                         // earlier selection is restored afterwards.
                                         int lastSelectView = NowSelectViewNum;
 
-                                        EventObj testNewEvObj000 = new EventObj();
-                                        testNewEvObj000.FunctionNo = ASM970.Lib.RemoteTransObject.FuncNo.ClientViewSelect;
-                                        testNewEvObj000.MonSelectNotice = new clsMonSelectNotification();
-                                        testNewEvObj000.MonSelectNotice.MonitorCh = i;
+                                        EventObj selectViewEvObj = new EventObj();
+                                        selectViewEvObj.FunctionNo = ASM970.Lib.RemoteTransObject.FuncNo.ClientViewSelect;
+                                        selectViewEvObj.MonSelectNotice = new clsMonSelectNotification();
+                                        selectViewEvObj.MonSelectNotice.MonitorCh = i;
                                         if (mc != null)
                                         {
                                             OutputLog.OutputLog("[post]mc.sendMes FuncNo.7", ASM970.Lib.WriteLog.LogLevel.DEBUG);
-                                            testNewEvObj000.MonitorWindowNumber = this.MonitorWindowNumber;
-                                            mc.sendmessage(testNewEvObj000);
+                                            selectViewEvObj.MonitorWindowNumber = this.MonitorWindowNumber;
+                                            mc.sendmessage(selectViewEvObj);
 
                                         }
-                                        testNewEvObj000.MonSelectNotice = null;
-                                        testNewEvObj000 = null;
+                                        selectViewEvObj.MonSelectNotice = null;
+                                        selectViewEvObj = null;
 
                                         int retVal = UserViewCtrls[i].PlayControl((int)PLAY_COMMAND.EX_REALTIMEVIEWING, 1, 0);
                                         // The play icon and CGI state are updated only when
@@ -660,17 +660,17 @@ namespace ASM970.monitor
 
                                         Thread.Sleep(30);
 
-                                        EventObj testNewEvObj222 = new EventObj();
-                                        testNewEvObj222.FunctionNo = ASM970.Lib.RemoteTransObject.FuncNo.ExecPlayingBack;
-                                        testNewEvObj222.MonViewNum = i;
+                                        EventObj execPlayingBackEvObj = new EventObj();
+                                        execPlayingBackEvObj.FunctionNo = ASM970.Lib.RemoteTransObject.FuncNo.ExecPlayingBack;
+                                        execPlayingBackEvObj.MonViewNum = i;
                                         if (mc != null)
                                         {
                                             OutputLog.OutputLog("### RecRddControlTimer_Tick AUTOSTOP!! InstPlayback View=" + i.ToString() + " playDateTime=" + nowPlayUtcTime.ToString("yyyy/MM/dd HH:mm:ss") + " fromDateTime=" + _RecRddPlaybackList[i].fromDateTime.ToString("yyyy/MM/dd HH:mm:ss") + " toDateTime=" + _RecRddPlaybackList[i].toDateTime.ToString("yyyy/MM/dd HH:mm:ss"), ASM970.Lib.WriteLog.LogLevel.DEBUG);
-                                            testNewEvObj222.MonitorWindowNumber = this.MonitorWindowNumber;
-                                            mc.sendmessage(testNewEvObj222);
+                                            execPlayingBackEvObj.MonitorWindowNumber = this.MonitorWindowNumber;
+                                            mc.sendmessage(execPlayingBackEvObj);
 
                                         }
-                                        testNewEvObj222 = null;
+                                        execPlayingBackEvObj = null;
                                         // Only this view's range is reset, and the loop goes on to
                                         // check the other views.
                                         _RecRddPlaybackList[i].fromDateTime = DateTime.MinValue;
@@ -678,19 +678,19 @@ namespace ASM970.monitor
                                         if (lastSelectView >= 0 &&
                                             lastSelectView < MAX_COUNT_VIEW)
                                         {
-                                            EventObj testNewEvObj333 = new EventObj();
-                                            testNewEvObj333.FunctionNo = ASM970.Lib.RemoteTransObject.FuncNo.ClientViewSelect;
-                                            testNewEvObj333.MonSelectNotice = new clsMonSelectNotification();
-                                            testNewEvObj333.MonSelectNotice.MonitorCh = lastSelectView;
+                                            EventObj restoreSelectEvObj = new EventObj();
+                                            restoreSelectEvObj.FunctionNo = ASM970.Lib.RemoteTransObject.FuncNo.ClientViewSelect;
+                                            restoreSelectEvObj.MonSelectNotice = new clsMonSelectNotification();
+                                            restoreSelectEvObj.MonSelectNotice.MonitorCh = lastSelectView;
                                             if (mc != null)
                                             {
                                                 OutputLog.OutputLog("[post]mc.sendMes FuncNo.7", ASM970.Lib.WriteLog.LogLevel.DEBUG);
-                                                testNewEvObj333.MonitorWindowNumber = this.MonitorWindowNumber;
-                                                mc.sendmessage(testNewEvObj333);
+                                                restoreSelectEvObj.MonitorWindowNumber = this.MonitorWindowNumber;
+                                                mc.sendmessage(restoreSelectEvObj);
 
                                             }
-                                            testNewEvObj333.MonSelectNotice = null;
-                                            testNewEvObj333 = null;
+                                            restoreSelectEvObj.MonSelectNotice = null;
+                                            restoreSelectEvObj = null;
                                         }
 
                                     }
@@ -1085,11 +1085,11 @@ namespace ASM970.monitor
         {
             UserView uv = (UserView)sender;
             string IPA = uv.IPAddr;
-            int nWinUsrUserview = uv.viewNum;
-            IntPtr nWinUserControl = uv.GetUserControlHandle();
+            int userViewNum = uv.viewNum;
+            IntPtr userControlHandle = uv.GetUserControlHandle();
             if (ASR500MultiLiveCtrls.ContainsKey(IPA))
             {
-                bool is_reged;
+                bool isRegistered;
                 int iN;
 
                 //Live停止
@@ -1097,20 +1097,20 @@ namespace ASM970.monitor
                 {
                         //Live停止
                     case PLAY_COMMAND.LIVE:
-                        is_reged = false;
+                        isRegistered = false;
                         for (iN = 0; iN < ASR500MultiLiveCtrls[IPA].GetMonitorInfoNum(); iN++)
                         {
                             // Only windows registered under this address are removed.
-                            if (ASR500MultiLiveCtrls[IPA].GetMonitorInfo(iN).WindowHandle == nWinUserControl)
+                            if (ASR500MultiLiveCtrls[IPA].GetMonitorInfo(iN).WindowHandle == userControlHandle)
                             {
-                                is_reged = true;
+                                isRegistered = true;
                                 break;
                             }
                         }
                         //登録済みであれば削除する
-                        if (is_reged == true)
+                        if (isRegistered == true)
                         {
-                            if (nWinUsrUserview == 0)
+                            if (userViewNum == 0)
                             {
                                 ASR500MultiLiveCtrls[IPA].Mute = (int)UserEvAPI.INTERRUPT_CONTROL.ON;
                             }
@@ -1124,7 +1124,7 @@ namespace ASM970.monitor
                             }
 
                             //停止する
-                            ASR500MultiLiveCtrls[IPA].DelMonitorInfo(nWinUserControl);
+                            ASR500MultiLiveCtrls[IPA].DelMonitorInfo(userControlHandle);
                         }
                         break;
                     default:

@@ -156,14 +156,14 @@ namespace ASM970.monitor
                 }
                 else
                 {
-                    Action dameg1 = () => 
+                    Action applyDayFormat = () => 
                     {
                         foreach (UserView usr in UserViewCtrls)
                         {
                             usr.m_DayFormat = m_DayFormat;
                         }
                     };
-					this.Dispatcher.Invoke(dameg1);
+					this.Dispatcher.Invoke(applyDayFormat);
                 }
             }
             else if (_RegistName.Equals("Time Format"))	//P6WS対応 - 日時表示形式
@@ -179,14 +179,14 @@ namespace ASM970.monitor
                 }
                 else
                 {
-                    Action dameg2 = () =>
+                    Action applyTimeFormat = () =>
                     {
                         foreach (UserView usr in UserViewCtrls)
                         {
                             usr.m_TimeFormat = m_TimeFormat;
                         }
                     };
-                	this.Dispatcher.Invoke(dameg2);
+                	this.Dispatcher.Invoke(applyTimeFormat);
                 }
             }
             else if (_RegistName.Equals("BorderColor"))
@@ -205,25 +205,23 @@ namespace ASM970.monitor
                 // write that size into Disp Width/Height and notify the control service with
                 // function number 4. Value 1 (user setting) is mapped back in the other direction.
                 int nChg = regReader.getRegData("SOFTWARE\\Lorvolin\\ASM970\\Monitor", "ImageSize", 0, 0, 2);
-                int z = 0, x = 0;
+                int width = 0, height = 0;
                 switch (nChg)
                 {
                     case 0:     //推奨サイズ
                     case 2:     //16:9推奨サイズ
                         if (nChg == 0)
                         {
-                            // x holds the height and z the width, matching the Height and Width
-                            // values written below.
-                            x = Recommended_Res_Height;
-                            z = Recommended_Res_Width;
+                            height = Recommended_Res_Height;
+                            width = Recommended_Res_Width;
                         }
                         else
                         {
-                            x = Fix_16_9_Res_Heigt;
-                            z = Fix_16_9_Res_Width;
+                            height = Fix_16_9_Res_Heigt;
+                            width = Fix_16_9_Res_Width;
                         }
-                        regReader.setRegData("SOFTWARE\\Lorvolin\\ASM970\\Monitor\\Disp", "Width",z);
-                        regReader.setRegData("SOFTWARE\\Lorvolin\\ASM970\\Monitor\\Disp", "Height", x);
+                        regReader.setRegData("SOFTWARE\\Lorvolin\\ASM970\\Monitor\\Disp", "Width",width);
+                        regReader.setRegData("SOFTWARE\\Lorvolin\\ASM970\\Monitor\\Disp", "Height", height);
 
                         EventObj objEvent = new EventObj();
                         objEvent.FunctionNo = 4;
@@ -240,8 +238,8 @@ namespace ASM970.monitor
                         // For a user-set size, a stored width equal to the 16:9 width is recorded
                         // as ImageSize 2, and any other width as ImageSize 0. The method returns
                         // here without notifying the service.
-                        z = regReader.getRegDataPos("SOFTWARE\\Lorvolin\\ASM970\\Monitor\\Disp", "Width", Recommended_Res_Width);
-                        if (Fix_16_9_Res_Width == z)
+                        width = regReader.getRegDataPos("SOFTWARE\\Lorvolin\\ASM970\\Monitor\\Disp", "Width", Recommended_Res_Width);
+                        if (Fix_16_9_Res_Width == width)
                         {
                             regReader.setRegData("SOFTWARE\\Lorvolin\\ASM970\\Monitor", "ImageSize", 2);
                         }
@@ -454,11 +452,11 @@ namespace ASM970.monitor
             }
             else
             {
-                Action dameg7 = () => 
+                Action renewStream = () => 
                 {
                     opeRenewResStream();
                 };
-            	this.Dispatcher.Invoke(dameg7);
+            	this.Dispatcher.Invoke(renewStream);
             }
         }
         /// <summary>
@@ -673,8 +671,8 @@ namespace ASM970.monitor
             OutputLog.OutputLog("[EVENT]CgiDecoeder_PSAPISettingEvent", LogLevel.DEBUG);
             if (!this.Dispatcher.CheckAccess())
             {
-                PSAPISet_Delegate aa = new PSAPISet_Delegate(opePSAPISet);
-                this.Dispatcher.Invoke(aa, PSAPISettingList);
+                PSAPISet_Delegate applySettings = new PSAPISet_Delegate(opePSAPISet);
+                this.Dispatcher.Invoke(applySettings, PSAPISettingList);
             }
             else
             {
@@ -714,8 +712,8 @@ namespace ASM970.monitor
                 {
                     FisheyeControlWF.PSAPISettings si = fisheyeControl.PSAPISettingInfo;
                     string nowSelectCameraInfo = si.IPAddr + " " + si.DispCH.ToString();
-                    string tmpCamara = objTempPSAPISetting.IPAddress + " " + objTempPSAPISetting.CHNo.ToString();
-                    if (!nowSelectCameraInfo.Equals(tmpCamara))
+                    string tmpCamera = objTempPSAPISetting.IPAddress + " " + objTempPSAPISetting.CHNo.ToString();
+                    if (!nowSelectCameraInfo.Equals(tmpCamera))
                     {
                         this.fisheyeControl.Close();
                     }

@@ -221,12 +221,12 @@ namespace ASM970.monitor
             }
         }
 
-        private void ChgCalutureName(int lng)
+        private void ChgCalutureName(int language)
         {
             OutputLog.OutputLog("[CALL]ChgCalutureName", LogLevel.DEBUG);
 
             // Language codes without a case here, including 2, fall back to en-US, the same as 0.
-            switch (lng)
+            switch (language)
             {
                 case 0:
                     m_CaltureName = "en-US";
@@ -703,17 +703,17 @@ namespace ASM970.monitor
                                 // Stores the latest health state per address and port; a repeated
                                 // key overwrites the older value, and entries with an empty key
                                 // are skipped.
-                                foreach (ClsHealthStatus Hawkeye in eventMsg.HealthStatusNoticeList)
+                                foreach (ClsHealthStatus healthStatus in eventMsg.HealthStatusNoticeList)
                                 {
-                                    if (string.IsNullOrEmpty(Hawkeye.IPAPort) == false)
+                                    if (string.IsNullOrEmpty(healthStatus.IPAPort) == false)
                                     {
-                                        if (!_HlsChkRecStatusList.ContainsKey(Hawkeye.IPAPort))
+                                        if (!_HlsChkRecStatusList.ContainsKey(healthStatus.IPAPort))
                                         {
-                                            _HlsChkRecStatusList.Add(Hawkeye.IPAPort, Hawkeye.HlsState);
+                                            _HlsChkRecStatusList.Add(healthStatus.IPAPort, healthStatus.HlsState);
                                         }
                                         else
                                         {
-                                            _HlsChkRecStatusList[Hawkeye.IPAPort] = Hawkeye.HlsState;
+                                            _HlsChkRecStatusList[healthStatus.IPAPort] = healthStatus.HlsState;
                                         }
                                     }
                                 }
@@ -1022,10 +1022,10 @@ namespace ASM970.monitor
             {
                 for (int i = 0; i < this.OwnedWindows.Count; i++)
                 {
-                    msgDialog test = this.OwnedWindows[i] as msgDialog;
-                    if (test != null)
+                    msgDialog dialog = this.OwnedWindows[i] as msgDialog;
+                    if (dialog != null)
                     {
-                        test.Close();
+                        dialog.Close();
                     }
                 }
             }

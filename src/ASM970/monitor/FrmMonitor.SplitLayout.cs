@@ -367,11 +367,11 @@ namespace ASM970.monitor
                     else
                     {
                         // エラー時、エラーコードを求める
-                        int toErrX = ( playRet / 10000000 * 1000 ) + ( playRet % 1000);
+                        int errorCode = ( playRet / 10000000 * 1000 ) + ( playRet % 1000);
                         // Only this one error code starts the view's background worker. It is
                         // started only if the worker is not already busy, so it is never started
                         // twice. Every other failure is logged and nothing more is done.
-                        if (toErrX == -1003)
+                        if (errorCode == -1003)
                         {
                             // エラーが呼び出し中以外の場合 bgw_startを実行
                             if (!uv.bgwIsBusy)
@@ -1137,7 +1137,7 @@ namespace ASM970.monitor
             OutputLog.OutputLog("[CALL]setMpeg4H264Port(" + i.ToString() + ")", LogLevel.INFO);
 
             //MPEG4用の受信ポート
-            int Mpeg4H264PCIPort = i * 1000 + FrmMonitor.MPEG4_PORT_START_NUM + _mpeg4PortNumber[i];
+            int receivePort = i * 1000 + FrmMonitor.MPEG4_PORT_START_NUM + _mpeg4PortNumber[i];
             // The offset moves on by 2 after each use, so the next connect of this view gets a
             // fresh even port and never reuses the one just handed out.
             _mpeg4PortNumber[i] += 2;
@@ -1147,10 +1147,10 @@ namespace ASM970.monitor
                 _mpeg4PortNumber[i] = 0;
             }
 
-            UserViewCtrls[i].MPEG4Port = Mpeg4H264PCIPort;
-            UserViewCtrls[i].H264Port = Mpeg4H264PCIPort;
+            UserViewCtrls[i].MPEG4Port = receivePort;
+            UserViewCtrls[i].H264Port = receivePort;
 
-            OutputLog.OutputLog("PS-API No" + i.ToString() + " setMpeg4H264Port:" + Mpeg4H264PCIPort.ToString(), LogLevel.INFO);
+            OutputLog.OutputLog("PS-API No" + i.ToString() + " setMpeg4H264Port:" + receivePort.ToString(), LogLevel.INFO);
         }
 
         #endregion

@@ -223,13 +223,13 @@ namespace ASM970.monitor
                     }
                     else if (timer.Tag is clsSyncPlayCmdNotification)
                     {
-                        var opeState = timer.Tag as clsSyncPlayCmdNotification;
-                        if (opeState != null)
+                        var playCmd = timer.Tag as clsSyncPlayCmdNotification;
+                        if (playCmd != null)
                         {
-                            OutputLog.OutputLog("[Call]SyncPlay-SpecilicePlay Cmd:[" + opeState.PlayCmd + "]", LogLevel.DEBUG);
+                            OutputLog.OutputLog("[Call]SyncPlay-SpecilicePlay Cmd:[" + playCmd.PlayCmd + "]", LogLevel.DEBUG);
                             // Single play commands arrive on the same timer as the start list, so
                             // they run on the dispatcher thread in the order the timer fired.
-                            opeSyncSpecilicePlayinSyncPlay(opeState);
+                            opeSyncSpecilicePlayinSyncPlay(playCmd);
                         }
                     }
                 }
@@ -301,7 +301,7 @@ namespace ASM970.monitor
                 case STR_PREVFRAME:
                     {
                         // すべてかたまってないと、「見送り、戻り」できない（個別操作されたとき）
-                        bool frame = true;
+                        bool allPaused = true;
                         // Frame stepping is allowed only when every playing sync view is paused.
                         // One view left playing or fast-forwarding blocks the step for all of
                         // them. Ready views are not checked.
@@ -311,12 +311,12 @@ namespace ASM970.monitor
                             if (playState != (int)ClsCGIDecode.CGIPLAY.CGI_PLAY_PAUSE)
                             {
                                 OutputLog.OutputLog("[Error]opeSyncSpecilicePlayinSyncPlay PlayCommand[" + lPlayCmd.PlayCmd + "] does not work in this playstate.", LogLevel.DEBUG);
-                                frame = false;
+                                allPaused = false;
                                 break;
                             }
                         }
 
-                        if (frame)
+                        if (allPaused)
                         {
                             if (lPlayCmd.PlayCmd.Equals(STR_NEXTFRAME))
                             {
@@ -830,7 +830,7 @@ namespace ASM970.monitor
             // on the same address attach with Connect instead of opening a new connection. A
             // failed Open is stored too (a negative number), so later views on that address are
             // skipped.
-            Dictionary<string, int> sameIPAddrList = new Dictionary<string, int>();
+            Dictionary<string, int> connectNoByIPAddr = new Dictionary<string, int>();
 
             for (int i = 0; i < viewList.Count; i++)
             {
@@ -843,14 +843,14 @@ namespace ASM970.monitor
 
                     if (!String.IsNullOrEmpty(ipAddrKey))
                     {
-                        if (!sameIPAddrList.ContainsKey(ipAddrKey))
+                        if (!connectNoByIPAddr.ContainsKey(ipAddrKey))
                         {
                             // The smooth fast-play setting is applied before Open and Connect, so
                             // it is in effect when the connection is made.
                             opeSetSmoothFastPlay(viewNum);
 
                             int connectNo = UserViewCtrls[viewNum].Open();
-                            sameIPAddrList[ipAddrKey] = connectNo;
+                            connectNoByIPAddr[ipAddrKey] = connectNo;
                             if (connectNo > -1)
                             {
                                 if (this.UserViewCtrls[viewNum].ErrorMarkVisible == Visibility.Visible)
@@ -860,8 +860,8 @@ namespace ASM970.monitor
                                 // Counts extra views sharing this address: 0 after Open,
                                 // incremented for each later Connect.
                                 this.SyncPlayManageIPAddr[ipAddrKey] = 0;
-                                string oldMaskChannel = STR_SYNC_PLAYMASK;
-                                byte[] bytes = System.Text.Encoding.ASCII.GetBytes(oldMaskChannel);
+                                string channelMask = STR_SYNC_PLAYMASK;
+                                byte[] bytes = System.Text.Encoding.ASCII.GetBytes(channelMask);
                                 // DispCH is treated as 1-based: for DispCH 3, the third character
                                 // becomes '1' (0x31). Channels beyond the mask length leave it
                                 // unchanged.
@@ -869,10 +869,10 @@ namespace ASM970.monitor
                                 {
                                     bytes[UserViewCtrls[viewNum].DispCH - 1] = 0x31;
                                 }
-                                oldMaskChannel = System.Text.Encoding.ASCII.GetString(bytes);
+                                channelMask = System.Text.Encoding.ASCII.GetString(bytes);
                                 // The mask collects one marked character per connected channel on
                                 // this recorder, and opePlaySyncPlay applies it.
-                                MaskTable[ipAddrKey] = oldMaskChannel;
+                                MaskTable[ipAddrKey] = channelMask;
 
                                 UserViewCtrls[viewNum].ConnectFlg = true;
                                 UserViewCtrls[viewNum].SyncConnect = true;
@@ -892,7 +892,7 @@ namespace ASM970.monitor
                         {
                             // A shared connection relies on the MaskTable entry created when the
                             // address was first opened.
-                            int connectNo = sameIPAddrList[ipAddrKey];
+                            int connectNo = connectNoByIPAddr[ipAddrKey];
                             if (connectNo > -1)
                             {
                                 opeSetSmoothFastPlay(viewNum);
@@ -907,14 +907,14 @@ namespace ASM970.monitor
                                     }
                                     this.SyncPlayManageIPAddr[ipAddrKey]++;
 
-                                    string oldMaskChannel = MaskTable[UserViewCtrls[viewNum].IPAddr];
-                                    byte[] bytes = System.Text.Encoding.ASCII.GetBytes(oldMaskChannel);
+                                    string channelMask = MaskTable[UserViewCtrls[viewNum].IPAddr];
+                                    byte[] bytes = System.Text.Encoding.ASCII.GetBytes(channelMask);
                                     if (UserViewCtrls[viewNum].DispCH - 1 < bytes.Length)
                                     {
                                         bytes[UserViewCtrls[viewNum].DispCH - 1] = 0x31;
                                     }
-                                    oldMaskChannel = System.Text.Encoding.ASCII.GetString(bytes);
-                                    MaskTable[ipAddrKey] = oldMaskChannel;
+                                    channelMask = System.Text.Encoding.ASCII.GetString(bytes);
+                                    MaskTable[ipAddrKey] = channelMask;
 
                                     UserViewCtrls[viewNum].ConnectFlg = true;
                                     UserViewCtrls[viewNum].SyncConnect = true;
@@ -933,8 +933,8 @@ namespace ASM970.monitor
                     }
                 }
             }
-            sameIPAddrList.Clear();
-            sameIPAddrList = null;
+            connectNoByIPAddr.Clear();
+            connectNoByIPAddr = null;
 
             // Only the recorder family matters here: all counted connections NDR-type gives NDR, a
             // mix gives NDRHDR, none gives HDR. With no connections at all, both counts are 0 and

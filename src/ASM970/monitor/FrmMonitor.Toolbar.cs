@@ -26,39 +26,39 @@ namespace ASM970.monitor
     {
         private void View_MyUserRecordStates( object sender , OnRecordStatusArg data )
         {
-            UserView tmpRes = sender as UserView;
-            if ( tmpRes != null )
+            UserView view = sender as UserView;
+            if ( view != null )
             {
-                OutputLog.OutputLog( "[Call]View_MyUserRecordStates viewNum[" + tmpRes.viewNum.ToString() + "] data.recType[" + data.recType.ToString() + "] data.timeDate[" + data.timeDate + "] data.nextRecTime[" + data.nextRecTime + "]", LogLevel.DEBUG );
+                OutputLog.OutputLog( "[Call]View_MyUserRecordStates viewNum[" + view.viewNum.ToString() + "] data.recType[" + data.recType.ToString() + "] data.timeDate[" + data.timeDate + "] data.nextRecTime[" + data.nextRecTime + "]", LogLevel.DEBUG );
                 switch ( data.recType )
                 {
                     // A view with no recording counts as playing, so it does not hold back the
                     // start of the other views; its next date is dropped so it takes no part in
                     // the pick.
                     case (int)PlayBackControl.REC_MODE_NO_REC: //録画なし
-                        if ( SyncPlayReadyViewList.Contains( tmpRes.viewNum ) )
+                        if ( SyncPlayReadyViewList.Contains( view.viewNum ) )
                         {
-                            SyncPlayReadyViewList.Remove( tmpRes.viewNum );
-                            OutputLog.OutputLog( "Remove viewNum[" + tmpRes.viewNum.ToString() + "] from SyncPlayReadyViewList", LogLevel.DEBUG );
+                            SyncPlayReadyViewList.Remove( view.viewNum );
+                            OutputLog.OutputLog( "Remove viewNum[" + view.viewNum.ToString() + "] from SyncPlayReadyViewList", LogLevel.DEBUG );
                         }
 
-                        if ( !OnSyncPlayViewList.Contains( tmpRes.viewNum ) )
+                        if ( !OnSyncPlayViewList.Contains( view.viewNum ) )
                         {
-                            OnSyncPlayViewList.Add( tmpRes.viewNum );
-                            OutputLog.OutputLog( "Add viewNum[" + tmpRes.viewNum.ToString() + "] to OnSyncPlayViewList", LogLevel.DEBUG );
+                            OnSyncPlayViewList.Add( view.viewNum );
+                            OutputLog.OutputLog( "Add viewNum[" + view.viewNum.ToString() + "] to OnSyncPlayViewList", LogLevel.DEBUG );
                         }
 
-                        if ( nextDateDic.ContainsKey( tmpRes.viewNum ) )
+                        if ( nextDateDic.ContainsKey( view.viewNum ) )
                         {
-                            nextDateDic.Remove( tmpRes.viewNum );
+                            nextDateDic.Remove( view.viewNum );
                         }
                         break;
                     case (int)PlayBackControl.REC_MODE_REALTIME: //リアルタイム
-                        int tmpSpeed = tmpRes.getPlayIconState;
+                        int playIconState = view.getPlayIconState;
                         //次のレコーディング開始日時次のレコーディング開始時刻をセット
-                        if ( nextDateDic.ContainsKey( tmpRes.viewNum ) )
+                        if ( nextDateDic.ContainsKey( view.viewNum ) )
                         {
-                            string RegistDate = nextDateDic[tmpRes.viewNum];
+                            string RegistDate = nextDateDic[view.viewNum];
                             // An empty next time removes the stored date, which takes this view
                             // out of the pick for a common start time below.
                             if (!string.IsNullOrEmpty(data.nextRecTime))
@@ -84,57 +84,57 @@ OutputLog.OutputLog("###DateTime.TryParse(RegistDate, out dtRegist) TRUE", LogLe
                                         // The speed is read from the view that raised the event
                                         // and is used for every comparison, including the pick
                                         // across all views below.
-                                        if ( tmpSpeed == 1 || tmpSpeed == 4 )
+                                        if ( playIconState == 1 || playIconState == 4 )
                                         {
                                             if ( dtRegist > dtDotNet )
                                             {
-                                                nextDateDic[tmpRes.viewNum] = data.nextRecTime;
-                                                OutputLog.OutputLog("[View_MyUserRecordStaes]viewNum:" + tmpRes.viewNum.ToString() + " Update NextDate:" + data.nextRecTime, LogLevel.DEBUG);
+                                                nextDateDic[view.viewNum] = data.nextRecTime;
+                                                OutputLog.OutputLog("[View_MyUserRecordStaes]viewNum:" + view.viewNum.ToString() + " Update NextDate:" + data.nextRecTime, LogLevel.DEBUG);
                                             }
                                         }
-                                        else if ( tmpSpeed == 2 || tmpSpeed == 5 )
+                                        else if ( playIconState == 2 || playIconState == 5 )
                                         {
                                             if ( dtDotNet > dtRegist )
                                             {
-                                                nextDateDic[tmpRes.viewNum] = data.nextRecTime;
-                                                OutputLog.OutputLog("[View_MyUserRecordStaes]viewNum:" + tmpRes.viewNum.ToString() + " Update NextDate:" + data.nextRecTime, LogLevel.DEBUG);
+                                                nextDateDic[view.viewNum] = data.nextRecTime;
+                                                OutputLog.OutputLog("[View_MyUserRecordStaes]viewNum:" + view.viewNum.ToString() + " Update NextDate:" + data.nextRecTime, LogLevel.DEBUG);
                                             }
                                         }
                                     }
                                 }
                                 else
                                 {
-                                    OutputLog.OutputLog("[Error View_MyUserRecordStaes]viewNum:" + tmpRes.viewNum.ToString() + " RegistDate is not DateTime!!", LogLevel.ERROR);
-                                    nextDateDic.Remove(tmpRes.viewNum);
-                                    OutputLog.OutputLog("[View_MyUserRecordStaes]viewNum:" + tmpRes.viewNum.ToString() + " Remove RegistDate", LogLevel.DEBUG);
+                                    OutputLog.OutputLog("[Error View_MyUserRecordStaes]viewNum:" + view.viewNum.ToString() + " RegistDate is not DateTime!!", LogLevel.ERROR);
+                                    nextDateDic.Remove(view.viewNum);
+                                    OutputLog.OutputLog("[View_MyUserRecordStaes]viewNum:" + view.viewNum.ToString() + " Remove RegistDate", LogLevel.DEBUG);
                                 }
                             }
                             else
                             {
-                                nextDateDic.Remove(tmpRes.viewNum);
-                                OutputLog.OutputLog("[View_MyUserRecordStaes]viewNum:" + tmpRes.viewNum.ToString() + " Remove RegistDate", LogLevel.DEBUG);
+                                nextDateDic.Remove(view.viewNum);
+                                OutputLog.OutputLog("[View_MyUserRecordStaes]viewNum:" + view.viewNum.ToString() + " Remove RegistDate", LogLevel.DEBUG);
                             }
                         }
                         else
                         {
                             if ( !string.IsNullOrEmpty( data.nextRecTime ) )
                             {
-                                nextDateDic[tmpRes.viewNum] = data.nextRecTime;
-                                OutputLog.OutputLog("[View_MyUserRecordStaes]viewNum:" + tmpRes.viewNum.ToString() + " Add NextDate:" + data.nextRecTime, LogLevel.DEBUG);
+                                nextDateDic[view.viewNum] = data.nextRecTime;
+                                OutputLog.OutputLog("[View_MyUserRecordStaes]viewNum:" + view.viewNum.ToString() + " Add NextDate:" + data.nextRecTime, LogLevel.DEBUG);
                             }
                         }
 
                         // A view that reports real-time recording moves from the playing list to
                         // the ready list; each view number is in at most one of the two lists.
-                        if ( OnSyncPlayViewList.Contains( tmpRes.viewNum ) )
+                        if ( OnSyncPlayViewList.Contains( view.viewNum ) )
                         {
-                            OnSyncPlayViewList.Remove( tmpRes.viewNum );
-                            OutputLog.OutputLog( "Remove viewNum[" + tmpRes.viewNum.ToString() + "] from OnSyncPlayList", LogLevel.DEBUG );
+                            OnSyncPlayViewList.Remove( view.viewNum );
+                            OutputLog.OutputLog( "Remove viewNum[" + view.viewNum.ToString() + "] from OnSyncPlayList", LogLevel.DEBUG );
                         }
-                        if ( !SyncPlayReadyViewList.Contains( tmpRes.viewNum ) )
+                        if ( !SyncPlayReadyViewList.Contains( view.viewNum ) )
                         {
-                            SyncPlayReadyViewList.Add( tmpRes.viewNum );
-                            OutputLog.OutputLog( "Add viewNum[" + tmpRes.viewNum.ToString() + "] to SyncPlayReadyList", LogLevel.DEBUG );
+                            SyncPlayReadyViewList.Add( view.viewNum );
+                            OutputLog.OutputLog( "Add viewNum[" + view.viewNum.ToString() + "] to SyncPlayReadyList", LogLevel.DEBUG );
                         }
 
                         // Views are only restarted together once no view is still marked as
@@ -161,14 +161,14 @@ OutputLog.OutputLog("###DateTime.TryParse(RegistDate, out dtRegist) TRUE", LogLe
                                 {
                                     if ( DateTime.TryParse( tmpRegistDate, out tmpDtDotNet ) )
                                     {
-                                        if ( tmpSpeed == 1 || tmpSpeed == 4 )
+                                        if ( playIconState == 1 || playIconState == 4 )
                                         {
                                             if ( tmpDtDotNet > tmpDtRegist )
                                             {
                                                 tmpRegistDate = tmpRDate;
                                             }
                                         }
-                                        else if ( tmpSpeed == 2 || tmpSpeed == 5 )
+                                        else if ( playIconState == 2 || playIconState == 5 )
                                         {
                                             if ( tmpDtRegist > tmpDtDotNet )
                                             {

@@ -612,11 +612,11 @@ namespace ASM970.monitor
                         }
                         lView.opeClearDragzoom();
 
-                        int PlayStateCGI = lView.getPlayIconState;
+                        int playIconState = lView.getPlayIconState;
                         // Play icon state 0 is live, since the branch below logs "not
                         // PlayState.Live". A live error tears down the stream, while any other
                         // state is treated as playback and reconnected or released.
-                        if (PlayStateCGI == 0)
+                        if (playIconState == 0)
                         {
                             lView.ErrorMarkVisible = System.Windows.Visibility.Visible;
                             OutputLog.OutputLog("lView.ConnectFlg[" + lView.ConnectFlg.ToString() + "]", LogLevel.DEBUG);
@@ -650,15 +650,15 @@ namespace ASM970.monitor
                                         // user and Close releases the connection. A positive count
                                         // means this view only disconnects its own use and the
                                         // count is decremented.
-                                        int nConnectUid = this.LiveHDRManageIPA[lView.IPAddr];
-                                        OutputLog.OutputLog("###MyOnError LiveHDRManageIPA[" + lView.IPAddr + "] nConnect数[" + nConnectUid.ToString() + "]", LogLevel.DEBUG);
-                                        if (nConnectUid == 0)
+                                        int nConnect = this.LiveHDRManageIPA[lView.IPAddr];
+                                        OutputLog.OutputLog("###MyOnError LiveHDRManageIPA[" + lView.IPAddr + "] nConnect数[" + nConnect.ToString() + "]", LogLevel.DEBUG);
+                                        if (nConnect == 0)
                                         {
                                             lView.Close();
                                             this.LiveHDRManageIPA.Remove(lView.IPAddr);
                                             OutputLog.OutputLog("LiveHDRManageIPA.Remove IPA[" + lView.IPAddr + "]", LogLevel.DEBUG);
                                         }
-                                        else if (nConnectUid > 0)
+                                        else if (nConnect > 0)
                                         {
                                             lView.DisConnect();
                                             this.LiveHDRManageIPA[lView.IPAddr] = this.LiveHDRManageIPA[lView.IPAddr] - 1;
@@ -669,12 +669,12 @@ namespace ASM970.monitor
                                             // that brings the count to 0 closes the connection and
                                             // removes the entry, and the loop stops there because
                                             // the key no longer exists.
-                                            foreach (ASM970.monitor.ImageWindow.UserView View in UserViewCtrls)
+                                            foreach (ASM970.monitor.ImageWindow.UserView otherView in UserViewCtrls)
                                             {
-                                                if ((lView.Equals(View) == false))
+                                                if ((lView.Equals(otherView) == false))
                                                 {
-                                                    int tt12 = View.getPlayIconState;
-                                                    if ((View.IPAddr.Equals(lView.IPAddr) == true) && (View.IsVisible == true) && (tt12 == 0))
+                                                    int otherPlayIconState = otherView.getPlayIconState;
+                                                    if ((otherView.IPAddr.Equals(lView.IPAddr) == true) && (otherView.IsVisible == true) && (otherPlayIconState == 0))
                                                     {
                                                         // Checked before the decrement, because this view is
                                                         // the last holder when the count is already 0.
@@ -682,47 +682,47 @@ namespace ASM970.monitor
                                                         // which is why the loop breaks right after Remove.
                                                         if (LiveHDRManageIPA[lView.IPAddr] == 0)
                                                         {
-                                                            if (View.ConnectFlg == true)
+                                                            if (otherView.ConnectFlg == true)
                                                             {
-                                                                View.PlayControl(1, 1, 0);
-                                                                View.ConnectFlg = false;
-                                                                if (View.MaskShow == true)
+                                                                otherView.PlayControl(1, 1, 0);
+                                                                otherView.ConnectFlg = false;
+                                                                if (otherView.MaskShow == true)
                                                                 {
-                                                                    View.OpeClearPrivacyMask(false);
+                                                                    otherView.OpeClearPrivacyMask(false);
                                                                 }
-                                                                View.ClearImage();
+                                                                otherView.ClearImage();
                                                             }
                                                             OutputLog.OutputLog("###MyOnError LiveHDRManageIPA[" + lView.IPAddr + "] nConnect数[" + this.LiveHDRManageIPA[lView.IPAddr] + "]", LogLevel.DEBUG);
 
-                                                            View.Close();
+                                                            otherView.Close();
                                                             this.LiveHDRManageIPA.Remove(lView.IPAddr);
                                                             OutputLog.OutputLog("LiveHDRManageIPA.Remove IPA[" + lView.IPAddr + "]", LogLevel.DEBUG);
-                                                            if (View.ErrorMarkVisible != System.Windows.Visibility.Visible)
+                                                            if (otherView.ErrorMarkVisible != System.Windows.Visibility.Visible)
                                                             {
-                                                                View.ErrorMarkVisible = System.Windows.Visibility.Visible;
+                                                                otherView.ErrorMarkVisible = System.Windows.Visibility.Visible;
                                                             }
                                                             break;
                                                         }
                                                         else
                                                         {
-                                                            if (View.ConnectFlg == true)
+                                                            if (otherView.ConnectFlg == true)
                                                             {
-                                                                View.PlayControl(1, 1, 0);
-                                                                View.ConnectFlg = false;
-                                                                if (View.MaskShow == true)
+                                                                otherView.PlayControl(1, 1, 0);
+                                                                otherView.ConnectFlg = false;
+                                                                if (otherView.MaskShow == true)
                                                                 {
-                                                                    View.OpeClearPrivacyMask(false);
+                                                                    otherView.OpeClearPrivacyMask(false);
                                                                 }
-                                                                View.ClearImage();
+                                                                otherView.ClearImage();
                                                             }
                                                             OutputLog.OutputLog("###MyOnError LiveHDRManageIPA[" + lView.IPAddr + "] nConnect数[" + this.LiveHDRManageIPA[lView.IPAddr] + "]", LogLevel.DEBUG);
-                                                            View.DisConnect();
+                                                            otherView.DisConnect();
 
                                                             this.LiveHDRManageIPA[lView.IPAddr] = this.LiveHDRManageIPA[lView.IPAddr] - 1;
                                                             OutputLog.OutputLog("###LiveHDRManage Delete IPA[" + lView.IPAddr + "] Count[" + LiveHDRManageIPA[lView.IPAddr] + "]", LogLevel.DEBUG);
-                                                            if (View.ErrorMarkVisible != System.Windows.Visibility.Visible)
+                                                            if (otherView.ErrorMarkVisible != System.Windows.Visibility.Visible)
                                                             {
-                                                                View.ErrorMarkVisible = System.Windows.Visibility.Visible;
+                                                                otherView.ErrorMarkVisible = System.Windows.Visibility.Visible;
                                                             }
                                                         }
 
@@ -836,63 +836,63 @@ namespace ASM970.monitor
                                     {
                                         lView.DisConnect();
                                         this.SyncPlayManageIPAddr[ip] = this.SyncPlayManageIPAddr[ip] - 1;
-                                        foreach (ASM970.monitor.ImageWindow.UserView View in UserViewCtrls)
+                                        foreach (ASM970.monitor.ImageWindow.UserView otherView in UserViewCtrls)
                                         {
                                             // Only other visible views on the same IP that are
                                             // still in sync playback are released, because they
                                             // share the failed connection. The loop breaks after
                                             // Remove so the dropped key is not read again.
-                                            if ((lView.Equals(View) == false) && (View.IPAddr.Equals(ip) == true) && (View.IsVisible == true) && (View.getSyncMarkVisible == System.Windows.Visibility.Visible))
+                                            if ((lView.Equals(otherView) == false) && (otherView.IPAddr.Equals(ip) == true) && (otherView.IsVisible == true) && (otherView.getSyncMarkVisible == System.Windows.Visibility.Visible))
                                             {
                                                 if (SyncPlayManageIPAddr[ip] == 0)
                                                 {
-                                                    if (View.ConnectFlg == true)
+                                                    if (otherView.ConnectFlg == true)
                                                     {
-                                                        View.PlayControl(0, 1, 0);
-                                                        View.ConnectFlg = false;
-                                                        if (View.MaskShow == true)
+                                                        otherView.PlayControl(0, 1, 0);
+                                                        otherView.ConnectFlg = false;
+                                                        if (otherView.MaskShow == true)
                                                         {
-                                                            View.OpeClearPrivacyMask(false);
+                                                            otherView.OpeClearPrivacyMask(false);
                                                         }
-                                                        View.ClearImage();
+                                                        otherView.ClearImage();
                                                     }
                                                     OutputLog.OutputLog("MyOnError SyncPlayManageIPAddr[" + ip + "] nConnect数[" + this.SyncPlayManageIPAddr[lView.IPAddr] + "]", LogLevel.DEBUG);
 
-                                                    View.Close();
+                                                    otherView.Close();
                                                     this.SyncPlayManageIPAddr.Remove(ip);
                                                     // HttpTimeout 5 and SkipRecordGap 1 are set for
                                                     // every view released from sync playback, both on
                                                     // the other views and on lView after the loop.
-                                                    View.HttpTimeout = 5;
-                                                    View.SkipRecordGap = 1;
+                                                    otherView.HttpTimeout = 5;
+                                                    otherView.SkipRecordGap = 1;
                                                     OutputLog.OutputLog("SyncPlayManageIPAddr.Remove IPA[" + ip + "]", LogLevel.DEBUG);
-                                                    if (View.ErrorMarkVisible != System.Windows.Visibility.Visible)
+                                                    if (otherView.ErrorMarkVisible != System.Windows.Visibility.Visible)
                                                     {
-                                                        View.ErrorMarkVisible = System.Windows.Visibility.Visible;
+                                                        otherView.ErrorMarkVisible = System.Windows.Visibility.Visible;
                                                     }
                                                     break;
                                                 }
                                                 else
                                                 {
-                                                    if (View.ConnectFlg == true)
+                                                    if (otherView.ConnectFlg == true)
                                                     {
-                                                        View.PlayControl(0, 1, 0);
-                                                        View.ConnectFlg = false;
-                                                        if (View.MaskShow == true)
+                                                        otherView.PlayControl(0, 1, 0);
+                                                        otherView.ConnectFlg = false;
+                                                        if (otherView.MaskShow == true)
                                                         {
-                                                            View.OpeClearPrivacyMask(false);
+                                                            otherView.OpeClearPrivacyMask(false);
                                                         }
-                                                        View.ClearImage();
+                                                        otherView.ClearImage();
                                                     }
                                                     OutputLog.OutputLog("MyOnError SyncPlayManageIPAddr[" + ip + "] nConnect数[" + this.SyncPlayManageIPAddr[ip] + "]", LogLevel.DEBUG);
-                                                    View.DisConnect();
-                                                    View.HttpTimeout = 5;
-                                                    View.SkipRecordGap = 1;
+                                                    otherView.DisConnect();
+                                                    otherView.HttpTimeout = 5;
+                                                    otherView.SkipRecordGap = 1;
                                                     this.SyncPlayManageIPAddr[ip] = this.SyncPlayManageIPAddr[ip] - 1;
                                                     OutputLog.OutputLog("SyncPlayManageIPAddr Delete IPA[" + ip + "] Count[" + SyncPlayManageIPAddr[ip] + "]", LogLevel.DEBUG);
-                                                    if (View.ErrorMarkVisible != System.Windows.Visibility.Visible)
+                                                    if (otherView.ErrorMarkVisible != System.Windows.Visibility.Visible)
                                                     {
-                                                        View.ErrorMarkVisible = System.Windows.Visibility.Visible;
+                                                        otherView.ErrorMarkVisible = System.Windows.Visibility.Visible;
                                                     }
                                                 }
                                             }
