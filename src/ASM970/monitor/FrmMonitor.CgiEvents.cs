@@ -32,9 +32,9 @@ namespace ASM970.monitor
         /// view on the UI thread. An empty value clears the field only if something is shown. An
         /// empty ALARM leaves the border as it is.
         /// </summary>
-        private void CgiDecoeder_MonInfoEvent( object sender, Dictionary<int, clsMonDisp> MonDispList )
+        private void CgiDecoder_MonInfoEvent( object sender, Dictionary<int, clsMonDisp> MonDispList )
         {
-            OutputLog.OutputLog( "[EVENT]CgiDecoeder_MonInfoEvent", LogLevel.Console );
+            OutputLog.OutputLog( "[EVENT]CgiDecoder_MonInfoEvent", LogLevel.Console );
 
             Action action = () =>
             {
@@ -97,7 +97,7 @@ namespace ASM970.monitor
                     }
                     catch ( Exception e )
                     {
-                        OutputLog.OutputLog( "[Error]CgiDecoeder_MonInfoEvent occured Exception" + e.Message, LogLevel.Console );
+                        OutputLog.OutputLog( "[Error]CgiDecoder_MonInfoEvent occured Exception" + e.Message, LogLevel.Console );
                     }
                 }
             };
@@ -111,9 +111,9 @@ namespace ASM970.monitor
         /// result tells Chg_DispPattern whether a redraw already happened. A non-numeric SCREEN
         /// keeps the layout but still applies the pattern.
         /// </summary>
-        private void CgiDecoeder_MonDivEvent( object sender, clsCGIParts MonDivState )
+        private void CgiDecoder_MonDivEvent( object sender, clsCGIParts MonDivState )
         {
-            OutputLog.OutputLog( "[EVENT]CgiDecoeder_MonDivEvent", LogLevel.Console );
+            OutputLog.OutputLog( "[EVENT]CgiDecoder_MonDivEvent", LogLevel.Console );
             bool isNeedRedraw = false;
             // Face frames on view 0 are cleared on every layout event, whether the layout changes
             // or not.
@@ -389,7 +389,7 @@ namespace ASM970.monitor
                                     if ( setView.DeviceType == 0 )
                                     {
                                         UserViewCtrls[setView.viewNum].setPlayIconState( 1, 0 );
-                                        this.CgiDecoeder.setPlayState( setView.viewNum, this.CgiDecoeder.CGIPLAYStatus[1] );
+                                        this.CgiDecoder.setPlayState( setView.viewNum, this.CgiDecoder.CGIPLAYStatus[1] );
                                     }
                                     else
                                     {
@@ -486,7 +486,7 @@ namespace ASM970.monitor
                     playDirection = 1;
                 }
 
-                opeGetRestrtTime( currentPlayState, playDirection );
+                opeGetRestartTime( currentPlayState, playDirection );
                 // Re-applies the reference view's play state to every running sync view and
                 // reports it, so all of them keep the same mode after the restart.
                 this.OnSyncPlayViewList.ForEach( viewNum =>
@@ -495,23 +495,23 @@ namespace ASM970.monitor
                     {
                         case 1:
                             this.UserViewCtrls[viewNum].PlayControl( 4, 1, 0 );     // Normal Play
-                            this.CgiDecoeder.setPlayState( viewNum, this.CgiDecoeder.CGIPLAYStatus[1] );
+                            this.CgiDecoder.setPlayState( viewNum, this.CgiDecoder.CGIPLAYStatus[1] );
                             break;
                         case 2:
                             this.UserViewCtrls[viewNum].PlayControl( 5, 1, 0 );     // Slow Play
-                            this.CgiDecoeder.setPlayState( viewNum, this.CgiDecoeder.CGIPLAYStatus[2] );
+                            this.CgiDecoder.setPlayState( viewNum, this.CgiDecoder.CGIPLAYStatus[2] );
                             break;
                         case 3:
                             this.UserViewCtrls[viewNum].PlayControl( 3, 1, 0 );     // 1Frame Back
-                            this.CgiDecoeder.setPlayState( viewNum, this.CgiDecoeder.CGIPLAYStatus[3] );
+                            this.CgiDecoder.setPlayState( viewNum, this.CgiDecoder.CGIPLAYStatus[3] );
                             break;
                         case 4:
                             this.UserViewCtrls[viewNum].PlayControl( 4, this.UserViewCtrls[viewNum].getPlayStep, 0 ); // Fast Play
-                            this.CgiDecoeder.setPlayState( viewNum, this.CgiDecoeder.CGIPLAYStatus[4] );
+                            this.CgiDecoder.setPlayState( viewNum, this.CgiDecoder.CGIPLAYStatus[4] );
                             break;
                         case 5:
                             this.UserViewCtrls[viewNum].PlayControl( 5, this.UserViewCtrls[viewNum].getPlayStep, 0 ); // Slow Play
-                            this.CgiDecoeder.setPlayState( viewNum, this.CgiDecoeder.CGIPLAYStatus[5] );
+                            this.CgiDecoder.setPlayState( viewNum, this.CgiDecoder.CGIPLAYStatus[5] );
                             break;
                         default:
                             break;
@@ -525,9 +525,9 @@ namespace ASM970.monitor
         /// off. When targetMon is given, STOP ends sync and START sends the marked monitors as sync
         /// targets. SYNCPLAY must not be null, since Equals is called on it.
         /// </summary>
-        private void CgiDecoeder_SyncPlayInfoEvent( object sender, clsSyncPlayInfo SyncPlayInfo )
+        private void CgiDecoder_SyncPlayInfoEvent( object sender, clsSyncPlayInfo SyncPlayInfo )
         {
-            OutputLog.OutputLog( "[EVENT]CgiDecoeder_SyncPlayInfoEvent", LogLevel.Console );
+            OutputLog.OutputLog( "[EVENT]CgiDecoder_SyncPlayInfoEvent", LogLevel.Console );
             ASM970.Lib.RemoteTransObject.EventObj sendMes = new ASM970.Lib.RemoteTransObject.EventObj();
             if ( String.IsNullOrEmpty( SyncPlayInfo.targetMon ) )
             {
@@ -619,9 +619,9 @@ namespace ASM970.monitor
             nSyncConnectState = SyncConnectState.NDR;
         }
 
-        private void CgiDecoeder_AVMDInfoEvent( object sender, clsAVMDInfo AVMDInfo )
+        private void CgiDecoder_AVMDInfoEvent( object sender, clsAVMDInfo AVMDInfo )
         {
-            OutputLog.OutputLog( "[EVENT]CgiDecoeder_AVMDInfoEvent", LogLevel.Console );
+            OutputLog.OutputLog( "[EVENT]CgiDecoder_AVMDInfoEvent", LogLevel.Console );
             // Only channel 0 is handled, and chnl also picks the view, so these alarms always go
             // to UserViewCtrls[0].
             if ( AVMDInfo.chnl == 0 ) // チャンネルが違う場合は無視
@@ -659,9 +659,9 @@ namespace ASM970.monitor
             }
         }
 
-        private void CgiDecoeder_MonitorOffEvent( object sender, List<int> OffMonList )
+        private void CgiDecoder_MonitorOffEvent( object sender, List<int> OffMonList )
         {
-            OutputLog.OutputLog( "[EVENT]CgiDecoeder_MonitorOffEvent", LogLevel.Console );
+            OutputLog.OutputLog( "[EVENT]CgiDecoder_MonitorOffEvent", LogLevel.Console );
             if ( this.Dispatcher.CheckAccess() )
             {
                 MonitorOff( OffMonList );
@@ -773,9 +773,9 @@ namespace ASM970.monitor
             }
         }
 
-        private void CgiDecoeder_AudioEvent( object sender, clsAudio AudioInfo )
+        private void CgiDecoder_AudioEvent( object sender, clsAudio AudioInfo )
         {
-            OutputLog.OutputLog( "[EVENT]CgiDecoeder_AudioEvent", LogLevel.Console );
+            OutputLog.OutputLog( "[EVENT]CgiDecoder_AudioEvent", LogLevel.Console );
             if ( this.Dispatcher.CheckAccess() )
             {
                 this.opeAudio( AudioInfo );

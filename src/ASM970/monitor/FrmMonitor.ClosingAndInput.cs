@@ -95,7 +95,7 @@ namespace ASM970.monitor
                     this.UserViewCtrls[ctrlCnt].evGetPicturePosition -= new EventHandler<EventArgs>(ASR500_GetPicturePosition);
                     this.UserViewCtrls[ctrlCnt].evSaveImage -= new EventHandler<EventArgsString>(ASR500_SaveImage);
                     this.UserViewCtrls[ctrlCnt].evClearImage -= new EventHandler<EventArgs>(ASR500_ClearImage);
-                    this.UserViewCtrls[ctrlCnt].evCheckMonitorInfoRegisterd -= new EventHandler<EventArgs>(ASR500_CheckMonitorInfoRegisterd);
+                    this.UserViewCtrls[ctrlCnt].evCheckMonitorInfoRegistered -= new EventHandler<EventArgs>(ASR500_CheckMonitorInfoRegistered);
                     this.UserViewCtrls[ctrlCnt].evMute -= new EventHandler<EventArgs>(ASR500_Mute);
 
                     // Setting these enables to 0 stops the view from raising error, play status
@@ -331,17 +331,17 @@ namespace ASM970.monitor
 
             // The handlers are detached before CGIServerStop, so no decoder event reaches this
             // window while the server shuts down.
-            this.CgiDecoeder.CGIErrorEvent -= new MyErrorHandler(CGI_ErrorEvent);
-            this.CgiDecoeder.MonDivEvent -= new MyMonitorSetHandler(CgiDecoeder_MonDivEvent);
-            this.CgiDecoeder.MonInfoEvent -= new MyMonitorInfoHandler(CgiDecoeder_MonInfoEvent);
-            this.CgiDecoeder.PSAPISettingEvent -= new MyPSAPISetHandler(CgiDecoeder_PSAPISettingEvent);
-            this.CgiDecoeder.SyncPlayInfoEvent -= new MySyncPlayInfoHandler(CgiDecoeder_SyncPlayInfoEvent);
-            this.CgiDecoeder.AVMDInfoEvent -= new MyAVMDInfoHandler(CgiDecoeder_AVMDInfoEvent);
-            this.CgiDecoeder.MonitorOffEvent -= new MyMonitorOffHandler(CgiDecoeder_MonitorOffEvent);
-            this.CgiDecoeder.AudioEvent -= new MyAudioHandler(CgiDecoeder_AudioEvent);
+            this.CgiDecoder.CGIErrorEvent -= new MyErrorHandler(CGI_ErrorEvent);
+            this.CgiDecoder.MonDivEvent -= new MyMonitorSetHandler(CgiDecoder_MonDivEvent);
+            this.CgiDecoder.MonInfoEvent -= new MyMonitorInfoHandler(CgiDecoder_MonInfoEvent);
+            this.CgiDecoder.PSAPISettingEvent -= new MyPSAPISetHandler(CgiDecoder_PSAPISettingEvent);
+            this.CgiDecoder.SyncPlayInfoEvent -= new MySyncPlayInfoHandler(CgiDecoder_SyncPlayInfoEvent);
+            this.CgiDecoder.AVMDInfoEvent -= new MyAVMDInfoHandler(CgiDecoder_AVMDInfoEvent);
+            this.CgiDecoder.MonitorOffEvent -= new MyMonitorOffHandler(CgiDecoder_MonitorOffEvent);
+            this.CgiDecoder.AudioEvent -= new MyAudioHandler(CgiDecoder_AudioEvent);
 
-            this.CgiDecoeder.CGIServerStop();
-            CgiDecoeder = null;
+            this.CgiDecoder.CGIServerStop();
+            CgiDecoder = null;
         }
 
         /// <summary>

@@ -149,7 +149,7 @@ namespace ASM970.monitor
         /// Sets the view's registered flag to true only when an entry with its window handle
         /// exists. An unknown IP or a missing entry gives false.
         /// </summary>
-        private void ASR500_CheckMonitorInfoRegisterd(object sender, EventArgs args)
+        private void ASR500_CheckMonitorInfoRegistered(object sender, EventArgs args)
         {
             ASM970.monitor.ImageWindow.UserView userView = (ASM970.monitor.ImageWindow.UserView)sender;
             string IP = userView.IPAddr;
@@ -170,7 +170,7 @@ namespace ASM970.monitor
                 }
             }
 
-            userView.ASR500MulitLiveMonitorInfoRegisterd = result;
+            userView.ASR500MultiLiveMonitorInfoRegistered = result;
         }
 
 
@@ -453,7 +453,7 @@ namespace ASM970.monitor
                     {
                         fisheyeControl = new FisheyeControlWF();
                         fisheyeControl.CropPosChange += new EventHandler(FisheyeControlCropPosChange);
-                        fisheyeControl.ClosingFisheControl += new EventHandler(ClosingFisheControl);
+                        fisheyeControl.ClosingFisheyeControl += new EventHandler(ClosingFisheyeControl);
                         fisheyeControl.ErrorOccurred += new EventHandler(FisheyeControlErrorOccurred);
 
                         if (0 <= NowSelectViewNum)

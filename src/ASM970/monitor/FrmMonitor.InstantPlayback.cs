@@ -264,7 +264,7 @@ namespace ASM970.monitor
                                         UserViewCtrls[viewNum].playTimerEnabled(true);
                                         // The state table is indexed by the VideoStatus value, so
                                         // these two must stay in step.
-                                        CgiDecoeder.setPlayState(viewNum, CgiDecoeder.CGIPLAYStatus[(int)VideoStatus.PLAY]);
+                                        CgiDecoder.setPlayState(viewNum, CgiDecoder.CGIPLAYStatus[(int)VideoStatus.PLAY]);
 
                                         //RD ADD busy
                                         UserViewCtrls[viewNum].ConnectFlg = true;
@@ -471,7 +471,7 @@ namespace ASM970.monitor
                                         // 再生タイマースタート
                                         UserViewCtrls[viewNum].GetRecorderTime();
                                         UserViewCtrls[viewNum].playTimerEnabled(true);
-                                        CgiDecoeder.setPlayState(viewNum, CgiDecoeder.CGIPLAYStatus[(int)VideoStatus.PLAY]);
+                                        CgiDecoder.setPlayState(viewNum, CgiDecoder.CGIPLAYStatus[(int)VideoStatus.PLAY]);
 
                                         //RD ADD busy
                                         UserViewCtrls[viewNum].ConnectFlg = true;
@@ -574,7 +574,7 @@ namespace ASM970.monitor
                                         {
                                             //再生状態を保存
                                             UserViewCtrls[viewNum].setPlayIconState((byte)VideoStatus.PLAY);
-                                            CgiDecoeder.setPlayState(viewNum, CgiDecoeder.CGIPLAYStatus[(int)VideoStatus.PLAY]);
+                                            CgiDecoder.setPlayState(viewNum, CgiDecoder.CGIPLAYStatus[(int)VideoStatus.PLAY]);
 
 
                                             // 再生開始
@@ -635,7 +635,7 @@ namespace ASM970.monitor
                                                 UserViewCtrls[viewNum].GetRecorderTime();
                                                 // 再生タイマースタート
                                                 UserViewCtrls[viewNum].playTimerEnabled(true);
-                                                CgiDecoeder.setPlayState(viewNum, CgiDecoeder.CGIPLAYStatus[(int)VideoStatus.PLAY]);
+                                                CgiDecoder.setPlayState(viewNum, CgiDecoder.CGIPLAYStatus[(int)VideoStatus.PLAY]);
 
                                                 //RD ADD busy
                                                 UserViewCtrls[viewNum].ConnectFlg = true;
@@ -740,7 +740,7 @@ namespace ASM970.monitor
                                     {
                                         //再生状態を保存
                                         UserViewCtrls[viewNum].setPlayIconState((byte)VideoStatus.PLAY);
-                                        CgiDecoeder.setPlayState(viewNum, CgiDecoeder.CGIPLAYStatus[(int)VideoStatus.PLAY]);
+                                        CgiDecoder.setPlayState(viewNum, CgiDecoder.CGIPLAYStatus[(int)VideoStatus.PLAY]);
 
 
                                         // 再生開始
@@ -790,7 +790,7 @@ namespace ASM970.monitor
                                                 UserViewCtrls[viewNum].GetRecorderTime();
                                                 // 再生タイマースタート
                                                 UserViewCtrls[viewNum].playTimerEnabled(true);
-                                                CgiDecoeder.setPlayState(viewNum, CgiDecoeder.CGIPLAYStatus[(int)VideoStatus.PLAY]);
+                                                CgiDecoder.setPlayState(viewNum, CgiDecoder.CGIPLAYStatus[(int)VideoStatus.PLAY]);
 
                                                 //RD ADD busy
                                                 UserViewCtrls[viewNum].ConnectFlg = true;
@@ -873,7 +873,7 @@ namespace ASM970.monitor
                                     {
                                         //再生状態を保存
                                         UserViewCtrls[viewNum].setPlayIconState((byte)VideoStatus.PLAY);
-                                        CgiDecoeder.setPlayState(viewNum, CgiDecoeder.CGIPLAYStatus[(int)VideoStatus.PLAY]);
+                                        CgiDecoder.setPlayState(viewNum, CgiDecoder.CGIPLAYStatus[(int)VideoStatus.PLAY]);
 
                                         // 再生開始
                                         UserViewCtrls[viewNum].setPlayConfirmStart();
@@ -920,7 +920,7 @@ namespace ASM970.monitor
                                                 UserViewCtrls[viewNum].GetRecorderTime();
                                                 // 再生タイマースタート
                                                 UserViewCtrls[viewNum].playTimerEnabled(true);
-                                                CgiDecoeder.setPlayState(viewNum, CgiDecoeder.CGIPLAYStatus[(int)VideoStatus.PLAY]);
+                                                CgiDecoder.setPlayState(viewNum, CgiDecoder.CGIPLAYStatus[(int)VideoStatus.PLAY]);
 
                                                 //RD ADD busy
                                                 UserViewCtrls[viewNum].ConnectFlg = true;
@@ -1000,7 +1000,7 @@ namespace ASM970.monitor
                                 {
                                     //再生状態を保存
                                     UserViewCtrls[viewNum].setPlayIconState((byte)VideoStatus.HOLD);
-                                    CgiDecoeder.setPlayState(viewNum, CgiDecoeder.CGIPLAYStatus[(int)VideoStatus.HOLD]);
+                                    CgiDecoder.setPlayState(viewNum, CgiDecoder.CGIPLAYStatus[(int)VideoStatus.HOLD]);
                                     #region 1470506_顔枠バグ修正_User3
                                     // After pausing with face mode on pane 0, intelligent views 1
                                     // to 5 are set to 0 and face detection runs on the held frame.
@@ -1037,13 +1037,13 @@ namespace ASM970.monitor
                                         playSpeed = UserViewCtrls[viewNum].GetPlaySpeed;
                                         //RD ADD busy
                                         UserViewCtrls[viewNum].setPlayIconState((byte)VideoStatus.FF, playSpeed);
-                                        CgiDecoeder.setPlayState(viewNum, CgiDecoeder.CGIPLAYStatus[(int)VideoStatus.FF]);
+                                        CgiDecoder.setPlayState(viewNum, CgiDecoder.CGIPLAYStatus[(int)VideoStatus.FF]);
                                         UserViewCtrls[viewNum].setPlayConfirmStart();
                                     }
                                     else
                                     {
                                         UserViewCtrls[viewNum].setPlayIconState((byte)VideoStatus.PLAY);
-                                        CgiDecoeder.setPlayState(viewNum, CgiDecoeder.CGIPLAYStatus[(int)VideoStatus.PLAY]);
+                                        CgiDecoder.setPlayState(viewNum, CgiDecoder.CGIPLAYStatus[(int)VideoStatus.PLAY]);
                                         UserViewCtrls[viewNum].setPlayConfirmStart();
                                     }
                                 }
@@ -1066,13 +1066,13 @@ namespace ASM970.monitor
                                         playSpeed = UserViewCtrls[viewNum].GetPlaySpeed;
                                         //RD ADD busy
                                         UserViewCtrls[viewNum].setPlayIconState((byte)VideoStatus.REW, playSpeed);
-                                        CgiDecoeder.setPlayState(viewNum, CgiDecoeder.CGIPLAYStatus[(int)VideoStatus.REW]);
+                                        CgiDecoder.setPlayState(viewNum, CgiDecoder.CGIPLAYStatus[(int)VideoStatus.REW]);
                                         UserViewCtrls[viewNum].setPlayConfirmStart();
                                     }
                                     else
                                     {
                                         UserViewCtrls[viewNum].setPlayIconState((byte)VideoStatus.REWSTEP);
-                                        CgiDecoeder.setPlayState(viewNum, CgiDecoeder.CGIPLAYStatus[(int)VideoStatus.REWSTEP]);
+                                        CgiDecoder.setPlayState(viewNum, CgiDecoder.CGIPLAYStatus[(int)VideoStatus.REWSTEP]);
                                     }
                                 }
                                 break;
@@ -1085,7 +1085,7 @@ namespace ASM970.monitor
                                 {
                                     //再生状態を保存
                                     UserViewCtrls[viewNum].setPlayIconState((byte)VideoStatus.HOLD);
-                                    CgiDecoeder.setPlayState(viewNum, CgiDecoeder.CGIPLAYStatus[(int)VideoStatus.HOLD]);
+                                    CgiDecoder.setPlayState(viewNum, CgiDecoder.CGIPLAYStatus[(int)VideoStatus.HOLD]);
 
                                     if (_isFace && (viewNum == 0 && UserViewCtrls[viewNum].DeviceType != DeviceType_ASR500) && UserViewCtrls[viewNum].MaskShow == false)
                                     {
@@ -1100,7 +1100,7 @@ namespace ASM970.monitor
                                 {
                                     //再生状態を保存
                                     UserViewCtrls[viewNum].setPlayIconState((byte)VideoStatus.HOLD);
-                                    CgiDecoeder.setPlayState(viewNum, CgiDecoeder.CGIPLAYStatus[(int)VideoStatus.HOLD]);
+                                    CgiDecoder.setPlayState(viewNum, CgiDecoder.CGIPLAYStatus[(int)VideoStatus.HOLD]);
 
                                     if (_isFace && (viewNum == 0 && UserViewCtrls[viewNum].DeviceType != DeviceType_ASR500) && UserViewCtrls[viewNum].MaskShow == false)
                                     {
@@ -1158,7 +1158,7 @@ namespace ASM970.monitor
 
                                         //再生状態を保存
                                         UserViewCtrls[viewNum].setPlayIconState((byte)VideoStatus.PREVIEW);
-                                        CgiDecoeder.setPlayState(viewNum, CgiDecoeder.CGIPLAYStatus[(int)VideoStatus.PREVIEW]);
+                                        CgiDecoder.setPlayState(viewNum, CgiDecoder.CGIPLAYStatus[(int)VideoStatus.PREVIEW]);
                                     }
                                 }
                                 break;

@@ -131,14 +131,14 @@ namespace ASM970.monitor
                         // blanks the view.
                         if (ret == (int)MpegDll.MPEG_ERR_OK)
                         {
-                            opeDisConncetHDR(viewNum);
+                            opeDisConnectHDR(viewNum);
                             UserViewCtrls[viewNum].ConnectFlg = false;
                             UserViewCtrls[viewNum].SettingBlackDisp = true;
                         }
                         else
                         {
                             OutputLog.OutputLog("opeChkCGI:viewNum[" + viewNum + "]Live Stop Failed", ASM970.Lib.WriteLog.LogLevel.TRACE);
-                            opeDisConncetHDR(viewNum);
+                            opeDisConnectHDR(viewNum);
                             UserViewCtrls[viewNum].ConnectFlg = false;
                         }
                         return;
@@ -454,7 +454,7 @@ namespace ASM970.monitor
                 (UserViewCtrls[viewNum].DeviceType == (int)MINTDeviceType1.Other) ||
                 (UserViewCtrls[viewNum].DeviceType == DeviceType_ASR500))
             {
-                opeDisConncetHDR(viewNum);
+                opeDisConnectHDR(viewNum);
             }
         }
 
@@ -692,10 +692,10 @@ namespace ASM970.monitor
         /// and decrements. At 0 it is the last user, so it closes and forgets both the count and
         /// the stored UID.
         /// </summary>
-        private void opeDisConncetHDR(int viewNum)
+        private void opeDisConnectHDR(int viewNum)
         {
 
-            OutputLog.OutputLog("###[Call]opeDisConncetHDR viewNum[" + viewNum + "]", ASM970.Lib.WriteLog.LogLevel.TRACE);
+            OutputLog.OutputLog("###[Call]opeDisConnectHDR viewNum[" + viewNum + "]", ASM970.Lib.WriteLog.LogLevel.TRACE);
             /*    Bug.No 124332025(ASM97024-104) Start 2014.03.31 */
             string ipAddress = UserViewCtrls[viewNum].IPAddr;
             /*    Bug.No 124332025(ASM97024-104) End  2014.03.31 */
@@ -950,7 +950,7 @@ namespace ASM970.monitor
                         string ipAddress = UserViewCtrls[viewNum].IPAddr;
                         // The first view for an address opens the connection and stores its UID
                         // with a sharer count of 0. Later views reuse the UID through Connect and
-                        // increment the count, which opeDisConncetHDR then counts down.
+                        // increment the count, which opeDisConnectHDR then counts down.
                         if (!LiveHDRManageUID.ContainsKey(ipAddress))
                         {
                             int HDRUID;
@@ -1019,7 +1019,7 @@ namespace ASM970.monitor
                         {
                             UserViewCtrls[viewNum].ErrorMarkVisible = System.Windows.Visibility.Hidden;
                         }
-                        CgiDecoeder.setPlayState(viewNum, CgiDecoeder.CGIPLAYStatus[0]);
+                        CgiDecoder.setPlayState(viewNum, CgiDecoder.CGIPLAYStatus[0]);
                         UserViewCtrls[viewNum].SettingBlackDisp = false;
 
                         // When called from opeLive, the notice is sent only when the view switched

@@ -260,7 +260,7 @@ namespace ASM970.monitor
                         // The icon and the CGI play state are set back to 0 together, so the UI
                         // and the decoder agree the view is stopped.
                         lView.setPlayIconState(0, 0);
-                        CgiDecoeder.setPlayState(lView.viewNum, CgiDecoeder.CGIPLAYStatus[0]);
+                        CgiDecoder.setPlayState(lView.viewNum, CgiDecoder.CGIPLAYStatus[0]);
 
                         //再度、配信を開始する準備としてViewのURL情報が残っているなら必要につき、IPAdd（ホスト名orIPADDR）が有るか見る。
                         //無いと、再度の配信開始縛りが張れないため
@@ -327,7 +327,7 @@ namespace ASM970.monitor
                         lView.ClearImage();
                         lView.ConnectFlg = false;
                         lView.setPlayIconState(0, 0);
-                        CgiDecoeder.setPlayState(lView.viewNum, CgiDecoeder.CGIPLAYStatus[0]);
+                        CgiDecoder.setPlayState(lView.viewNum, CgiDecoder.CGIPLAYStatus[0]);
 
                         //自分が通信している最後のビューなら閉じる。最後では無いなら同じIPを通信しているビューの同期受信も解除。
                         string tmpIpAdd = lView.IPAddr;

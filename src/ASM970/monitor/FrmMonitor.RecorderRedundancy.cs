@@ -654,7 +654,7 @@ namespace ASM970.monitor
                                             UserViewCtrls[i].IsVisible == true)
                                         {
                                             UserViewCtrls[i].setPlayIconState((int)PLAY_COMMAND.EX_REALTIMEVIEWING, 0);
-                                            CgiDecoeder.setPlayState(i, CgiDecoeder.CGIPLAYStatus[(int)PLAY_COMMAND.EX_REALTIMEVIEWING]);
+                                            CgiDecoder.setPlayState(i, CgiDecoder.CGIPLAYStatus[(int)PLAY_COMMAND.EX_REALTIMEVIEWING]);
                                         }
 
 
@@ -957,7 +957,7 @@ namespace ASM970.monitor
 
         #region ASR500
 
-        public uint ChannnelToASR500CameraID(UserEvAPI asr500, int channel, String ServerAddress)
+        public uint ChannelToASR500CameraID(UserEvAPI asr500, int channel, String ServerAddress)
         {
             // The fallback is the channel minus one as an index, so channel 1 gives 0. A channel
             // of 0 or less wraps around to a very large uint.
@@ -1003,8 +1003,8 @@ namespace ASM970.monitor
             if (!ASR500MultiLiveCtrls.ContainsKey(IPA))
             {
                 string ipv4 = "";
-                ASM970.Lib.ResolveHost.ClsResolveHostName resoveHost = new ASM970.Lib.ResolveHost.ClsResolveHostName();
-                if (!resoveHost.ResolveHostName(UserViewCtrls[viewNum].IPAddr, TIMER_RESOLVEHOST_VAL, ref ipv4))
+                ASM970.Lib.ResolveHost.ClsResolveHostName resolveHost = new ASM970.Lib.ResolveHost.ClsResolveHostName();
+                if (!resolveHost.ResolveHostName(UserViewCtrls[viewNum].IPAddr, TIMER_RESOLVEHOST_VAL, ref ipv4))
                 {
                     OutputLog.OutputLog("ASR500: FrmMonitor, ASR500_PlayLive ResolveHostName: Error:" + false, ASM970.Lib.WriteLog.LogLevel.DEBUG);
                     // If the name cannot be resolved, no control is created, so a later call
@@ -1055,7 +1055,7 @@ namespace ASM970.monitor
                 ASR500MultiLiveCtrls[IPA].Open();
             }
 
-            ASR500MultiLiveCtrls[IPA].AddMonitorInfo(handle, ChannnelToASR500CameraID(ASR500MultiLiveCtrls[IPA], myDispCh, ASR500MultiLiveCtrls[IPA].IPAddr));
+            ASR500MultiLiveCtrls[IPA].AddMonitorInfo(handle, ChannelToASR500CameraID(ASR500MultiLiveCtrls[IPA], myDispCh, ASR500MultiLiveCtrls[IPA].IPAddr));
 
             ASR500MultiLiveCtrls[IPA].SetCurrentMonitor(handle);
             ASR500MultiLiveCtrls[IPA].FastLiveMode = UserViewCtrls[viewNum].FastLiveMode;

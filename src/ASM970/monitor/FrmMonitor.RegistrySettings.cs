@@ -217,7 +217,7 @@ namespace ASM970.monitor
                         }
                         else
                         {
-                            height = Fix_16_9_Res_Heigt;
+                            height = Fix_16_9_Res_Height;
                             width = Fix_16_9_Res_Width;
                         }
                         regReader.setRegData("SOFTWARE\\Lorvolin\\ASM970\\Monitor\\Disp", "Width",width);
@@ -655,20 +655,20 @@ namespace ASM970.monitor
         private void opeStartServer()
         {
             OutputLog.OutputLog("[CALL]opeStartServer", LogLevel.DEBUG);
-            CgiDecoeder = new ClsCGIDecode(MonitorWindowNumber);
-            CgiDecoeder.CGIErrorEvent += new MyErrorHandler(CGI_ErrorEvent);
-            CgiDecoeder.MonDivEvent += new MyMonitorSetHandler(CgiDecoeder_MonDivEvent);
-            CgiDecoeder.MonInfoEvent += new MyMonitorInfoHandler(CgiDecoeder_MonInfoEvent);
-            CgiDecoeder.PSAPISettingEvent += new MyPSAPISetHandler(CgiDecoeder_PSAPISettingEvent);
-            CgiDecoeder.SyncPlayInfoEvent += new MySyncPlayInfoHandler(CgiDecoeder_SyncPlayInfoEvent);
-            CgiDecoeder.AVMDInfoEvent += new MyAVMDInfoHandler(CgiDecoeder_AVMDInfoEvent);
-            CgiDecoeder.MonitorOffEvent += new MyMonitorOffHandler(CgiDecoeder_MonitorOffEvent);
-            CgiDecoeder.AudioEvent += new MyAudioHandler(CgiDecoeder_AudioEvent);
+            CgiDecoder = new ClsCGIDecode(MonitorWindowNumber);
+            CgiDecoder.CGIErrorEvent += new MyErrorHandler(CGI_ErrorEvent);
+            CgiDecoder.MonDivEvent += new MyMonitorSetHandler(CgiDecoder_MonDivEvent);
+            CgiDecoder.MonInfoEvent += new MyMonitorInfoHandler(CgiDecoder_MonInfoEvent);
+            CgiDecoder.PSAPISettingEvent += new MyPSAPISetHandler(CgiDecoder_PSAPISettingEvent);
+            CgiDecoder.SyncPlayInfoEvent += new MySyncPlayInfoHandler(CgiDecoder_SyncPlayInfoEvent);
+            CgiDecoder.AVMDInfoEvent += new MyAVMDInfoHandler(CgiDecoder_AVMDInfoEvent);
+            CgiDecoder.MonitorOffEvent += new MyMonitorOffHandler(CgiDecoder_MonitorOffEvent);
+            CgiDecoder.AudioEvent += new MyAudioHandler(CgiDecoder_AudioEvent);
         }
 
-        private void CgiDecoeder_PSAPISettingEvent(object sender, Dictionary<int, ClsPSAPISetting> PSAPISettingList)
+        private void CgiDecoder_PSAPISettingEvent(object sender, Dictionary<int, ClsPSAPISetting> PSAPISettingList)
         {
-            OutputLog.OutputLog("[EVENT]CgiDecoeder_PSAPISettingEvent", LogLevel.DEBUG);
+            OutputLog.OutputLog("[EVENT]CgiDecoder_PSAPISettingEvent", LogLevel.DEBUG);
             if (!this.Dispatcher.CheckAccess())
             {
                 PSAPISet_Delegate applySettings = new PSAPISet_Delegate(opePSAPISet);

@@ -169,11 +169,11 @@ namespace ASM970.monitor
 
                     uCtrl.setPlayIconState((int)UserView.PLAYICON_STATUS.DISCONNECT, 0);
                     //CGIのステータス管理を更新
-                    if (CgiDecoeder != null)
+                    if (CgiDecoder != null)
                     {
                         // Keeps the CGI side's play state for this view matching the icon state
                         // just set.
-                        CgiDecoeder.setPlayState(viewNum, CgiDecoeder.CGIPLAYStatus[(int)ClsCGIDecode.CGIPLAYSTATUS.DISCONNECT]);
+                        CgiDecoder.setPlayState(viewNum, CgiDecoder.CGIPLAYStatus[(int)ClsCGIDecode.CGIPLAYSTATUS.DISCONNECT]);
                     }
                 }
             }
@@ -221,27 +221,27 @@ namespace ASM970.monitor
             }
         }
 
-        private void ChgCalutureName(int language)
+        private void ChgCultureName(int language)
         {
-            OutputLog.OutputLog("[CALL]ChgCalutureName", LogLevel.DEBUG);
+            OutputLog.OutputLog("[CALL]ChgCultureName", LogLevel.DEBUG);
 
             // Language codes without a case here, including 2, fall back to en-US, the same as 0.
             switch (language)
             {
                 case 0:
-                    m_CaltureName = "en-US";
+                    m_CultureName = "en-US";
                     break;
 
                 case 1:
-                    m_CaltureName = "zh-cn";
+                    m_CultureName = "zh-cn";
                     break;
 
                 case 3:
-                    m_CaltureName = "en-GB";
+                    m_CultureName = "en-GB";
                     break;
 
                 default:
-                    m_CaltureName = "en-US";
+                    m_CultureName = "en-US";
                     break;
             }
         }
@@ -339,12 +339,12 @@ namespace ASM970.monitor
                                     }
                                 }
 
-                                // CgiDecoeder is used here without the null check used elsewhere,
+                                // CgiDecoder is used here without the null check used elsewhere,
                                 // so START relies on it being created beforehand.
-                                CgiDecoeder.CGIServerPortNum = eventMsg.StartNotice.PortNo;
-                                CgiDecoeder.CGIServerLocalIPA = eventMsg.StartNotice.LocalIPAddress;
-                                CgiDecoeder.CGIServerIPAddress = eventMsg.StartNotice.ASC970ServerIPAddress;
-                                CgiDecoeder.CGIServerStart();
+                                CgiDecoder.CGIServerPortNum = eventMsg.StartNotice.PortNo;
+                                CgiDecoder.CGIServerLocalIPA = eventMsg.StartNotice.LocalIPAddress;
+                                CgiDecoder.CGIServerIPAddress = eventMsg.StartNotice.ASC970ServerIPAddress;
+                                CgiDecoder.CGIServerStart();
 
                                 UserID = eventMsg.StartNotice.UserID;
                                 // Face handling is turned on only when both the face flag and the
@@ -726,9 +726,9 @@ namespace ASM970.monitor
                         case (int)Function.CHANGE_IPADDRESS:
                             if (string.IsNullOrEmpty(eventMsg.ServerIPA) == false)
                             {
-                                if (CgiDecoeder != null)
+                                if (CgiDecoder != null)
                                 {
-                                    CgiDecoeder.CGIServerIPAddress = eventMsg.ServerIPA;
+                                    CgiDecoder.CGIServerIPAddress = eventMsg.ServerIPA;
                                 }
                             }
                             eventMsg.ServerIPA = null;

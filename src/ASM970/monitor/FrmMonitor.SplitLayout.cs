@@ -493,7 +493,7 @@ namespace ASM970.monitor
                     this.UserViewCtrls[viewNum].SkipRecordGap = 1;
                     this.UserViewCtrls[viewNum].OnRecordStatusEnable = 0;
                     this.UserViewCtrls[viewNum].setPlayIconState(0, 0);
-                    this.CgiDecoeder.setPlayState(viewNum, this.CgiDecoeder.CGIPLAYStatus[0]);
+                    this.CgiDecoder.setPlayState(viewNum, this.CgiDecoder.CGIPLAYStatus[0]);
                     if (this.UserViewCtrls[viewNum].BeforeConnectFlg)
                     {
                         this.UserViewCtrls[viewNum].BeforeConnectFlg = false;
@@ -723,7 +723,7 @@ namespace ASM970.monitor
                     this.UserViewCtrls[viewnum].SkipRecordGap = 1;
                     this.UserViewCtrls[viewnum].OnRecordStatusEnable = 0;
                     this.UserViewCtrls[viewnum].setPlayIconState(0, 0);
-                    this.CgiDecoeder.setPlayState(viewnum, this.CgiDecoeder.CGIPLAYStatus[0]);
+                    this.CgiDecoder.setPlayState(viewnum, this.CgiDecoder.CGIPLAYStatus[0]);
                     if (this.UserViewCtrls[viewnum].BeforeConnectFlg)
                     {
                         this.UserViewCtrls[viewnum].BeforeConnectFlg = false;
@@ -1091,11 +1091,11 @@ namespace ASM970.monitor
             OutputLog.OutputLog("[CALL]setH264StreamNum_sub viewNum:[" + viewNum + "], StremNo:[" + StreamNum + "], StreamFormat:[" + StreamFormat + "], IPA:[" + IPA + "], CH:[" + CH + "]", LogLevel.DEBUG);
 
             // StreamNoの最大値を取得する
-            int nMaxStrem = this.getMaxStreamNumber(IPA, CH);
+            int nMaxStream = this.getMaxStreamNumber(IPA, CH);
             // 取得に失敗した場合、配信ストリームを2にする
-            if (nMaxStrem < 0)
+            if (nMaxStream < 0)
             {
-                nMaxStrem = 2;
+                nMaxStream = 2;
             }
 
             // stream数(2-3)
@@ -1108,9 +1108,9 @@ namespace ASM970.monitor
             }
             else
             {
-                if (nMaxStrem < StreamNum)
+                if (nMaxStream < StreamNum)
                 {
-                    StreamNum = nMaxStrem;
+                    StreamNum = nMaxStream;
                 }
             }
 

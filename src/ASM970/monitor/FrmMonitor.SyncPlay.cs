@@ -262,7 +262,7 @@ namespace ASM970.monitor
                             UserViewCtrls[chNo].PlayControl((int)ClsCGIDecode.CGIPLAY.CGI_PLAY_PAUSE, 1, 0);
                         }
                         UserViewCtrls[chNo].setPlayIconState((int)ClsCGIDecode.CGIPLAY.CGI_PLAY_PAUSE, 0);
-                        CgiDecoeder.setPlayState(chNo, CgiDecoeder.CGIPLAYStatus[(int)ClsCGIDecode.CGIPLAY.CGI_PLAY_PAUSE]);
+                        CgiDecoder.setPlayState(chNo, CgiDecoder.CGIPLAYStatus[(int)ClsCGIDecode.CGIPLAY.CGI_PLAY_PAUSE]);
                     }
                     // Ready views are paused regardless of visibility, unlike the views above.
                     for (int viewNum = 0; viewNum < ReadyCopyList.Count; viewNum++)
@@ -270,7 +270,7 @@ namespace ASM970.monitor
                         chNo = ReadyCopyList[viewNum];
                         UserViewCtrls[chNo].PlayControl((int)ClsCGIDecode.CGIPLAY.CGI_PLAY_PAUSE, 1, 0);
                         UserViewCtrls[chNo].setPlayIconState((int)ClsCGIDecode.CGIPLAY.CGI_PLAY_PAUSE, 0);
-                        CgiDecoeder.setPlayState(chNo, CgiDecoeder.CGIPLAYStatus[(int)ClsCGIDecode.CGIPLAY.CGI_PLAY_PAUSE]);
+                        CgiDecoder.setPlayState(chNo, CgiDecoder.CGIPLAYStatus[(int)ClsCGIDecode.CGIPLAY.CGI_PLAY_PAUSE]);
                     }
                     return;
                 case STR_PLAY:
@@ -386,7 +386,7 @@ namespace ASM970.monitor
                 // paused and realigned to one restart time, and ready views are moved into
                 // OnSyncPlayViewList. The loops below therefore cover the former ready views as
                 // well.
-                opeGetRestrtTime(playState, direction);
+                opeGetRestartTime(playState, direction);
                 if (lPlayCmd.PlayCmd.Equals(STR_PLAY))
                 {
                     foreach (var one in OnSyncPlayViewList)
@@ -398,7 +398,7 @@ namespace ASM970.monitor
                             UserViewCtrls[one].PlayControl((int)ClsCGIDecode.CGIPLAY.CGI_PLAY_FF, 1, 0);
                         }
                         UserViewCtrls[one].setPlayIconState((int)ClsCGIDecode.CGIPLAY.CGI_PLAY_PLAY, 0);
-                        CgiDecoeder.setPlayState(one, CgiDecoeder.CGIPLAYStatus[(int)ClsCGIDecode.CGIPLAY.CGI_PLAY_PLAY]);
+                        CgiDecoder.setPlayState(one, CgiDecoder.CGIPLAYStatus[(int)ClsCGIDecode.CGIPLAY.CGI_PLAY_PLAY]);
                         UserViewCtrls[one].setPlayConfirmStart();
                     }
                 }
@@ -413,7 +413,7 @@ namespace ASM970.monitor
                             UserViewCtrls[one].PlayControl((int)ClsCGIDecode.CGIPLAY.CGI_PLAY_REW, 1, 0);
                         }
                         UserViewCtrls[one].setPlayIconState((int)ClsCGIDecode.CGIPLAY.CGI_PLAY_BPLAY, 0);
-                        CgiDecoeder.setPlayState(one, CgiDecoeder.CGIPLAYStatus[(int)ClsCGIDecode.CGIPLAY.CGI_PLAY_BPLAY]);
+                        CgiDecoder.setPlayState(one, CgiDecoder.CGIPLAYStatus[(int)ClsCGIDecode.CGIPLAY.CGI_PLAY_BPLAY]);
                         UserViewCtrls[one].setPlayConfirmStart();
                     }
                 }
@@ -430,7 +430,7 @@ namespace ASM970.monitor
                         }
                         int speed = UserViewCtrls[one].GetPlaySpeed;
                         UserViewCtrls[one].setPlayIconState((int)ClsCGIDecode.CGIPLAY.CGI_PLAY_FF, speed);
-                        CgiDecoeder.setPlayState(one, CgiDecoeder.CGIPLAYStatus[(int)ClsCGIDecode.CGIPLAY.CGI_PLAY_FF]);
+                        CgiDecoder.setPlayState(one, CgiDecoder.CGIPLAYStatus[(int)ClsCGIDecode.CGIPLAY.CGI_PLAY_FF]);
                         UserViewCtrls[one].setPlayConfirmStart();
                     }
                 }
@@ -445,7 +445,7 @@ namespace ASM970.monitor
                         }
                         int speed = UserViewCtrls[one].GetPlaySpeed;
                         UserViewCtrls[one].setPlayIconState((int)ClsCGIDecode.CGIPLAY.CGI_PLAY_REW, speed);
-                        CgiDecoeder.setPlayState(one, CgiDecoeder.CGIPLAYStatus[(int)ClsCGIDecode.CGIPLAY.CGI_PLAY_REW]);
+                        CgiDecoder.setPlayState(one, CgiDecoder.CGIPLAYStatus[(int)ClsCGIDecode.CGIPLAY.CGI_PLAY_REW]);
                         UserViewCtrls[one].setPlayConfirmStart();
                     }
 
@@ -466,7 +466,7 @@ namespace ASM970.monitor
                         }
 
                         UserViewCtrls[chNo].setPlayIconState((int)ClsCGIDecode.CGIPLAY.CGI_PLAY_PLAY, 0);
-                        CgiDecoeder.setPlayState(chNo, CgiDecoeder.CGIPLAYStatus[(int)ClsCGIDecode.CGIPLAY.CGI_PLAY_PLAY]);
+                        CgiDecoder.setPlayState(chNo, CgiDecoder.CGIPLAYStatus[(int)ClsCGIDecode.CGIPLAY.CGI_PLAY_PLAY]);
                     }
                 }
             }
@@ -576,9 +576,9 @@ namespace ASM970.monitor
         /// </summary>
         /// <param name="direction">通常再生:0、逆転再生:1、Viewのレート情報は使用しない</param>
         /// <returns></returns>
-        private string opeGetRestrtTime(int PlayState, int direction)
+        private string opeGetRestartTime(int PlayState, int direction)
         {
-            OutputLog.OutputLog("[Call]opeGetRestrtTime playState[" + PlayState + "]　direction[" + direction + "]", LogLevel.DEBUG);
+            OutputLog.OutputLog("[Call]opeGetRestartTime playState[" + PlayState + "]　direction[" + direction + "]", LogLevel.DEBUG);
             string dayFormat = null;
             // The format strings must match the text getNowTime returns. For example, day format 4
             // with time format 0 gives "yyyy/MM/dd HH:mm:ss". Any other setting value leaves that
@@ -623,13 +623,13 @@ namespace ASM970.monitor
             {
                 UserViewCtrls[one].MultiSyncPause();
             }
-            string syncFramTime = opeGetSyncFramTime(direction, dayFormat + timeFormat);
+            string syncFrameTime = opeGetSyncFrameTime(direction, dayFormat + timeFormat);
             string afterSendTime = null;
             // If no view yields a time, nothing is sent and null is returned; the views stay
             // paused.
-            if (!String.IsNullOrEmpty(syncFramTime))
+            if (!String.IsNullOrEmpty(syncFrameTime))
             {
-                afterSendTime = opeMultiSyncTime(syncFramTime, dayFormat + timeFormat ,PlayState);
+                afterSendTime = opeMultiSyncTime(syncFrameTime, dayFormat + timeFormat ,PlayState);
             }
             return afterSendTime;
         }
@@ -637,16 +637,16 @@ namespace ASM970.monitor
         /// <summary>
         /// SyncPlay時に再生を再開する指定した時刻でSyncPlayを行います
         /// </summary>
-        /// <param name="framTime">Syncする時刻</param>
+        /// <param name="frameTime">Syncする時刻</param>
         /// <param name="DateTimeFormat">時刻のフォーマット</param>
         /// <returns></returns>
-        private string opeMultiSyncTime(string framTime, string DateTimeFormat ,int playState)
+        private string opeMultiSyncTime(string frameTime, string DateTimeFormat ,int playState)
         {
-            OutputLog.OutputLog("[Call]opeMultiSyncTime framTime[" + framTime + "] DateTimeFormat[" + DateTimeFormat + "] playState[" + playState + "]", LogLevel.DEBUG);
+            OutputLog.OutputLog("[Call]opeMultiSyncTime frameTime[" + frameTime + "] DateTimeFormat[" + DateTimeFormat + "] playState[" + playState + "]", LogLevel.DEBUG);
             DateTime ConvertDateTime;
             // The parse result is used even if parsing fails; the format passed in must match the
             // displayed time for the conversion to be meaningful.
-            DateTime.TryParseExact(framTime, DateTimeFormat, null, System.Globalization.DateTimeStyles.None, out ConvertDateTime);
+            DateTime.TryParseExact(frameTime, DateTimeFormat, null, System.Globalization.DateTimeStyles.None, out ConvertDateTime);
             // Converted to UTC before sending. The "/" and ":" in this custom format are replaced
             // by the current culture's separators, which is why they are mapped back below.
             string SendTime = ConvertDateTime.ToUniversalTime().ToString("yyyy/MM/dd HH:mm:ss");//HH:mm:ss 24H式
@@ -708,9 +708,9 @@ namespace ASM970.monitor
         /// <param name="direction">通常再生:0、逆転再生:1、Viewのレート情報は使用しない</param>
         /// <param name="DateTimeFormat">時刻のフォーマット</param>
         /// <returns></returns>
-        private string opeGetSyncFramTime(int direction, string DateTimeFormat)
+        private string opeGetSyncFrameTime(int direction, string DateTimeFormat)
         {
-            OutputLog.OutputLog("[Call]opeGetSyncFramTime direction[" + direction + "] DateTimeFormat[" + DateTimeFormat + "]", LogLevel.DEBUG);
+            OutputLog.OutputLog("[Call]opeGetSyncFrameTime direction[" + direction + "] DateTimeFormat[" + DateTimeFormat + "]", LogLevel.DEBUG);
             string targetTime = null;
             string nowTime;
             DateTime targetDateTime, nowDateTime;
@@ -985,7 +985,7 @@ namespace ASM970.monitor
                     {
                         UserViewCtrls[viewNum].setPlayIconState((int)ClsCGIDecode.CGIPLAY.CGI_PLAY_PLAY, 0);
                         UserViewCtrls[viewNum].playTimerEnabled(true);
-                        CgiDecoeder.setPlayState(viewNum, CgiDecoeder.CGIPLAYStatus[(int)ClsCGIDecode.CGIPLAY.CGI_PLAY_PLAY]);
+                        CgiDecoder.setPlayState(viewNum, CgiDecoder.CGIPLAYStatus[(int)ClsCGIDecode.CGIPLAY.CGI_PLAY_PLAY]);
                         // Only views whose Play succeeded join OnSyncPlayViewList, and these are
                         // the views later commands act on.
                         OnSyncPlayViewList.Add(viewNum);

@@ -410,13 +410,13 @@ OutputLog.OutputLog("###DateTime.TryParse(RegistDate, out dtRegist) TRUE", LogLe
             ASM970.control.GUI.LPanel.MonitorStyleWindow mWindow = sender as ASM970.control.GUI.LPanel.MonitorStyleWindow;
             if ( mWindow != null )
             {
-                mWindow.onMonitoDivided -= msw_onMonitoDivided;
+                mWindow.onMonitorDivided -= msw_onMonitorDivided;
                 mWindow.onCloseWindow -= msw_onCloseWindow;
                 mWindow = null;
             }
             e = null;
         }
-        private void msw_onMonitoDivided( object sender, RoutedEventArgs e )
+        private void msw_onMonitorDivided( object sender, RoutedEventArgs e )
         {
             ASM970.control.GUI.LPanel.MonitorStyleWindow mWindow = sender as ASM970.control.GUI.LPanel.MonitorStyleWindow;
             if ( mWindow != null )
@@ -474,7 +474,7 @@ OutputLog.OutputLog("###DateTime.TryParse(RegistDate, out dtRegist) TRUE", LogLe
         private void SplitScreen_Click( object sender, RoutedEventArgs e )
         {
             ASM970.control.GUI.LPanel.MonitorStyleWindow mWindow = new ASM970.control.GUI.LPanel.MonitorStyleWindow();
-            mWindow.onMonitoDivided += new RoutedEventHandler( msw_onMonitoDivided );
+            mWindow.onMonitorDivided += new RoutedEventHandler( msw_onMonitorDivided );
             mWindow.onCloseWindow += new EventHandler( msw_onCloseWindow );
             Point mWindowPoint = new Point();
             mWindowPoint = Mouse.GetPosition( this );

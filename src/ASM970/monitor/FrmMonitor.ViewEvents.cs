@@ -59,7 +59,7 @@ namespace ASM970.monitor
                     {
 
                         lView.setPlayIconState(3, 0);
-                        CgiDecoeder.setPlayState(viewNum, CgiDecoeder.CGIPLAYStatus[3]);
+                        CgiDecoder.setPlayState(viewNum, CgiDecoder.CGIPLAYStatus[3]);
 
                         if (lView.getSyncMarkVisible == System.Windows.Visibility.Visible && !nextDateDic.ContainsKey(lView.viewNum))
                         {
@@ -91,7 +91,7 @@ namespace ASM970.monitor
                 if (state == 1)
                 {
                     lView.setPlayIconState(3, 0);
-                    CgiDecoeder.setPlayState(lView.viewNum, CgiDecoeder.CGIPLAYStatus[3]);
+                    CgiDecoder.setPlayState(lView.viewNum, CgiDecoder.CGIPLAYStatus[3]);
                 }
             }
         }
@@ -775,10 +775,10 @@ namespace ASM970.monitor
                                 }
 
                                 // The icon and the CGI play state are both reset to 0 (live). This
-                                // keeps the status reported through CgiDecoeder matching what the
+                                // keeps the status reported through CgiDecoder matching what the
                                 // view shows.
                                 lView.setPlayIconState(0, 0);
-                                CgiDecoeder.setPlayState(lView.viewNum, CgiDecoeder.CGIPLAYStatus[0]);
+                                CgiDecoder.setPlayState(lView.viewNum, CgiDecoder.CGIPLAYStatus[0]);
 
                                 // A null IPAddress means no camera is assigned to the view, so it
                                 // is only cleared. The set* calls must run before setPSAPI and
@@ -823,7 +823,7 @@ namespace ASM970.monitor
                                 lView.ConnectFlg = false;
 
                                 lView.setPlayIconState(0, 0);
-                                CgiDecoeder.setPlayState(lView.viewNum, CgiDecoeder.CGIPLAYStatus[0]);
+                                CgiDecoder.setPlayState(lView.viewNum, CgiDecoder.CGIPLAYStatus[0]);
                                 var ip = lView.IPAddr;
                                 // SyncPlayManageIPAddr counts the additional views sharing one
                                 // IP's sync-playback connection. It follows the same 0 = last-user

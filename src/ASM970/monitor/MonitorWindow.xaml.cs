@@ -89,7 +89,7 @@ namespace ASM970.monitor
 
         private System.Windows.Threading.DispatcherTimer processTimer;
         private System.Windows.Threading.DispatcherTimer chkMonStatusTimer;
-        private ClsCGIDecode CgiDecoeder = null;
+        private ClsCGIDecode CgiDecoder = null;
         private string tool_LogDir;
         private ClsOutputLog OutputLog;
         private bool playbackControllerStart;
@@ -110,7 +110,7 @@ namespace ASM970.monitor
         private int[] _mpeg4PortNumber;
         private int m_DayFormat = 0;        
         private int m_TimeFormat = 0;       
-        private string m_CaltureName;  
+        private string m_CultureName;  
         private int m_JpegRate;             
         private int m_JpegRateSetting;      
         private int m_QuickSyncVideo;
@@ -146,7 +146,7 @@ namespace ASM970.monitor
         }
         private const int Recommended_Res_Height = 1024;
         private const int Recommended_Res_Width = 1280;
-        private const int Fix_16_9_Res_Heigt = 1080;
+        private const int Fix_16_9_Res_Height = 1080;
         private const int Fix_16_9_Res_Width = 1920;
         private int RES_VGA { get { return 640; } }
         private int RES_QVGA { get { return RES_VGA / 2; } }
@@ -345,8 +345,8 @@ namespace ASM970.monitor
                 // applied to the thread before InitializeComponent so the window resources load in
                 // that culture.
                 int language = reg.getRegData("SOFTWARE\\Lorvolin\\ASM970\\System", "Language", 0, 0, 3);
-                ChgCalutureName(language);
-                Thread.CurrentThread.CurrentCulture = CultureInfo.CreateSpecificCulture(m_CaltureName);
+                ChgCultureName(language);
+                Thread.CurrentThread.CurrentCulture = CultureInfo.CreateSpecificCulture(m_CultureName);
                 Thread.CurrentThread.CurrentUICulture = Thread.CurrentThread.CurrentCulture;
                 m_DayFormat = reg.getRegData("SOFTWARE\\Lorvolin\\ASM970\\System", "Day Format", 0, 0, 4);
                 m_TimeFormat = reg.getRegData("SOFTWARE\\Lorvolin\\ASM970\\System", "Time Format", 0, 0, 1);
@@ -499,7 +499,7 @@ namespace ASM970.monitor
                     view.DispCH = DEFAULT_DISP_CH;
                     view.ConnectFlg = false;
                     view.BeforeConnectFlg = false;
-                    view.m_CaltureName = m_CaltureName;
+                    view.m_CultureName = m_CultureName;
                     view.m_DayFormat = m_DayFormat;
                     view.m_TimeFormat = m_TimeFormat;
                     view.osdFontSize = 20;
@@ -513,7 +513,7 @@ namespace ASM970.monitor
                     view.evGetPicturePosition += ASR500_GetPicturePosition;
                     view.evSaveImage += ASR500_SaveImage;
                     view.evClearImage += ASR500_ClearImage;
-                    view.evCheckMonitorInfoRegisterd += ASR500_CheckMonitorInfoRegisterd;
+                    view.evCheckMonitorInfoRegistered += ASR500_CheckMonitorInfoRegistered;
                     view.evMute += ASR500_Mute;
                     UserViewCtrls.Add(view);
                     MonitorGrid.Children.Add(view);
@@ -570,12 +570,12 @@ namespace ASM970.monitor
         /// </summary>
         /// <param name="sender"></param>
         /// <param name="e"></param>
-        private void ClosingFisheControl(object sender, EventArgs e)
+        private void ClosingFisheyeControl(object sender, EventArgs e)
         {
-            Trace.WriteLine("[EVENT]### ClosingFisheControl:");
+            Trace.WriteLine("[EVENT]### ClosingFisheyeControl:");
             // Handlers are removed before the reference is dropped, so that a closed control
             // cannot raise events into this window.
-            fisheyeControl.ClosingFisheControl -= ClosingFisheControl;
+            fisheyeControl.ClosingFisheyeControl -= ClosingFisheyeControl;
             fisheyeControl.CropPosChange -= FisheyeControlCropPosChange;
             fisheyeControl.ErrorOccurred -= FisheyeControlErrorOccurred;
             fisheyeControl = null;
@@ -679,7 +679,7 @@ namespace ASM970.monitor
             wdlg.Topmost = true;
             wdlg.ShowDialog();
             wdlg = null;
-            // The control may already have been released by ClosingFisheControl, so it is checked
+            // The control may already have been released by ClosingFisheyeControl, so it is checked
             // before Close is called.
             if (fisheyeControl != null)
             {

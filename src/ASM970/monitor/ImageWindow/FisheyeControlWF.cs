@@ -34,7 +34,7 @@ namespace ASM970.monitor.ImageWindow
         /// <summary>切り出し位置が変更された(マーカーのドラッグ終了)</summary>
         public event EventHandler CropPosChange;
         /// <summary>フォームが閉じられた</summary>
-        public event EventHandler ClosingFisheControl;
+        public event EventHandler ClosingFisheyeControl;
         /// <summary>プレビューを表示できない</summary>
         public event EventHandler ErrorOccurred;
 
@@ -128,9 +128,9 @@ namespace ASM970.monitor.ImageWindow
         protected override void OnFormClosed(FormClosedEventArgs e)
         {
             base.OnFormClosed(e);
-            if (ClosingFisheControl != null)
+            if (ClosingFisheyeControl != null)
             {
-                ClosingFisheControl(this, EventArgs.Empty);
+                ClosingFisheyeControl(this, EventArgs.Empty);
             }
         }
 

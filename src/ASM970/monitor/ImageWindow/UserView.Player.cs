@@ -242,7 +242,7 @@ namespace ASM970.monitor.ImageWindow
                 }
                 string day = DayFormats[(m_DayFormat >= 0 && m_DayFormat < DayFormats.Length) ? m_DayFormat : FORMAT_TYPE.FORMAT_YYYYMMDD];
                 string time = m_TimeFormat == FORMAT_TYPE.FORMAT_HHMMSS_12H ? " hh:mm:ss tt" : " HH:mm:ss";
-                CultureInfo culture = string.IsNullOrEmpty(m_CaltureName) ? CultureInfo.CurrentCulture : CultureInfo.GetCultureInfo(m_CaltureName);
+                CultureInfo culture = string.IsNullOrEmpty(m_CultureName) ? CultureInfo.CurrentCulture : CultureInfo.GetCultureInfo(m_CultureName);
                 return player.Position.ToString(day + time, culture);
             }
         }
@@ -427,8 +427,8 @@ namespace ASM970.monitor.ImageWindow
         /// <summary>ASR500 のマルチライブにこの画面が登録されているか</summary>
         public bool IsASR500Visible()
         {
-            if (evCheckMonitorInfoRegisterd != null) evCheckMonitorInfoRegisterd(this, EventArgs.Empty);
-            return ASR500MulitLiveMonitorInfoRegisterd;
+            if (evCheckMonitorInfoRegistered != null) evCheckMonitorInfoRegistered(this, EventArgs.Empty);
+            return ASR500MultiLiveMonitorInfoRegistered;
         }
 
         public void ASR500_OnErrorDirectCall(object sender, ErrorArgs e)

@@ -111,7 +111,7 @@ namespace ASM970.monitor.ImageWindow
         public event EventHandler<EventArgs> evGetPicturePosition;
         public event EventHandler<EventArgsString> evSaveImage;
         public event EventHandler<EventArgs> evClearImage;
-        public event EventHandler<EventArgs> evCheckMonitorInfoRegisterd;
+        public event EventHandler<EventArgs> evCheckMonitorInfoRegistered;
         public event EventHandler<EventArgs> evMute;
         #endregion
 
@@ -141,7 +141,7 @@ namespace ASM970.monitor.ImageWindow
         public string MultiScreenChannel { get; set; }
         public bool blackPicture { get; set; }
 
-        public string m_CaltureName { get; set; }
+        public string m_CultureName { get; set; }
         public int m_DayFormat { get; set; }
         public int m_TimeFormat { get; set; }
         public bool? m_MultiCastAutoStart { get; set; }
@@ -155,7 +155,7 @@ namespace ASM970.monitor.ImageWindow
         public UserEvAPI.MonitorInfo ASR500MonitorInfo { get; set; }
         /// <summary>ASR500 の再生状態(1 ライブ中, 0 停止, -1 不明)</summary>
         public int ASR500PlayStatus { get; set; }
-        public bool ASR500MulitLiveMonitorInfoRegisterd { get; set; }
+        public bool ASR500MultiLiveMonitorInfoRegistered { get; set; }
 
         public int HttpTimeout { get; set; }
         public int SkipRecordGap { get; set; }

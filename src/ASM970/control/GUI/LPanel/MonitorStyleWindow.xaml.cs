@@ -11,12 +11,12 @@ namespace ASM970.control.GUI.LPanel
     }
 
     /// <summary>
-    /// 画面分割の選択ウィンドウ。選ぶと onMonitoDivided を発生させて閉じる。
+    /// 画面分割の選択ウィンドウ。選ぶと onMonitorDivided を発生させて閉じる。
     /// </summary>
     public partial class MonitorStyleWindow : Window
     {
         /// <summary>分割が選ばれた(sender = このウィンドウ)</summary>
-        public event RoutedEventHandler onMonitoDivided;
+        public event RoutedEventHandler onMonitorDivided;
         /// <summary>ウィンドウが閉じた</summary>
         public event EventHandler onCloseWindow;
 
@@ -47,9 +47,9 @@ namespace ASM970.control.GUI.LPanel
             string[] tag = ((string)((Button)sender).Tag).Split(',');
             MonitorNumber = short.Parse(tag[0]);
             MonitorStyle = short.Parse(tag[1]);
-            if (onMonitoDivided != null)
+            if (onMonitorDivided != null)
             {
-                onMonitoDivided(this, new RoutedEventArgs());
+                onMonitorDivided(this, new RoutedEventArgs());
             }
             Close();
         }
