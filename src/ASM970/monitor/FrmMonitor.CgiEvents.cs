@@ -212,7 +212,7 @@ namespace ASM970.monitor
                         }
                         if ( setView.getSyncMarkVisible == Visibility.Visible )         // 再生予約状態なら平滑化
                         {
-                            setView.PlayControl( 0, 1, 0 );
+                            setView.PlayControl( (int)VideoStatus.PREVIEW, VideoSpeedDef.SPEED_NORMAL, 0 );
                             setView.ClearImage();
                             String strIPAddr = setView.IPAddr;
 
@@ -241,7 +241,7 @@ namespace ASM970.monitor
                         }
                         else                                                            // 再生中だったら切断
                         {
-                            setView.PlayControl( 0, 1, 0 );
+                            setView.PlayControl( (int)VideoStatus.PREVIEW, VideoSpeedDef.SPEED_NORMAL, 0 );
                             setView.ClearImage();
                             setView.Close();
                         }
@@ -388,8 +388,8 @@ namespace ASM970.monitor
                                     // speed.
                                     if ( setView.DeviceType == 0 )
                                     {
-                                        UserViewCtrls[setView.viewNum].setPlayIconState( 1, 0 );
-                                        this.CgiDecoder.setPlayState( setView.viewNum, this.CgiDecoder.CGIPLAYStatus[1] );
+                                        UserViewCtrls[setView.viewNum].setPlayIconState( (int)VideoStatus.PLAY, 0 );
+                                        this.CgiDecoder.setPlayState( setView.viewNum, this.CgiDecoder.CGIPLAYStatus[(int)VideoStatus.PLAY] );
                                     }
                                     else
                                     {
@@ -495,23 +495,23 @@ namespace ASM970.monitor
                     {
                         case 1:
                             this.UserViewCtrls[viewNum].PlayControl( 4, 1, 0 );     // Normal Play
-                            this.CgiDecoder.setPlayState( viewNum, this.CgiDecoder.CGIPLAYStatus[1] );
+                            this.CgiDecoder.setPlayState( viewNum, this.CgiDecoder.CGIPLAYStatus[(int)VideoStatus.PLAY] );
                             break;
                         case 2:
                             this.UserViewCtrls[viewNum].PlayControl( 5, 1, 0 );     // Slow Play
-                            this.CgiDecoder.setPlayState( viewNum, this.CgiDecoder.CGIPLAYStatus[2] );
+                            this.CgiDecoder.setPlayState( viewNum, this.CgiDecoder.CGIPLAYStatus[(int)VideoStatus.REWSTEP] );
                             break;
                         case 3:
                             this.UserViewCtrls[viewNum].PlayControl( 3, 1, 0 );     // 1Frame Back
-                            this.CgiDecoder.setPlayState( viewNum, this.CgiDecoder.CGIPLAYStatus[3] );
+                            this.CgiDecoder.setPlayState( viewNum, this.CgiDecoder.CGIPLAYStatus[(int)VideoStatus.HOLD] );
                             break;
                         case 4:
                             this.UserViewCtrls[viewNum].PlayControl( 4, this.UserViewCtrls[viewNum].getPlayStep, 0 ); // Fast Play
-                            this.CgiDecoder.setPlayState( viewNum, this.CgiDecoder.CGIPLAYStatus[4] );
+                            this.CgiDecoder.setPlayState( viewNum, this.CgiDecoder.CGIPLAYStatus[(int)VideoStatus.FF] );
                             break;
                         case 5:
                             this.UserViewCtrls[viewNum].PlayControl( 5, this.UserViewCtrls[viewNum].getPlayStep, 0 ); // Slow Play
-                            this.CgiDecoder.setPlayState( viewNum, this.CgiDecoder.CGIPLAYStatus[5] );
+                            this.CgiDecoder.setPlayState( viewNum, this.CgiDecoder.CGIPLAYStatus[(int)VideoStatus.REW] );
                             break;
                         default:
                             break;
@@ -688,7 +688,7 @@ namespace ASM970.monitor
             {
                 if ( this.UserViewCtrls[monId].ConnectFlg )
                 {
-                    if ( this.UserViewCtrls[monId].getPlayIconState == 0 ) // 停止時
+                    if ( this.UserViewCtrls[monId].getPlayIconState == (int)VideoStatus.PREVIEW ) // 停止時
                     {
                         this.opeAudioStop( monId );
                         Status = this.UserViewCtrls[monId].PlayControl( 1, 1, 0 );
@@ -709,7 +709,7 @@ namespace ASM970.monitor
                             OutputLog.OutputLog( "MonitorOff:viewNum[" + monId.ToString() + "] PlayControl Error err=" + result.ToString(), LogLevel.Console );
                             // On -1003 from the decoding above, the live settings are cleared and
                             // the background retry starts unless one is already running.
-                            if ( result == -1003 )
+                            if ( result == (Int64)MpegDll.PARAMETER_ERROR )
                             {
                                 // WindowToに失敗しないように ViewPSAPISet.IPAddressをクリアする
                                 this.UserViewCtrls[monId].ViewPSAPISet.IPAddress = null;
@@ -725,10 +725,10 @@ namespace ASM970.monitor
                     }
                     else // 再生時
                     {
-                        Status = this.UserViewCtrls[monId].PlayControl( 0, 1, 0 );
+                        Status = this.UserViewCtrls[monId].PlayControl( (int)VideoStatus.PREVIEW, VideoSpeedDef.SPEED_NORMAL, 0 );
                         // The icon is set to stop even if PlayControl fails, but the connection is
                         // released only on success.
-                        this.UserViewCtrls[monId].setPlayIconState( 0, 0 );
+                        this.UserViewCtrls[monId].setPlayIconState( (int)VideoStatus.PREVIEW, 0 );
 
                         if ( Status == 0 )
                         {

@@ -46,7 +46,7 @@ namespace ASM970.monitor
                 if (this.mc != null)
                 {
                     var evdata = new EventObj();
-                    evdata.FunctionNo = 22;
+                    evdata.FunctionNo = (int)DelegateType.Logout;
                     evdata.EndFromMonitor = EndReason.CLOSINGFORM;
                     evdata.MonitorWindowNumber = this.MonitorWindowNumber;
                     this.mc.sendmessage(evdata);
@@ -619,7 +619,7 @@ namespace ASM970.monitor
                         flgNoticeMonSelect = true;
                         //新クラスを渡す
                         EventObj evdata = new EventObj();
-                        evdata.FunctionNo = 7;
+                        evdata.FunctionNo = FuncNo.ClientViewSelect;
                         evdata.MonSelectNotice = new clsMonSelectNotification();
                         // This branch uses view.viewNum without a null check on view, so view must
                         // be a UserView here.
@@ -715,7 +715,7 @@ namespace ASM970.monitor
 
                             //新クラスを渡す
                         EventObj evdata = new EventObj();
-                        evdata.FunctionNo = 7;
+                        evdata.FunctionNo = FuncNo.ClientViewSelect;
                         evdata.MonSelectNotice = new clsMonSelectNotification();
                         evdata.MonSelectNotice.MonitorCh = view.viewNum;
 
@@ -812,7 +812,7 @@ namespace ASM970.monitor
                 EventObj evdata = new EventObj();
                 if ((evdata != null) && (myview != null) && (this.mc != null))
                 {
-                    evdata.FunctionNo = 10;
+                    evdata.FunctionNo = (int)DelegateType.MonitorDivNotice;
                     evdata.MonDivNotice = new clsMonitorDivNotification();
                     evdata.MonDivNotice.MonitorDivID = 1;
                     int y = myview.viewNum;
@@ -827,7 +827,7 @@ namespace ASM970.monitor
                 EventObj evdata = new EventObj();
                 if ((evdata != null) && (this.mc != null))
                 {
-                    evdata.FunctionNo = 10;
+                    evdata.FunctionNo = (int)DelegateType.MonitorDivNotice;
                     evdata.MonDivNotice = new clsMonitorDivNotification();
                     evdata.MonDivNotice.MonitorDivID = Old_Value;
                     evdata.MonDivNotice.MonitorDispPattern = this.Old_Disp_Pattern;
@@ -894,7 +894,7 @@ namespace ASM970.monitor
                 {
                     flgNoticeMonSelect = true;
                     EventObj evdata = new EventObj();
-                    evdata.FunctionNo = 7;
+                    evdata.FunctionNo = FuncNo.ClientViewSelect;
                     evdata.MonSelectNotice = new clsMonSelectNotification();
                     evdata.MonSelectNotice.MonitorCh = view.viewNum;
 

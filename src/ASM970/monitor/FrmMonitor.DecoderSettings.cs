@@ -175,7 +175,7 @@ namespace ASM970.monitor
         {
             // All three must hold: a fisheye camera, quad mode according to FisheyeModeCheck, and
             // a crop style other than 0.
-            if (lUserView.IsFisheyeCamera() && FisheyeModeCheck(lUserView.viewNum) == 1 && lUserView.GetFCropStyle() != 0)
+            if (lUserView.IsFisheyeCamera() && FisheyeModeCheck(lUserView.viewNum) == 1 && lUserView.GetFCropStyle() != ImageCorrectID.DISABLE)
             {
                 return true;
             }
@@ -235,7 +235,7 @@ namespace ASM970.monitor
                 {
                     if (userView.IsVisible)
                     {
-                        userView.SetFCropStyle(0);
+                        userView.SetFCropStyle(ImageCorrectID.DISABLE);
                     }
                 }
             }
@@ -352,9 +352,9 @@ namespace ASM970.monitor
                     int ret2 = FisheyeModeCheck(lUserView.viewNum);
                     int cropStyle = lUserView.GetFCropStyle();
                     if ((ret == 1) ||
-                        ((ret2 == 1) && (cropStyle == 2)) )
+                        ((ret2 == 1) && (cropStyle == ImageCorrectID.QUAD_PTZ)) )
                     {
-                        this.zoom(1, lUserView.viewNum);
+                        this.zoom((int)ZoomScale.ORIGINAL, lUserView.viewNum);
                     }
                 }
                 //4分割時で選択該当Viewのみ選択枠を再描画する。

@@ -8,6 +8,7 @@ using System.Windows.Controls;
 using System.Windows.Controls.Primitives;
 using System.Windows.Threading;
 using ASM970.Lib.Common;
+using ASM970.Lib.CmdCodeSpec;
 using ASM970.Lib.RemoteTransObject;
 using ASM970.Lib.WriteLog;
 using ASM970.Lib.XML;
@@ -136,7 +137,7 @@ namespace ASM970.monitor
                                         // worker instead of being retried here. The worker is
                                         // started only if it is idle, and the method leaves with
                                         // the busy flag cleared.
-                                        if (errorCode == -1003)
+                                        if (errorCode == (Int64)MpegDll.PARAMETER_ERROR)
                                         {
                                             UserViewCtrls[viewNum].ViewPSAPISet = PSAPISet;
                                             if (!UserViewCtrls[viewNum].bgwIsBusy)
@@ -363,7 +364,7 @@ namespace ASM970.monitor
                         //-- ライブ画像になったらはこうマーク非表示---
                         UserViewCtrls[viewNum].setSyncMarkVisible(Visibility.Hidden);
                         //-- 再生コントロールで停止 --
-                        UserViewCtrls[viewNum].PlayControl(0, 1, 0);
+                        UserViewCtrls[viewNum].PlayControl((int)VideoStatus.PREVIEW, VideoSpeedDef.SPEED_NORMAL, 0);
                         UserViewCtrls[viewNum].playTimerEnabled(false);
                         // SyncPlayManageIPAddr counts the extra synchronized panes sharing one
                         // recorder address. Above 0, this pane only disconnects and the count
@@ -1009,7 +1010,7 @@ namespace ASM970.monitor
                                     {
                                         for (int i = 1; i <= 5; i++)
                                         {
-                                            UserViewCtrls[viewNum].SetIntelligentView(i, 0);
+                                            UserViewCtrls[viewNum].SetIntelligentView(i, OperationCode.Cancel);
                                         }
                                         UserViewCtrls[viewNum].FaceDetect();
                                     }
@@ -1020,7 +1021,7 @@ namespace ASM970.monitor
                                 // DeviceType 0 with a step other than 1 uses the FAST variants of
                                 // FF and REW. Other devices always get the plain command with the
                                 // step as speed.
-                                if (UserViewCtrls[viewNum].DeviceType == 0 && PSAPISet.STEP != 1)
+                                if (UserViewCtrls[viewNum].DeviceType == 0 && PSAPISet.STEP != VideoSpeedDef.SPEED_NORMAL)
                                 {
                                     ret = UserViewCtrls[viewNum].PlayControl((byte)VideoStatus.FF_FAST, (byte)PSAPISet.STEP, 0);
                                 }
@@ -1049,7 +1050,7 @@ namespace ASM970.monitor
                                 }
                                 break;
                             case (STR_REW):
-                                if (UserViewCtrls[viewNum].DeviceType == 0 && PSAPISet.STEP != 1)
+                                if (UserViewCtrls[viewNum].DeviceType == 0 && PSAPISet.STEP != VideoSpeedDef.SPEED_NORMAL)
                                 {
                                     ret = UserViewCtrls[viewNum].PlayControl((byte)VideoStatus.REW_FAST, (byte)PSAPISet.STEP, 0);
                                 }

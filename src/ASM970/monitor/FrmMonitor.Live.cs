@@ -355,7 +355,7 @@ namespace ASM970.monitor
                     else
                     {
                         UserViewCtrls[viewNum].BeforeConnectFlg = true;
-                        UserViewCtrls[viewNum].setPlayIconState(0, (int)PAUSE_PLAY_IMAGE.STOP);
+                        UserViewCtrls[viewNum].setPlayIconState((int)VideoStatus.PREVIEW, (int)PAUSE_PLAY_IMAGE.STOP);
                     }
                     UserViewCtrls[viewNum].MouseMoveEnable = 1;
                 }
@@ -1010,7 +1010,7 @@ namespace ASM970.monitor
                     ret = UserViewCtrls[viewNum].PlayLive(UserViewCtrls[viewNum].DispCH, 1);
                     if (ret == (int)MpegDll.MPEG_ERR_OK)
                     {
-                        UserViewCtrls[viewNum].setPlayIconState(0, (int)PAUSE_PLAY_IMAGE.STOP);
+                        UserViewCtrls[viewNum].setPlayIconState((int)VideoStatus.PREVIEW, (int)PAUSE_PLAY_IMAGE.STOP);
                         // ConnectFlg marks the view as live. opeLive and opeChkCGI rely on it to
                         // decide whether a stop is needed first.
                         UserViewCtrls[viewNum].ConnectFlg = true;
@@ -1019,7 +1019,7 @@ namespace ASM970.monitor
                         {
                             UserViewCtrls[viewNum].ErrorMarkVisible = System.Windows.Visibility.Hidden;
                         }
-                        CgiDecoder.setPlayState(viewNum, CgiDecoder.CGIPLAYStatus[0]);
+                        CgiDecoder.setPlayState(viewNum, CgiDecoder.CGIPLAYStatus[(int)VideoStatus.PREVIEW]);
                         UserViewCtrls[viewNum].SettingBlackDisp = false;
 
                         // When called from opeLive, the notice is sent only when the view switched

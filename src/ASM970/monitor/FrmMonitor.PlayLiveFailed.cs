@@ -19,6 +19,7 @@ using System.Drawing.Imaging;
 using DrawingColor = System.Drawing.Color;
 using System.Windows.Controls.Primitives;
 using ASM970.monitor.RemoteTransObject;
+using ASM970.Lib.RemoteTransObject;
 using System.Management;
 
 namespace ASM970.monitor
@@ -79,7 +80,7 @@ namespace ASM970.monitor
                     lView.opeClearDragzoom();
                     // A play icon state of 0 is taken as the live display case. The next two
                     // branches cover plain playback and sync playback.
-                    if (lView.getPlayIconState == 0)
+                    if (lView.getPlayIconState == (int)VideoStatus.PREVIEW)
                     {
                         lView.ErrorMarkVisible = Visibility.Visible;
                         OutputLog.OutputLog(string.Format("lView.ConnectFlg[{0}]", lView.ConnectFlg), ASM970.Lib.WriteLog.LogLevel.INFO);
@@ -95,9 +96,9 @@ namespace ASM970.monitor
                         }
                         // Only these device types take part in the shared live connection
                         // bookkeeping. Other types keep the error mark and are not closed here.
-                        if (lView.DeviceType == 4
-                            || lView.DeviceType == 1
-                            || lView.DeviceType == 0
+                        if (lView.DeviceType == (int)MINTDeviceType1.Other
+                            || lView.DeviceType == (int)MINTDeviceType1.NS202
+                            || lView.DeviceType == (int)MINTDeviceType1.TYPE_NO
                             || lView.DeviceType == DeviceType_ASR500)
                         {
                             // LiveHDR管理用ディクショナリのKeyにこのIPAddrが存在するか調べる
@@ -244,7 +245,7 @@ namespace ASM970.monitor
                     else if (lView.getSyncMarkVisible != Visibility.Visible)
                     {
                         lView.playTimerEnabled(false);
-                        lView.PlayControl(0, 1, 0);
+                        lView.PlayControl((int)VideoStatus.PREVIEW, VideoSpeedDef.SPEED_NORMAL, 0);
                         lView.Close();
                         lView.ConnectFlg = false;
                         //非同期音声受信テキスト表示
@@ -259,8 +260,8 @@ namespace ASM970.monitor
 
                         // The icon and the CGI play state are set back to 0 together, so the UI
                         // and the decoder agree the view is stopped.
-                        lView.setPlayIconState(0, 0);
-                        CgiDecoder.setPlayState(lView.viewNum, CgiDecoder.CGIPLAYStatus[0]);
+                        lView.setPlayIconState((int)VideoStatus.PREVIEW, 0);
+                        CgiDecoder.setPlayState(lView.viewNum, CgiDecoder.CGIPLAYStatus[(int)VideoStatus.PREVIEW]);
 
                         //再度、配信を開始する準備としてViewのURL情報が残っているなら必要につき、IPAdd（ホスト名orIPADDR）が有るか見る。
                         //無いと、再度の配信開始縛りが張れないため
@@ -323,11 +324,11 @@ namespace ASM970.monitor
                         //同期受信開始時にこるーずしているはずだが、裏で同期受信開始し同期受信失敗した場合にこの分岐に入る.
                         lView.setSyncMarkVisible(Visibility.Hidden);
                         lView.playTimerEnabled(false);
-                        lView.PlayControl(0, 1, 0);
+                        lView.PlayControl((int)VideoStatus.PREVIEW, VideoSpeedDef.SPEED_NORMAL, 0);
                         lView.ClearImage();
                         lView.ConnectFlg = false;
-                        lView.setPlayIconState(0, 0);
-                        CgiDecoder.setPlayState(lView.viewNum, CgiDecoder.CGIPLAYStatus[0]);
+                        lView.setPlayIconState((int)VideoStatus.PREVIEW, 0);
+                        CgiDecoder.setPlayState(lView.viewNum, CgiDecoder.CGIPLAYStatus[(int)VideoStatus.PREVIEW]);
 
                         //自分が通信している最後のビューなら閉じる。最後では無いなら同じIPを通信しているビューの同期受信も解除。
                         string tmpIpAdd = lView.IPAddr;
@@ -359,7 +360,7 @@ namespace ASM970.monitor
                                                 //通信中のものが自分を除き０のため、ビューは「同期受信⾳声」解除 再⽣のまま
                                                 if (uview.ConnectFlg)
                                                 {
-                                                    uview.PlayControl(0, 1, 0);
+                                                    uview.PlayControl((int)VideoStatus.PREVIEW, VideoSpeedDef.SPEED_NORMAL, 0);
                                                     uview.ConnectFlg = false;
 
                                                     if (uview.MaskShow)
@@ -393,7 +394,7 @@ namespace ASM970.monitor
                                                 //通信中のものが自分を除き０では無いため、ビューは「同期受信⾳声」解除 再⽣のまま
                                                 if (uview.ConnectFlg)
                                                 {
-                                                    uview.PlayControl(0, 1, 0);
+                                                    uview.PlayControl((int)VideoStatus.PREVIEW, VideoSpeedDef.SPEED_NORMAL, 0);
                                                     uview.ConnectFlg = false;
 
                                                     if (uview.MaskShow)
@@ -440,7 +441,7 @@ namespace ASM970.monitor
 
                         //音声を止まらせたままにするため↓のチェーンは最後に置く
                         var sendSyncObj = new ASM970.Lib.RemoteTransObject.EventObj();
-                        sendSyncObj.FunctionNo = 18;
+                        sendSyncObj.FunctionNo = FuncNo.ClientNotifySendStop;
                         sendSyncObj.OnOff = false;
                         sendSyncObj.MonitorWindowNumber = MonitorWindowNumber;
                         mc.sendmessage(sendSyncObj);

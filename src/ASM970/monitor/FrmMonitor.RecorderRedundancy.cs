@@ -504,7 +504,7 @@ namespace ASM970.monitor
         {
             // A view with a play icon state of 0 has its range reset to all time, so the timer
             // never stops it.
-            if (UserViewCtrls[viewNum].getPlayIconState != 0)
+            if (UserViewCtrls[viewNum].getPlayIconState != (int)VideoStatus.PREVIEW)
             {
                 if (PSAPISet.PLAYCMD.Equals(STR_PLAY) ||
                     PSAPISet.PLAYCMD.Equals(STR_GOTODATE) ||
@@ -569,7 +569,7 @@ namespace ASM970.monitor
 
                 for (int i = 0; i < MAX_COUNT_VIEW; i++)
                 {
-                    if (UserViewCtrls[i].getPlayIconState != 0)
+                    if (UserViewCtrls[i].getPlayIconState != (int)VideoStatus.PREVIEW)
                     {
                         DateTime nowPlayUtcTime = default(DateTime);
                         nowPlayUtcTime = DateTime.MinValue;

@@ -76,7 +76,7 @@ namespace ASM970.monitor
                     UserViewCtrls[i].ErrorMarkVisible = Visibility.Visible;
                     OutputLog.OutputLog("[EVENT]RetryTimer_Tick Retry-Live SetErrorMark [ViewNum]" + i, LogLevel.INFO);
                 }
-                else if (UserViewCtrls[i].ErrorMarkVisible == Visibility.Visible && UserViewCtrls[i].getPlayIconState == 0)
+                else if (UserViewCtrls[i].ErrorMarkVisible == Visibility.Visible && UserViewCtrls[i].getPlayIconState == (int)VideoStatus.PREVIEW)
                 {
                     // The privacy mask is resent before live output restarts, so the restarted
                     // image comes up masked.
@@ -272,7 +272,7 @@ namespace ASM970.monitor
                         {
                             // Only views not in play icon state 0 that currently show a mask are
                             // cleared.
-                            if (usr.getPlayIconState != 0 && usr.MaskShow == true)
+                            if (usr.getPlayIconState != (int)VideoStatus.PREVIEW && usr.MaskShow == true)
                             {
 								usr.OpeClearPrivacyMask(false);
                             }
@@ -284,7 +284,7 @@ namespace ASM970.monitor
                 {
                     foreach (UserView usr in UserViewCtrls)
                     {
-                        if (usr.getPlayIconState != 0)
+                        if (usr.getPlayIconState != (int)VideoStatus.PREVIEW)
                         {
                             usr.opeSetPrivacyMaskOnPlay();
                         }

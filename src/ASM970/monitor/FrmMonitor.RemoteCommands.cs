@@ -191,7 +191,7 @@ namespace ASM970.monitor
                         // leading group is -1 and whose trailing digits are 003 gives -1 * 1000 +
                         // -3 = -1003.
                         long chk = ret / 10000000 * 1000 + ret % 1000;
-                        if (chk == -1003L)
+                        if (chk == (Int64)MpegDll.PARAMETER_ERROR)
                         {
                             // Checked again before starting so a second worker is never started on
                             // a view whose worker is already running.

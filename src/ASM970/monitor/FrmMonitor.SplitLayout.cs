@@ -283,10 +283,10 @@ namespace ASM970.monitor
                     // A non-zero play icon state means recorded playback. Playback and live are
                     // stopped with different PlayControl arguments, and live also stops its audio
                     // first.
-                    if (uv.getPlayIconState != 0)
+                    if (uv.getPlayIconState != (int)VideoStatus.PREVIEW)
                     {
                         //録画再生
-                        playRet = uv.PlayControl(0, 1, 0);             //停止操作
+                        playRet = uv.PlayControl((int)VideoStatus.PREVIEW, VideoSpeedDef.SPEED_NORMAL, 0);             //停止操作
                     }
                     else
                     {
@@ -307,7 +307,7 @@ namespace ASM970.monitor
                         // The play icon state is read again here, after PlayControl has run. It is
                         // expected to still tell playback (close the view) apart from live
                         // (disconnect the HDR).
-                        if (uv.getPlayIconState != 0)
+                        if (uv.getPlayIconState != (int)VideoStatus.PREVIEW)
                         {
                             //録画再生
                             UserViewCtrls[uv.viewNum].Close();
@@ -371,7 +371,7 @@ namespace ASM970.monitor
                         // Only this one error code starts the view's background worker. It is
                         // started only if the worker is not already busy, so it is never started
                         // twice. Every other failure is logged and nothing more is done.
-                        if (errorCode == -1003)
+                        if (errorCode == (int)MpegDll.PARAMETER_ERROR)
                         {
                             // エラーが呼び出し中以外の場合 bgw_startを実行
                             if (!uv.bgwIsBusy)
@@ -492,8 +492,8 @@ namespace ASM970.monitor
                     this.UserViewCtrls[viewNum].HttpTimeout = 5;
                     this.UserViewCtrls[viewNum].SkipRecordGap = 1;
                     this.UserViewCtrls[viewNum].OnRecordStatusEnable = 0;
-                    this.UserViewCtrls[viewNum].setPlayIconState(0, 0);
-                    this.CgiDecoder.setPlayState(viewNum, this.CgiDecoder.CGIPLAYStatus[0]);
+                    this.UserViewCtrls[viewNum].setPlayIconState((int)VideoStatus.PREVIEW, 0);
+                    this.CgiDecoder.setPlayState(viewNum, this.CgiDecoder.CGIPLAYStatus[(int)VideoStatus.PREVIEW]);
                     if (this.UserViewCtrls[viewNum].BeforeConnectFlg)
                     {
                         this.UserViewCtrls[viewNum].BeforeConnectFlg = false;
@@ -722,8 +722,8 @@ namespace ASM970.monitor
                     this.UserViewCtrls[viewnum].HttpTimeout = 5;
                     this.UserViewCtrls[viewnum].SkipRecordGap = 1;
                     this.UserViewCtrls[viewnum].OnRecordStatusEnable = 0;
-                    this.UserViewCtrls[viewnum].setPlayIconState(0, 0);
-                    this.CgiDecoder.setPlayState(viewnum, this.CgiDecoder.CGIPLAYStatus[0]);
+                    this.UserViewCtrls[viewnum].setPlayIconState((int)VideoStatus.PREVIEW, 0);
+                    this.CgiDecoder.setPlayState(viewnum, this.CgiDecoder.CGIPLAYStatus[(int)VideoStatus.PREVIEW]);
                     if (this.UserViewCtrls[viewnum].BeforeConnectFlg)
                     {
                         this.UserViewCtrls[viewnum].BeforeConnectFlg = false;

@@ -58,8 +58,8 @@ namespace ASM970.monitor
                     if (data.status == 1)
                     {
 
-                        lView.setPlayIconState(3, 0);
-                        CgiDecoder.setPlayState(viewNum, CgiDecoder.CGIPLAYStatus[3]);
+                        lView.setPlayIconState((int)VideoStatus.HOLD, 0);
+                        CgiDecoder.setPlayState(viewNum, CgiDecoder.CGIPLAYStatus[(int)VideoStatus.HOLD]);
 
                         if (lView.getSyncMarkVisible == System.Windows.Visibility.Visible && !nextDateDic.ContainsKey(lView.viewNum))
                         {
@@ -90,8 +90,8 @@ namespace ASM970.monitor
             {
                 if (state == 1)
                 {
-                    lView.setPlayIconState(3, 0);
-                    CgiDecoder.setPlayState(lView.viewNum, CgiDecoder.CGIPLAYStatus[3]);
+                    lView.setPlayIconState((int)VideoStatus.HOLD, 0);
+                    CgiDecoder.setPlayState(lView.viewNum, CgiDecoder.CGIPLAYStatus[(int)VideoStatus.HOLD]);
                 }
             }
         }
@@ -153,19 +153,19 @@ namespace ASM970.monitor
                     break;
                 case ClsMonOpLang.ActionItemType.Zoom25:
                     MonitorEvent.FunctionNo = -1;
-                    zoom(1);
+                    zoom((int)ZoomScale.ORIGINAL);
                     break;
                 case ClsMonOpLang.ActionItemType.Zoom50:
                     MonitorEvent.FunctionNo = -1;
-                    zoom(2);
+                    zoom((int)ZoomScale.DOUBLE);
                     break;
                 case ClsMonOpLang.ActionItemType.Zoom100:
                     MonitorEvent.FunctionNo = -1;
-                    zoom(4);
+                    zoom((int)ZoomScale.FOURTIMES);
                     break;
                 case ClsMonOpLang.ActionItemType.Zoom200:
                     MonitorEvent.FunctionNo = -1;
-                    zoom(8);
+                    zoom((int)ZoomScale.EIGHTTIMES);
                     break;
                 case ClsMonOpLang.ActionItemType.SplitScreen:
                     MonitorEvent.FunctionNo = -1;
@@ -447,7 +447,7 @@ namespace ASM970.monitor
                 if (playback != null)
                 {
                     int actionType = playback.getActionType();
-                    if (actionType == 99)
+                    if (actionType == PlaybackController.ACTION_CLOSED)
                     {
                         playbackControllerStart = false;
                         playback.playbackActionHandler -= new System.EventHandler(this.playback_OnAction);
@@ -613,10 +613,9 @@ namespace ASM970.monitor
                         lView.opeClearDragzoom();
 
                         int playIconState = lView.getPlayIconState;
-                        // Play icon state 0 is live, since the branch below logs "not
-                        // PlayState.Live". A live error tears down the stream, while any other
-                        // state is treated as playback and reconnected or released.
-                        if (playIconState == 0)
+                        // A live error tears down the stream, while any other state is treated
+                        // as playback and reconnected or released.
+                        if (playIconState == (int)VideoStatus.PREVIEW)
                         {
                             lView.ErrorMarkVisible = System.Windows.Visibility.Visible;
                             OutputLog.OutputLog("lView.ConnectFlg[" + lView.ConnectFlg.ToString() + "]", LogLevel.DEBUG);
@@ -636,7 +635,7 @@ namespace ASM970.monitor
                             // Only these device types share live connections per IP through
                             // LiveHDRManageUID and LiveHDRManageIPA. Other types keep the error
                             // mark but skip the shared-connection release.
-                            if (lView.DeviceType == 4 || lView.DeviceType == 1 || lView.DeviceType == 0 || lView.DeviceType == DeviceType_ASR500)
+                            if (lView.DeviceType == (int)MINTDeviceType1.Other || lView.DeviceType == (int)MINTDeviceType1.NS202 || lView.DeviceType == (int)MINTDeviceType1.TYPE_NO || lView.DeviceType == DeviceType_ASR500)
                             {
                                 if (LiveHDRManageUID.ContainsKey(lView.IPAddr) == true)
                                 {
@@ -674,7 +673,7 @@ namespace ASM970.monitor
                                                 if ((lView.Equals(otherView) == false))
                                                 {
                                                     int otherPlayIconState = otherView.getPlayIconState;
-                                                    if ((otherView.IPAddr.Equals(lView.IPAddr) == true) && (otherView.IsVisible == true) && (otherPlayIconState == 0))
+                                                    if ((otherView.IPAddr.Equals(lView.IPAddr) == true) && (otherView.IsVisible == true) && (otherPlayIconState == (int)VideoStatus.PREVIEW))
                                                     {
                                                         // Checked before the decrement, because this view is
                                                         // the last holder when the count is already 0.
@@ -762,7 +761,7 @@ namespace ASM970.monitor
                             {
 
                                 lView.playTimerEnabled(false);
-                                lView.PlayControl(0, 1, 0);
+                                lView.PlayControl((int)VideoStatus.PREVIEW, VideoSpeedDef.SPEED_NORMAL, 0);
 
                                 lView.Close();
                                 lView.ConnectFlg = false;
@@ -777,8 +776,8 @@ namespace ASM970.monitor
                                 // The icon and the CGI play state are both reset to 0 (live). This
                                 // keeps the status reported through CgiDecoder matching what the
                                 // view shows.
-                                lView.setPlayIconState(0, 0);
-                                CgiDecoder.setPlayState(lView.viewNum, CgiDecoder.CGIPLAYStatus[0]);
+                                lView.setPlayIconState((int)VideoStatus.PREVIEW, 0);
+                                CgiDecoder.setPlayState(lView.viewNum, CgiDecoder.CGIPLAYStatus[(int)VideoStatus.PREVIEW]);
 
                                 // A null IPAddress means no camera is assigned to the view, so it
                                 // is only cleared. The set* calls must run before setPSAPI and
@@ -818,12 +817,12 @@ namespace ASM970.monitor
 
                                 lView.setSyncMarkVisible(System.Windows.Visibility.Hidden);
                                 lView.playTimerEnabled(false);
-                                lView.PlayControl(0, 1, 0);
+                                lView.PlayControl((int)VideoStatus.PREVIEW, VideoSpeedDef.SPEED_NORMAL, 0);
                                 lView.ClearImage();
                                 lView.ConnectFlg = false;
 
-                                lView.setPlayIconState(0, 0);
-                                CgiDecoder.setPlayState(lView.viewNum, CgiDecoder.CGIPLAYStatus[0]);
+                                lView.setPlayIconState((int)VideoStatus.PREVIEW, 0);
+                                CgiDecoder.setPlayState(lView.viewNum, CgiDecoder.CGIPLAYStatus[(int)VideoStatus.PREVIEW]);
                                 var ip = lView.IPAddr;
                                 // SyncPlayManageIPAddr counts the additional views sharing one
                                 // IP's sync-playback connection. It follows the same 0 = last-user
@@ -848,7 +847,7 @@ namespace ASM970.monitor
                                                 {
                                                     if (otherView.ConnectFlg == true)
                                                     {
-                                                        otherView.PlayControl(0, 1, 0);
+                                                        otherView.PlayControl((int)VideoStatus.PREVIEW, VideoSpeedDef.SPEED_NORMAL, 0);
                                                         otherView.ConnectFlg = false;
                                                         if (otherView.MaskShow == true)
                                                         {
@@ -876,7 +875,7 @@ namespace ASM970.monitor
                                                 {
                                                     if (otherView.ConnectFlg == true)
                                                     {
-                                                        otherView.PlayControl(0, 1, 0);
+                                                        otherView.PlayControl((int)VideoStatus.PREVIEW, VideoSpeedDef.SPEED_NORMAL, 0);
                                                         otherView.ConnectFlg = false;
                                                         if (otherView.MaskShow == true)
                                                         {
@@ -915,7 +914,7 @@ namespace ASM970.monitor
                                 // on this monitor window has stopped, so the server-side state
                                 // matches the released views.
                                 EventObj playBackEvent = new EventObj();
-                                playBackEvent.FunctionNo = 18;
+                                playBackEvent.FunctionNo = FuncNo.ClientNotifySendStop;
                                 playBackEvent.OnOff = false;
                                 playBackEvent.MonitorWindowNumber = MonitorWindowNumber;
                                 mc.sendmessage(playBackEvent);
