@@ -550,8 +550,7 @@ namespace ASM970.monitor
                                         break;
                                     case (10):
 
-                                        string str10 = HttpUtility.UrlDecode(resultCGI[i][1]);
-                                        monDisp.TITLE = str10.Trim();
+                                        monDisp.TITLE = HttpUtility.UrlDecode(resultCGI[i][1]).Trim();
                                         //モニターにタイトル必ず入っているのでEventメンバしかtitleはださない。
 
                                         if (dicDispMes.ContainsKey(val))
@@ -1009,8 +1008,7 @@ namespace ASM970.monitor
                                     // name and is dropped when the number is out of range.
                                     if (val < 0 || val > MAX_MONITOR_INDEX) break;
 
-                                    string str10 = HttpUtility.UrlDecode(resultCGI[i][1]);
-                                    monDisp.TITLE = str10.Trim();
+                                    monDisp.TITLE = HttpUtility.UrlDecode(resultCGI[i][1]).Trim();
 
                                     if (dicDispMes.ContainsKey(val))
                                     {

@@ -138,7 +138,7 @@ namespace ASM970.monitor
                     
                     // Only WindowsFormsHost children are removed here; UserView children are
                     // removed in a later loop, after the MultiLive controls are closed.
-                    if (this.MonitorGrid.Children[i].GetType() == new WindowsFormsHost().GetType())
+                    if (this.MonitorGrid.Children[i].GetType() == typeof(WindowsFormsHost))
                     {
                         WindowsFormsHost host = (WindowsFormsHost) this.MonitorGrid.Children[i];
                         host.Child = null;
@@ -815,8 +815,7 @@ namespace ASM970.monitor
                     evdata.FunctionNo = (int)DelegateType.MonitorDivNotice;
                     evdata.MonDivNotice = new clsMonitorDivNotification();
                     evdata.MonDivNotice.MonitorDivID = 1;
-                    int y = myview.viewNum;
-                    evdata.MonDivNotice.MonitorDispPattern = (Int16)y;
+                    evdata.MonDivNotice.MonitorDispPattern = (Int16)myview.viewNum;
                     evdata.MonitorWindowNumber = this.MonitorWindowNumber;
                     this.mc.sendmessage(evdata);
                 }

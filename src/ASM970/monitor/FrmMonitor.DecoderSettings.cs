@@ -413,7 +413,7 @@ namespace ASM970.monitor
             EventObj eventObj = new EventObj();
 
             //画面位置 キーを用意
-            eventObj.FunctionNo = (int)FuncNo.NoticeScreenPosition;
+            eventObj.FunctionNo = FuncNo.NoticeScreenPosition;
             eventObj.ScreenPosition = ScreenPosition;
             eventObj.MonitorWindowNumber = MonitorWindowNumber;
             if (mc != null)
@@ -712,8 +712,7 @@ namespace ASM970.monitor
                 int regKeyValue2;
                 for (int i = 0; i < 4; i++)
                 {
-                    // The empty string adds nothing, so the subkey name is simply the tier number.
-                    regPath2 = regPath + (i + 1).ToString() + @"";
+                    regPath2 = regPath + (i + 1).ToString();
                     regKeyValue1 = rm.getRegData(regPath2, regKey1, Keytemp1[i], Keymin1, Keymax1);
                     regKeyValue2 = rm.getRegData(regPath2, regKey2, Keytemp2[i], Keymin2, Keymax2);
                     // Tiers 1..4 hold the software (IPP) decoder limits. The QSV limits go to
@@ -798,7 +797,7 @@ namespace ASM970.monitor
 
                     for (int i = 0; i < 4; i++)
                     {
-                        regPath2 = regPath + (i + 1).ToString() + @"";
+                        regPath2 = regPath + (i + 1).ToString();
                         regKeyValue1 = rm.getRegData(regPath2, regKey1, Keytemp1[i], Keymin1, Keymax1);
                         regKeyValue2 = rm.getRegData(regPath2, regKey2, Keytemp2[i], Keymin2, Keymax2);
                         // The offset 11 keeps the QSV tiers apart from the IPP tiers 1..4 on the

@@ -777,9 +777,9 @@ namespace ASM970.monitor
             ClsRegAccess pClsRegAccess = new ClsRegAccess();
 
             int FisheyeDisplay = pClsRegAccess.getRegData("SOFTWARE\\Lorvolin\\ASM970\\Monitor", "FisheyeDisplay",
-                                                          (int)ASM970.monitor.ImageWindow.ImageCorrectID.DISABLE,
-                                                          (int)ASM970.monitor.ImageWindow.ImageCorrectID.DISABLE,
-                                                          (int)ASM970.monitor.ImageWindow.ImageCorrectID.QUAD_PTZ);
+                                                          ASM970.monitor.ImageWindow.ImageCorrectID.DISABLE,
+                                                          ASM970.monitor.ImageWindow.ImageCorrectID.DISABLE,
+                                                          ASM970.monitor.ImageWindow.ImageCorrectID.QUAD_PTZ);
             returnValue.CropStyle = FisheyeDisplay;
 
             returnValue.ImageWidth = 1280;

@@ -570,7 +570,7 @@ namespace ASM970.monitor
                                     if (UserViewCtrls[viewNum].getPlayIconState != (byte)VideoStatus.PLAY)
                                     {
                                         //-- 再生コントロールで再生 --
-                                        ret = UserViewCtrls[viewNum].PlayControl((byte)VideoStatus.FF, (byte)VideoSpeedDef.SPEED_NORMAL, 0);
+                                        ret = UserViewCtrls[viewNum].PlayControl((byte)VideoStatus.FF, VideoSpeedDef.SPEED_NORMAL, 0);
                                         if (ret == 0)
                                         {
                                             //再生状態を保存
@@ -590,7 +590,7 @@ namespace ASM970.monitor
                                     // The timer is stopped before the stop command so it does not
                                     // poll a session that is being torn down.
                                     UserViewCtrls[viewNum].playTimerEnabled(false);
-                                    ret = UserViewCtrls[viewNum].PlayControl((byte)VideoStatus.PREVIEW, (byte)VideoSpeedDef.SPEED_NORMAL, 0);
+                                    ret = UserViewCtrls[viewNum].PlayControl((byte)VideoStatus.PREVIEW, VideoSpeedDef.SPEED_NORMAL, 0);
                                     if (ret == 0)
                                     {
                                         //  RD ADD busy
@@ -751,7 +751,7 @@ namespace ASM970.monitor
                                 else
                                 {
                                     UserViewCtrls[viewNum].playTimerEnabled(false);
-                                    ret = UserViewCtrls[viewNum].PlayControl((byte)VideoStatus.PREVIEW, (byte)VideoSpeedDef.SPEED_NORMAL, 0);
+                                    ret = UserViewCtrls[viewNum].PlayControl((byte)VideoStatus.PREVIEW, VideoSpeedDef.SPEED_NORMAL, 0);
                                     if (ret == 0)
                                     {
                                         //  RD ADD busy
@@ -883,7 +883,7 @@ namespace ASM970.monitor
                                 else
                                 {
                                     UserViewCtrls[viewNum].playTimerEnabled(false);
-                                    ret = UserViewCtrls[viewNum].PlayControl((byte)VideoStatus.PREVIEW, (byte)VideoSpeedDef.SPEED_NORMAL, 0);
+                                    ret = UserViewCtrls[viewNum].PlayControl((byte)VideoStatus.PREVIEW, VideoSpeedDef.SPEED_NORMAL, 0);
                                     if (ret == 0)
                                     {
                                         //  RD ADD busy
@@ -996,7 +996,7 @@ namespace ASM970.monitor
                                 break;
                             case (STR_PAUSE):
                                 //-- 再生コントロールで一時停止 --
-                                ret = UserViewCtrls[viewNum].PlayControl((byte)VideoStatus.HOLD, (byte)VideoSpeedDef.SPEED_NORMAL, 0);
+                                ret = UserViewCtrls[viewNum].PlayControl((byte)VideoStatus.HOLD, VideoSpeedDef.SPEED_NORMAL, 0);
                                 if (ret == 0)
                                 {
                                     //再生状態を保存
@@ -1081,7 +1081,7 @@ namespace ASM970.monitor
                             // mode on, detection runs on the new frame.
                             case (STR_NEXTFRAME):
                                 //-- 再生コントロールで1コマ送り --
-                                ret = UserViewCtrls[viewNum].PlayControl((byte)VideoStatus.NEXTFRAME, (byte)VideoSpeedDef.SPEED_NORMAL, 0);
+                                ret = UserViewCtrls[viewNum].PlayControl((byte)VideoStatus.NEXTFRAME, VideoSpeedDef.SPEED_NORMAL, 0);
                                 if (ret == 0)
                                 {
                                     //再生状態を保存
@@ -1096,7 +1096,7 @@ namespace ASM970.monitor
                                 break;
                             case (STR_PREVFRAME):
                                 //-- 再生コントロールで1コマ戻し --
-                                ret = UserViewCtrls[viewNum].PlayControl((byte)VideoStatus.PREVFRAME, (byte)VideoSpeedDef.SPEED_NORMAL, 0);
+                                ret = UserViewCtrls[viewNum].PlayControl((byte)VideoStatus.PREVFRAME, VideoSpeedDef.SPEED_NORMAL, 0);
                                 if (ret == 0)
                                 {
                                     //再生状態を保存
@@ -1113,7 +1113,7 @@ namespace ASM970.monitor
                             // began.
                             case (STR_STOP):
                                 //-- 再生コントロールで停止 --
-                                ret = UserViewCtrls[viewNum].PlayControl((byte)VideoStatus.PREVIEW, (byte)VideoSpeedDef.SPEED_NORMAL, 0);
+                                ret = UserViewCtrls[viewNum].PlayControl((byte)VideoStatus.PREVIEW, VideoSpeedDef.SPEED_NORMAL, 0);
 
                                 if (ret == 0)
                                 {

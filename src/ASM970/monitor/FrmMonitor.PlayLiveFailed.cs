@@ -140,8 +140,7 @@ namespace ASM970.monitor
                                         {
                                             if (!lView.Equals(uView))
                                             {
-                                                int playIconState = 0;
-                                                playIconState = uView.getPlayIconState;
+                                                int playIconState = uView.getPlayIconState;
 
                                                 // Only visible live views on the same address share
                                                 // the failed connection. Each of them is stopped and

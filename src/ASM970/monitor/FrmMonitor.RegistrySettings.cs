@@ -470,8 +470,7 @@ namespace ASM970.monitor
             {
                 if (usr.IsVisible == true)
                 {
-                    int Iconstate = (int)usr.getPlayIconState;
-                    if (Iconstate == 0)
+                    if (usr.getPlayIconState == (int)VideoStatus.PREVIEW)
                     {
                         // FPS設定
                         setLiveRate(usr.viewNum);

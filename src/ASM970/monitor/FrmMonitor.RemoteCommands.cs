@@ -31,7 +31,7 @@ namespace ASM970.monitor
                 // Turning the alarm off drops any ALARM state back to the matching NORMAL state,
                 // keeping selection, and restores the bar colour for that selection: grey for
                 // unselected, orange for selected.
-                switch ((UserViewCtrls[i] as UserView).SelectState)
+                switch (UserViewCtrls[i].SelectState)
                 {
                     case (int)UserView.SELECT_STATE.NOSEL_NORMAL:
                         UserViewCtrls[i].InformationBarColorChange("#FF808080");
@@ -204,7 +204,7 @@ namespace ASM970.monitor
                     else
                     {
                         OutputLog.OutputLog("DisConnect:viewNum[" + viewNum + "] DisConnectHDR()", LogLevel.DEBUG);
-                        DisConnectHDR((int)viewNum);
+                        DisConnectHDR(viewNum);
                     }
                 }
             }

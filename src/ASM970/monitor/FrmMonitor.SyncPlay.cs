@@ -131,11 +131,7 @@ namespace ASM970.monitor
                                     UserViewCtrls[chNo].MulticastAutoConf = 1;
                                 }
 
-                                int hlsstate = 0;
-                                // The HLS state is looked up by the new address and port, so it
-                                // must be read after IPAddr and HttpPort are set above.
-                                hlsstate = GetHlsStsFromRecStatusList(SyncPlaySetList[viewNum].IPAddress, SyncPlaySetList[viewNum].PortNum);
-                                UserViewCtrls[chNo].HlsState = hlsstate;
+                                UserViewCtrls[chNo].HlsState = GetHlsStsFromRecStatusList(SyncPlaySetList[viewNum].IPAddress, SyncPlaySetList[viewNum].PortNum);
                                 // Defaults for a normal start: a short HTTP timeout, record gaps
                                 // not skipped, record-status reporting on. The failure branch
                                 // below reverses all three.
@@ -391,7 +387,7 @@ namespace ASM970.monitor
                 {
                     foreach (var one in OnSyncPlayViewList)
                     {
-                        if (((UIElement)this.UserViewCtrls[one]).IsVisible)
+                        if (this.UserViewCtrls[one].IsVisible)
                         {
                             // Forward play is sent to the recorder as FF with step 1, while the
                             // icon and decoder state record it as PLAY.
@@ -406,7 +402,7 @@ namespace ASM970.monitor
                 {
                     foreach (var one in OnSyncPlayViewList)
                     {
-                        if (((UIElement)this.UserViewCtrls[one]).IsVisible)
+                        if (this.UserViewCtrls[one].IsVisible)
                         {
                             // Reverse play is sent as REW with step 1, while the icon and decoder
                             // state record it as BPLAY.
@@ -422,7 +418,7 @@ namespace ASM970.monitor
 
                     foreach (var one in OnSyncPlayViewList)
                     {
-                        if (((UIElement)this.UserViewCtrls[one]).IsVisible)
+                        if (this.UserViewCtrls[one].IsVisible)
                         {
                             // The command's STEP is passed through. The icon shows the speed the
                             // view reports back, which is read after the request.
@@ -439,7 +435,7 @@ namespace ASM970.monitor
 
                     foreach (var one in OnSyncPlayViewList)
                     {
-                        if (((UIElement)this.UserViewCtrls[one]).IsVisible)
+                        if (this.UserViewCtrls[one].IsVisible)
                         {
                             UserViewCtrls[one].PlayControl((int)ClsCGIDecode.CGIPLAY.CGI_PLAY_REW, lPlayCmd.STEP, 0);
                         }
@@ -460,7 +456,7 @@ namespace ASM970.monitor
                         // not PlayControl. Hidden views only have their icon and state set to
                         // PLAY.
                         chNo = OnSyncPlayViewList[i];
-                        if (((UIElement)this.UserViewCtrls[chNo]).Visibility == Visibility.Visible)
+                        if (this.UserViewCtrls[chNo].Visibility == Visibility.Visible)
                         {
                             UserViewCtrls[chNo].Play(UserViewCtrls[chNo].DispCH, lPlayCmd.PlayDateTime, 0);
                         }
@@ -837,7 +833,7 @@ namespace ASM970.monitor
                 int viewNum = viewList[i];
                 // Hidden views are never connected, and they keep SyncConnect unset, so
                 // opePlaySyncPlay skips them.
-                if (((UIElement)this.UserViewCtrls[viewNum]).Visibility == Visibility.Visible)
+                if (this.UserViewCtrls[viewNum].Visibility == Visibility.Visible)
                 {
                     string ipAddrKey = UserViewCtrls[viewNum].IPAddr;
 
@@ -897,8 +893,7 @@ namespace ASM970.monitor
                             {
                                 opeSetSmoothFastPlay(viewNum);
 
-                                int result = 0;
-                                result = UserViewCtrls[viewNum].Connect(connectNo);
+                                int result = UserViewCtrls[viewNum].Connect(connectNo);
                                 if (result > -1)
                                 {
                                     if (this.UserViewCtrls[viewNum].ErrorMarkVisible == Visibility.Visible)
@@ -965,8 +960,7 @@ namespace ASM970.monitor
                 {
                     if (MaskTable.ContainsKey(ipAddrKey))
                     {
-                        string tempNewMask = MaskTable[ipAddrKey];
-                        UserViewCtrls[viewNum].MultiScreenChannel = tempNewMask;
+                        UserViewCtrls[viewNum].MultiScreenChannel = MaskTable[ipAddrKey];
                         // The mask entry is removed after the first view on an address takes it,
                         // so later views on the same recorder do not get MultiScreenChannel set
                         // here.

@@ -35,7 +35,7 @@ namespace ASM970.monitor
                     // A view with no recording counts as playing, so it does not hold back the
                     // start of the other views; its next date is dropped so it takes no part in
                     // the pick.
-                    case (int)PlayBackControl.REC_MODE_NO_REC: //録画なし
+                    case PlayBackControl.REC_MODE_NO_REC: //録画なし
                         if ( SyncPlayReadyViewList.Contains( view.viewNum ) )
                         {
                             SyncPlayReadyViewList.Remove( view.viewNum );
@@ -53,7 +53,7 @@ namespace ASM970.monitor
                             nextDateDic.Remove( view.viewNum );
                         }
                         break;
-                    case (int)PlayBackControl.REC_MODE_REALTIME: //リアルタイム
+                    case PlayBackControl.REC_MODE_REALTIME: //リアルタイム
                         int playIconState = view.getPlayIconState;
                         //次のレコーディング開始日時次のレコーディング開始時刻をセット
                         if ( nextDateDic.ContainsKey( view.viewNum ) )
@@ -198,7 +198,7 @@ OutputLog.OutputLog("###DateTime.TryParse(RegistDate, out dtRegist) TRUE", LogLe
                                 while ( SyncPlayReadyViewList.Count > 0 )
                                 {
                                     int tmpViewNum = SyncPlayReadyViewList[0];
-                                    UserViewCtrls[tmpViewNum].PlayControlByTime( tmpRegistDate, (int)PlayBackControl.REC_SPEED_STOP );
+                                    UserViewCtrls[tmpViewNum].PlayControlByTime( tmpRegistDate, PlayBackControl.REC_SPEED_STOP );
                                     SyncPlayReadyViewList.Remove( tmpViewNum );
                                     OutputLog.OutputLog( "Remove viewNum[" + tmpViewNum.ToString() + "] from SyncPlayReadyList", LogLevel.DEBUG );
                                     OnSyncPlayViewList.Add( tmpViewNum );
