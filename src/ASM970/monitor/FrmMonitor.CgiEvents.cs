@@ -395,17 +395,17 @@ namespace ASM970.monitor
                                     {
                                         switch ( playState )
                                         {
-                                            case 2:
-                                                setView.PlayControl( 5, 1, 0 );     // Slow Play
+                                            case (int)VideoStatus.REWSTEP:
+                                                setView.PlayControl( (int)VideoStatus.REW, VideoSpeedDef.SPEED_NORMAL, 0 );     // Reverse Play
                                                 break;
-                                            case 3:
-                                                setView.PlayControl( 3, 1, 0 );     // 1Frame Back
+                                            case (int)VideoStatus.HOLD:
+                                                setView.PlayControl( (int)VideoStatus.HOLD, VideoSpeedDef.SPEED_NORMAL, 0 );     // Pause
                                                 break;
-                                            case 4:
-                                                setView.PlayControl( 4, setView.getPlayStep, 0 ); // Fast Play
+                                            case (int)VideoStatus.FF:
+                                                setView.PlayControl( (int)VideoStatus.FF, setView.getPlayStep, 0 ); // Fast Play
                                                 break;
-                                            case 5:
-                                                setView.PlayControl( 5, setView.getPlayStep, 0 ); // Slow Play
+                                            case (int)VideoStatus.REW:
+                                                setView.PlayControl( (int)VideoStatus.REW, setView.getPlayStep, 0 ); // Rewind
                                                 break;
                                             default:
                                                 break;
@@ -479,9 +479,9 @@ namespace ASM970.monitor
                 int currentPlayState = this.UserViewCtrls[timeCalibrationViewNum].getPlayIconState;
                 int playDirection = 0;
 
-                // States 2 and 5, the slow-play cases below, restart in direction 1; all other
+                // The reverse states REWSTEP and REW restart in direction 1; all other
                 // states restart in direction 0.
-                if ( (currentPlayState == 2) || (currentPlayState == 5) )
+                if ( (currentPlayState == (int)VideoStatus.REWSTEP) || (currentPlayState == (int)VideoStatus.REW) )
                 {
                     playDirection = 1;
                 }
@@ -493,24 +493,24 @@ namespace ASM970.monitor
                 {
                     switch ( currentPlayState )
                     {
-                        case 1:
-                            this.UserViewCtrls[viewNum].PlayControl( 4, 1, 0 );     // Normal Play
+                        case (int)VideoStatus.PLAY:
+                            this.UserViewCtrls[viewNum].PlayControl( (int)VideoStatus.FF, VideoSpeedDef.SPEED_NORMAL, 0 );     // Normal Play
                             this.CgiDecoder.setPlayState( viewNum, this.CgiDecoder.CGIPLAYStatus[(int)VideoStatus.PLAY] );
                             break;
-                        case 2:
-                            this.UserViewCtrls[viewNum].PlayControl( 5, 1, 0 );     // Slow Play
+                        case (int)VideoStatus.REWSTEP:
+                            this.UserViewCtrls[viewNum].PlayControl( (int)VideoStatus.REW, VideoSpeedDef.SPEED_NORMAL, 0 );     // Reverse Play
                             this.CgiDecoder.setPlayState( viewNum, this.CgiDecoder.CGIPLAYStatus[(int)VideoStatus.REWSTEP] );
                             break;
-                        case 3:
-                            this.UserViewCtrls[viewNum].PlayControl( 3, 1, 0 );     // 1Frame Back
+                        case (int)VideoStatus.HOLD:
+                            this.UserViewCtrls[viewNum].PlayControl( (int)VideoStatus.HOLD, VideoSpeedDef.SPEED_NORMAL, 0 );     // Pause
                             this.CgiDecoder.setPlayState( viewNum, this.CgiDecoder.CGIPLAYStatus[(int)VideoStatus.HOLD] );
                             break;
-                        case 4:
-                            this.UserViewCtrls[viewNum].PlayControl( 4, this.UserViewCtrls[viewNum].getPlayStep, 0 ); // Fast Play
+                        case (int)VideoStatus.FF:
+                            this.UserViewCtrls[viewNum].PlayControl( (int)VideoStatus.FF, this.UserViewCtrls[viewNum].getPlayStep, 0 ); // Fast Play
                             this.CgiDecoder.setPlayState( viewNum, this.CgiDecoder.CGIPLAYStatus[(int)VideoStatus.FF] );
                             break;
-                        case 5:
-                            this.UserViewCtrls[viewNum].PlayControl( 5, this.UserViewCtrls[viewNum].getPlayStep, 0 ); // Slow Play
+                        case (int)VideoStatus.REW:
+                            this.UserViewCtrls[viewNum].PlayControl( (int)VideoStatus.REW, this.UserViewCtrls[viewNum].getPlayStep, 0 ); // Rewind
                             this.CgiDecoder.setPlayState( viewNum, this.CgiDecoder.CGIPLAYStatus[(int)VideoStatus.REW] );
                             break;
                         default:

@@ -621,8 +621,6 @@ namespace ASM970.monitor
                         EventObj evdata = new EventObj();
                         evdata.FunctionNo = FuncNo.ClientViewSelect;
                         evdata.MonSelectNotice = new clsMonSelectNotification();
-                        // This branch uses view.viewNum without a null check on view, so view must
-                        // be a UserView here.
                         evdata.MonSelectNotice.MonitorCh = view.viewNum;
 
                         if (null != this.mc)
@@ -851,7 +849,6 @@ namespace ASM970.monitor
         {
             OutputLog.OutputLog("[EVENT]FrmMonitor_MyUserViewMouseWheel", LogLevel.Timeserver);
 
-            // This is a direct cast, so the sender must be a UserView; any other sender throws.
             UserView view = (UserView)sender;
             if (this.IsFisheyeCropImageDisplay(view))
             {
@@ -914,7 +911,6 @@ namespace ASM970.monitor
         {
             OutputLog.OutputLog("[EVENT]View_MyDragZoom", LogLevel.Timeserver);
 
-            // This is a direct cast; the sender must be a UserView.
             UserView view = (UserView)sender;
             if (this.IsFisheyeCropImageDisplay(view))
             {

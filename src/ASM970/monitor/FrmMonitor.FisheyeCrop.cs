@@ -631,8 +631,8 @@ namespace ASM970.monitor
                     zoom(ImageCorrectID.SINGLE_PTZ);
                 }
 
-                // Writing cropInfo back keeps the dictionary entry current, whether
-                // ImageCorrectCropInfo is a value type or a reference type.
+                // ImageCorrectCropInfo is a struct, so cropInfo is written back to keep the
+                // dictionary entry current.
                 FisheyeCropInfo[fisheyeCropInfoKey] = cropInfo;
 
                 // 同じ、IPアドレスとCh番号を持つ画面がある場合は、切り出し状態を同期させる

@@ -260,7 +260,7 @@ namespace ASM970.monitor
                             send = true;
                             UserViewCtrls[viewNum].ConnectFlg = false;
 
-                            if (UserViewCtrls[viewNum].getSyncMarkVisible == 0)
+                            if (UserViewCtrls[viewNum].getSyncMarkVisible == Visibility.Visible)
                             {
                                 UserViewCtrls[viewNum].setSyncMarkVisible(System.Windows.Visibility.Hidden);
 
@@ -300,7 +300,7 @@ namespace ASM970.monitor
                 {
                     // A view that was not connected still has its sync mark hidden, so it does not
                     // stay on screen.
-                    if (UserViewCtrls[viewNum].getSyncMarkVisible == 0)
+                    if (UserViewCtrls[viewNum].getSyncMarkVisible == Visibility.Visible)
                     {
                         UserViewCtrls[viewNum].setSyncMarkVisible(System.Windows.Visibility.Hidden);
                     }

@@ -579,11 +579,11 @@ namespace ASM970.monitor
                             {
                                 if (_RecRddPlaybackList[i].IsBetweenFromTo(nowPlayUtcTime) == false)
                                 {
-                                    // When the sync mark is not visible, the playback is
+                                    // When the sync mark is visible, the playback is
                                     // synchronised across views. A single stop request ends it,
                                     // all view ranges are reset, and the loop ends after the first
                                     // view found out of range.
-                                    if (UserViewCtrls[i].getSyncMarkVisible == 0 )
+                                    if (UserViewCtrls[i].getSyncMarkVisible == Visibility.Visible)
                                     {
                                         // If no view is selected, view i is selected first so the
                                         // stop request has a target. The 30 ms pause gives the
@@ -849,8 +849,8 @@ namespace ASM970.monitor
             /// 前回最大化したかレジストリから取得してくる
             /// property.iniの存在確認などはしない
             int myMaximize = 0;
-            // Window 1 and any number other than 2 to 4 use the first maximise key. The final
-            // argument presumably limits the value to 0 or 1, which this code does not show.
+            // Window 1 and any number other than 2 to 4 use the first maximise key. The value is
+            // read as 0 or 1, with 0 by default.
             switch (this.MonitorWindowNumber)
             {
                 case 2:

@@ -766,8 +766,8 @@ namespace ASM970.monitor
 
                         case (int)Function.EVENT_CAM_CTRL:
                             // Camera control is applied only to the selected view, only when it is
-                            // a fisheye camera, and only when FisheyeModeCheck returns 1, which
-                            // the note beside it calls full-circle mode.
+                            // a fisheye camera, and only when FisheyeModeCheck returns 1 (full-circle
+                            // mode).
                             if (eventMsg.CameraControlInfo == null) { break; }; // 必要情報なし
                             if (NowSelectViewNum < 0) { break; }; // 選択されていない
                             if (!(UserViewCtrls[NowSelectViewNum].IsFisheyeCamera())) { break; }; // Fisheye じゃない

@@ -321,7 +321,7 @@ namespace ASM970.monitor
                                 int viewNum = opeGetTimeinSyncPlay(0);
                                 if (viewNum != -1)
                                 {
-                                    //１フレーム送りは、OnSyncPlayViewListとReadyViewListをまとめて一番、時刻が最後のViewを指定している。
+                                    //１フレーム送りは、OnSyncPlayViewListとReadyViewListをまとめて一番、時刻が最初(最も古い)のViewを指定している。
                                     this.UserViewCtrls[viewNum].PlayControl((int)ClsCGIDecode.CGIPLAY.CGI_PLAY_NEXT, 1, 0);
                                 }
                                 else
@@ -337,7 +337,7 @@ namespace ASM970.monitor
                                 int viewNum = opeGetTimeinSyncPlay(1);
                                 if (viewNum != -1)
                                 {
-                                    //１フレーム戻りは、OnSyncPlayViewListとReadyViewListをまとめて一番、時刻が最初のViewを指定している。
+                                    //１フレーム戻りは、OnSyncPlayViewListとReadyViewListをまとめて一番、時刻が最後(最も新しい)のViewを指定している。
                                     this.UserViewCtrls[viewNum].PlayControl((int)ClsCGIDecode.CGIPLAY.CGI_PLAY_PREV, 1, 0);
                                 }
                                 else

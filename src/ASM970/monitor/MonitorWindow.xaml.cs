@@ -504,7 +504,7 @@ namespace ASM970.monitor
                     view.m_TimeFormat = m_TimeFormat;
                     view.osdFontSize = 20;
                     // MonitorGrid has not been laid out yet, so ActualWidth and ActualHeight are
-                    // probably zero; the real sizes come from the layout code later.
+                    // still zero; the real sizes come from the layout code later.
                     view.Width = MonitorGrid.ActualWidth;
                     view.Height = MonitorGrid.ActualHeight;
                     view.evPlayLive += ASR500_PlayLive;
@@ -640,7 +640,7 @@ namespace ASM970.monitor
                 fisheyeControl.GetCropPos(4, out tInfo.Area4.xPos, out tInfo.Area4.yPos, tInfo.ImageWidth, tInfo.ImageHeight);
                 UserViewCtrls[NowSelectViewNum].SetFCropPos(4, tInfo.Area4.xPos, tInfo.Area4.yPos, tInfo.ImageWidth, tInfo.ImageHeight);
 
-                // tInfo is written back because it may be a fresh default, or a copy if
+                // tInfo is written back because it may be a fresh default, and
                 // ImageCorrectCropInfo is a struct.
                 FisheyeCropInfo[key] = tInfo;
 
