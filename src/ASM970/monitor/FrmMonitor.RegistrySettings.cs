@@ -386,14 +386,14 @@ namespace ASM970.monitor
                     }
                     else if (chgRegList[i].EndsWith("split_9"))
                     {
-                        m_H264Resolution[2] = regReader.getRegData("SOFTWARE\\Lorvolin\\ASM970\\Performance\\H264 Resolution", "split_9", 640, ClsRegAccess.SupposedResolutions["MIN"], ClsRegAccess.SupposedResolutions["MAX"]);
-                        if (!ClsRegAccess.SupposedResolutions.ContainsValue(m_H264Resolution[2])) m_H264Resolution[2] = 640;
+                        m_H264Resolution[2] = regReader.getRegData("SOFTWARE\\Lorvolin\\ASM970\\Performance\\H264 Resolution", "split_9", RES_VGA, ClsRegAccess.SupposedResolutions["MIN"], ClsRegAccess.SupposedResolutions["MAX"]);
+                        if (!ClsRegAccess.SupposedResolutions.ContainsValue(m_H264Resolution[2])) m_H264Resolution[2] = RES_VGA;
                         if (Now_Div_Id == DIV.DIV_9) blnResRenewFlg = true;
                     }
                     else if (chgRegList[i].EndsWith("split_16"))
                     {
-                        m_H264Resolution[3] = regReader.getRegData("SOFTWARE\\Lorvolin\\ASM970\\Performance\\H264 Resolution", "split_16", 640, ClsRegAccess.SupposedResolutions["MIN"], ClsRegAccess.SupposedResolutions["MAX"]);
-                        if (!ClsRegAccess.SupposedResolutions.ContainsValue(m_H264Resolution[3])) m_H264Resolution[3] = 640;
+                        m_H264Resolution[3] = regReader.getRegData("SOFTWARE\\Lorvolin\\ASM970\\Performance\\H264 Resolution", "split_16", RES_VGA, ClsRegAccess.SupposedResolutions["MIN"], ClsRegAccess.SupposedResolutions["MAX"]);
+                        if (!ClsRegAccess.SupposedResolutions.ContainsValue(m_H264Resolution[3])) m_H264Resolution[3] = RES_VGA;
                         if (Now_Div_Id == DIV.DIV_16 || Now_Div_Id == DIV.DIV_10 || Now_Div_Id == DIV.DIV_13 || Now_Div_Id == DIV.DIV_7) blnResRenewFlg = true;
                     }
                 }
@@ -596,16 +596,16 @@ namespace ASM970.monitor
                 m_H264Resolution[1] = 0;
                 regReader.setRegData(@"SOFTWARE\Lorvolin\ASM970\Performance\H264 Resolution", "split_4", m_H264Resolution[1]);
             }
-            m_H264Resolution[2] = regReader.getRegData(@"SOFTWARE\Lorvolin\ASM970\Performance\H264 Resolution", "split_9", 640, ClsRegAccess.SupposedResolutions["MIN"], ClsRegAccess.SupposedResolutions["MAX"]);
+            m_H264Resolution[2] = regReader.getRegData(@"SOFTWARE\Lorvolin\ASM970\Performance\H264 Resolution", "split_9", RES_VGA, ClsRegAccess.SupposedResolutions["MIN"], ClsRegAccess.SupposedResolutions["MAX"]);
             if (!ClsRegAccess.SupposedResolutions.ContainsValue(m_H264Resolution[2]))
             {
-                m_H264Resolution[2] = 640;
+                m_H264Resolution[2] = RES_VGA;
                 regReader.setRegData(@"SOFTWARE\Lorvolin\ASM970\Performance\H264 Resolution", "split_9", m_H264Resolution[2]);
             }
-            m_H264Resolution[3] = regReader.getRegData(@"SOFTWARE\Lorvolin\ASM970\Performance\H264 Resolution", "split_16", 640, ClsRegAccess.SupposedResolutions["MIN"], ClsRegAccess.SupposedResolutions["MAX"]);
+            m_H264Resolution[3] = regReader.getRegData(@"SOFTWARE\Lorvolin\ASM970\Performance\H264 Resolution", "split_16", RES_VGA, ClsRegAccess.SupposedResolutions["MIN"], ClsRegAccess.SupposedResolutions["MAX"]);
             if (!ClsRegAccess.SupposedResolutions.ContainsValue(m_H264Resolution[3]))
             {
-                m_H264Resolution[3] = 640;
+                m_H264Resolution[3] = RES_VGA;
                 regReader.setRegData(@"SOFTWARE\Lorvolin\ASM970\Performance\H264 Resolution", "split_16", m_H264Resolution[3]);
             }
 

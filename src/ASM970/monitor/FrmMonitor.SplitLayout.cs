@@ -237,7 +237,7 @@ namespace ASM970.monitor
             DateTime d = DateTime.Now;
             // The base offset is (minute*60 + second) mod 1000, so it changes from one start to
             // the next. For example, at 12:34:56 it is (34*60+56) % 1000 = 96.
-            port = (d.Minute * 60 + DateTime.Now.Second) % 1000;
+            port = (d.Minute * 60 + DateTime.Now.Second) % MPEG4_PORT_RANGE;
             // An odd offset is rounded up to the next even number. Together with the +2 step in
             // setMpeg4H264Port, this keeps every offset even.
             if (port % 2 != 0)
@@ -246,7 +246,7 @@ namespace ASM970.monitor
             }
             // The largest raw value is 999, which rounds up to 1000. That value is wrapped to 0 so
             // the offset stays inside the 0-998 range.
-            if (port >= 1000)
+            if (port >= MPEG4_PORT_RANGE)
             {
                 port = 0;
             }
@@ -1137,12 +1137,12 @@ namespace ASM970.monitor
             OutputLog.OutputLog("[CALL]setMpeg4H264Port(" + i.ToString() + ")", LogLevel.INFO);
 
             //MPEG4用の受信ポート
-            int receivePort = i * 1000 + FrmMonitor.MPEG4_PORT_START_NUM + _mpeg4PortNumber[i];
+            int receivePort = i * MPEG4_PORT_RANGE + FrmMonitor.MPEG4_PORT_START_NUM + _mpeg4PortNumber[i];
             // The offset moves on by 2 after each use, so the next connect of this view gets a
             // fresh even port and never reuses the one just handed out.
             _mpeg4PortNumber[i] += 2;
             //MPEG4の受信ポート番号が999までだった場合は０から再度始める
-            if (_mpeg4PortNumber[i] >= 1000)
+            if (_mpeg4PortNumber[i] >= MPEG4_PORT_RANGE)
             {
                 _mpeg4PortNumber[i] = 0;
             }
