@@ -58,7 +58,7 @@ namespace ASM970.monitor
                         //次のレコーディング開始日時次のレコーディング開始時刻をセット
                         if ( nextDateDic.ContainsKey( view.viewNum ) )
                         {
-                            string RegistDate = nextDateDic[view.viewNum];
+                            string storedDate = nextDateDic[view.viewNum];
                             // An empty next time removes the stored date, which takes this view
                             // out of the pick for a common start time below.
                             if (!string.IsNullOrEmpty(data.nextRecTime))
@@ -66,35 +66,36 @@ namespace ASM970.monitor
 #region [Debug]
 OutputLog.OutputLog("###nextRecTime: exist", LogLevel.DEBUG);
 #endregion
-                                DateTime dtRegist;
-                                DateTime dtDotNet;
+                                DateTime storedTime;
+                                DateTime receivedTime;
                                 // A stored date that does not parse is dropped, so the next event
                                 // for this view can store a fresh one through the branch that adds
                                 // a missing key.
-                                if ( DateTime.TryParse( RegistDate, out dtRegist ) )
+                                if ( DateTime.TryParse( storedDate, out storedTime ) )
                                 {
 #region [Debug]
 OutputLog.OutputLog("###DateTime.TryParse(RegistDate, out dtRegist) TRUE", LogLevel.DEBUG);
 #endregion
                                     // The date from the recorder only replaces the stored one when
-                                    // it is earlier for speed values 1 or 4, or later for 2 or 5;
-                                    // any other speed leaves the stored date as it is.
-                                    if ( DateTime.TryParse( data.nextRecTime, out dtDotNet ) )
+                                    // it is earlier for the forward states PLAY or FF, or later for
+                                    // the reverse states REWSTEP or REW; any other state leaves the
+                                    // stored date as it is.
+                                    if ( DateTime.TryParse( data.nextRecTime, out receivedTime ) )
                                     {
-                                        // The speed is read from the view that raised the event
+                                        // The play state is read from the view that raised the event
                                         // and is used for every comparison, including the pick
                                         // across all views below.
-                                        if ( playIconState == 1 || playIconState == 4 )
+                                        if ( playIconState == (int)VideoStatus.PLAY || playIconState == (int)VideoStatus.FF )
                                         {
-                                            if ( dtRegist > dtDotNet )
+                                            if ( storedTime > receivedTime )
                                             {
                                                 nextDateDic[view.viewNum] = data.nextRecTime;
                                                 OutputLog.OutputLog("[View_MyUserRecordStaes]viewNum:" + view.viewNum.ToString() + " Update NextDate:" + data.nextRecTime, LogLevel.DEBUG);
                                             }
                                         }
-                                        else if ( playIconState == 2 || playIconState == 5 )
+                                        else if ( playIconState == (int)VideoStatus.REWSTEP || playIconState == (int)VideoStatus.REW )
                                         {
-                                            if ( dtDotNet > dtRegist )
+                                            if ( receivedTime > storedTime )
                                             {
                                                 nextDateDic[view.viewNum] = data.nextRecTime;
                                                 OutputLog.OutputLog("[View_MyUserRecordStaes]viewNum:" + view.viewNum.ToString() + " Update NextDate:" + data.nextRecTime, LogLevel.DEBUG);
@@ -141,55 +142,55 @@ OutputLog.OutputLog("###DateTime.TryParse(RegistDate, out dtRegist) TRUE", LogLe
                         // playing, so the views wait in the ready list until the last one reports.
                         if ( OnSyncPlayViewList.Count == 0 )
                         {
-                            string tmpRegistDate = null;
-                            DateTime tmpDtRegist;
-                            DateTime tmpDtDotNet;
+                            string startDate = null;
+                            DateTime candidateTime;
+                            DateTime startTime;
 
                             // Picks one start date from every stored next date: the earliest for
-                            // speed values 1 or 4, the latest for 2 or 5. With stored dates 10:00
-                            // and 10:05 at speed 1 the result is 10:00, and at speed 2 it is
-                            // 10:05.
-                            foreach ( string tmpRDate in nextDateDic.Values )
+                            // the forward states PLAY or FF, the latest for the reverse states
+                            // REWSTEP or REW. With stored dates 10:00 and 10:05 the result is
+                            // 10:00 in PLAY, and 10:05 in REWSTEP.
+                            foreach ( string candidateDate in nextDateDic.Values )
                             {
                                 // The first value is taken without being parsed; if it does not
                                 // parse, a later value that does parse replaces it.
-                                if ( string.IsNullOrEmpty( tmpRegistDate ) )
+                                if ( string.IsNullOrEmpty( startDate ) )
                                 {
-                                    tmpRegistDate = tmpRDate;
+                                    startDate = candidateDate;
                                 }
-                                else if ( DateTime.TryParse( tmpRDate, out tmpDtRegist ) )
+                                else if ( DateTime.TryParse( candidateDate, out candidateTime ) )
                                 {
-                                    if ( DateTime.TryParse( tmpRegistDate, out tmpDtDotNet ) )
+                                    if ( DateTime.TryParse( startDate, out startTime ) )
                                     {
-                                        if ( playIconState == 1 || playIconState == 4 )
+                                        if ( playIconState == (int)VideoStatus.PLAY || playIconState == (int)VideoStatus.FF )
                                         {
-                                            if ( tmpDtDotNet > tmpDtRegist )
+                                            if ( startTime > candidateTime )
                                             {
-                                                tmpRegistDate = tmpRDate;
+                                                startDate = candidateDate;
                                             }
                                         }
-                                        else if ( playIconState == 2 || playIconState == 5 )
+                                        else if ( playIconState == (int)VideoStatus.REWSTEP || playIconState == (int)VideoStatus.REW )
                                         {
-                                            if ( tmpDtRegist > tmpDtDotNet )
+                                            if ( candidateTime > startTime )
                                             {
-                                                tmpRegistDate = tmpRDate;
+                                                startDate = candidateDate;
                                             }
                                         }
                                     }
                                     else
                                     {
-                                        tmpRegistDate = tmpRDate;
+                                        startDate = candidateDate;
                                     }
                                 }
-                                else if ( !DateTime.TryParse( tmpRegistDate, out tmpDtDotNet ) )
+                                else if ( !DateTime.TryParse( startDate, out startTime ) )
                                 {
-                                    tmpRegistDate = null;
+                                    startDate = null;
                                 }
                             }
 
                             // With no usable date the ready views stay ready and no playback is
                             // started.
-                            if ( !string.IsNullOrEmpty( tmpRegistDate ) )
+                            if ( !string.IsNullOrEmpty( startDate ) )
                             {
                                 // Each ready view is started at the chosen date and moved to the
                                 // playing list, so the playing list is no longer empty and this
@@ -198,7 +199,7 @@ OutputLog.OutputLog("###DateTime.TryParse(RegistDate, out dtRegist) TRUE", LogLe
                                 while ( SyncPlayReadyViewList.Count > 0 )
                                 {
                                     int tmpViewNum = SyncPlayReadyViewList[0];
-                                    UserViewCtrls[tmpViewNum].PlayControlByTime( tmpRegistDate, PlayBackControl.REC_SPEED_STOP );
+                                    UserViewCtrls[tmpViewNum].PlayControlByTime( startDate, PlayBackControl.REC_SPEED_STOP );
                                     SyncPlayReadyViewList.Remove( tmpViewNum );
                                     OutputLog.OutputLog( "Remove viewNum[" + tmpViewNum.ToString() + "] from SyncPlayReadyList", LogLevel.DEBUG );
                                     OnSyncPlayViewList.Add( tmpViewNum );

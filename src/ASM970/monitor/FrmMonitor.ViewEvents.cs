@@ -967,16 +967,16 @@ namespace ASM970.monitor
             // hundred-thousands place or above are discarded, and the low three digits never
             // affect the result.
             int remainder = errorCode % 100000;
-            int methodCode = errorCode % 1000;
-            int returnVal = (remainder - methodCode) / 1000;
+            int lowDigits = errorCode % 1000;
+            int methodCode = (remainder - lowDigits) / 1000;
             // C# % keeps the sign of the dividend, so a negative error code yields a negative
             // method code. It is flipped here so callers can compare against positive values such
             // as 43.
-            if (returnVal < 0)
+            if (methodCode < 0)
             {
-                returnVal = -1 * returnVal;
+                methodCode = -1 * methodCode;
             }
-            return returnVal;
+            return methodCode;
         }
 
 
