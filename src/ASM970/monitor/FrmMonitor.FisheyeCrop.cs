@@ -84,8 +84,6 @@ namespace ASM970.monitor
 
 		    if (ASR500MultiLiveCtrls.ContainsKey(IP) == true)
             {
-                UserEvAPI obj = ASR500MultiLiveCtrls[IP];
-
                 // The live object is shared by every view on this IP and acts on its "current"
                 // monitor, so this view's handle must be selected before GetPicturePosition runs.
                 ASR500MultiLiveCtrls[IP].SetCurrentMonitor(CtrlHwnd);
@@ -118,7 +116,6 @@ namespace ASM970.monitor
 
 		    if (ASR500MultiLiveCtrls.ContainsKey(IP) == true)
             {
-                UserEvAPI obj = ASR500MultiLiveCtrls[IP];
                 // The current monitor must be selected first, or the shared object would save
                 // another view's picture.
                 ASR500MultiLiveCtrls[IP].SetCurrentMonitor(CtrlHwnd);
@@ -138,7 +135,6 @@ namespace ASM970.monitor
 
 		    if (ASR500MultiLiveCtrls.ContainsKey(IP) == true)
             {
-                UserEvAPI obj = ASR500MultiLiveCtrls[IP];
                 ASR500MultiLiveCtrls[IP].SetCurrentMonitor(CtrlHwnd);
                 ASR500MultiLiveCtrls[IP].ClearImage();
             }
