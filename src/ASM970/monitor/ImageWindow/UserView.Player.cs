@@ -468,7 +468,7 @@ namespace ASM970.monitor.ImageWindow
             player.UserName = UserName;
             player.Password = Password;
             player.StreamFormat = StreamFormat;
-            player.Resolution = StreamFormat == 3 ? H264Resolution : (StreamFormat == 1 ? MPEG4Resolution : JPEGResolution);
+            player.Resolution = StreamFormat == (int)streamformat.H264 ? H264Resolution : (StreamFormat == 1 ? MPEG4Resolution : JPEGResolution);
         }
 
         private int Started(int method, int ret)

@@ -361,18 +361,18 @@ namespace ASM970.monitor.ImageWindow
             get { return playStep; }
         }
 
-        /// <summary>再生アイコンを切り替える。sub は早送り/早戻しの速度。</summary>
-        public void setPlayIconState(int state, int sub = 0)
+        /// <summary>再生アイコンを切り替える。step は早送り/早戻しの速度。</summary>
+        public void setPlayIconState(int state, int step = 0)
         {
             playIconState = state;
-            playStep = sub;
+            playStep = step;
             switch (state)
             {
                 case (int)VideoStatus.PLAY: PlayIcon.Text = "▶"; break;
                 case (int)VideoStatus.REWSTEP: PlayIcon.Text = "◀"; break;
                 case (int)VideoStatus.HOLD: PlayIcon.Text = "❚❚"; break;
-                case (int)VideoStatus.FF: PlayIcon.Text = "▶▶ x" + sub; break;
-                case (int)VideoStatus.REW: PlayIcon.Text = "◀◀ x" + sub; break;
+                case (int)VideoStatus.FF: PlayIcon.Text = "▶▶ x" + step; break;
+                case (int)VideoStatus.REW: PlayIcon.Text = "◀◀ x" + step; break;
                 case (int)PLAYICON_STATUS.DISCONNECT: PlayIcon.Text = "-"; break;
                 default: PlayIcon.Text = ""; break;
             }
