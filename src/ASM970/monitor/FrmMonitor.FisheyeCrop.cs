@@ -538,12 +538,12 @@ namespace ASM970.monitor
                 cropInfo.CropStyle = FCropStyle;
 
                 //UserView.ImageResolutionのチェックを行う
-                int GetImageResolution = UserViewCtrls[NowSelectViewNum].GetImageResolution;
-                // A GetImageResolution value of 0 means the view's resolution is available. Stored
+                int checkResult = UserViewCtrls[NowSelectViewNum].GetImageResolution;
+                // A checkResult of 0 means the view's resolution is available. Stored
                 // positions are scaled by the ratio of the new resolution to the old one. Example:
                 // going from the default 1280x960 to 2048x1536 gives a rate of 1.6, so Area2.x 928
                 // becomes 1484 after truncation and Area1.y 192 becomes 307.
-                if (GetImageResolution == 0)
+                if (checkResult == 0)
                 {
                     int ImageResolutionWidth = UserViewCtrls[NowSelectViewNum].ImageResolutionWidth;
                     int ImageResolutionHeight = UserViewCtrls[NowSelectViewNum].ImageResolutionHeight;
@@ -590,10 +590,10 @@ namespace ASM970.monitor
                 {
                     // 単画面PTZ表示で、切り出しサイズの取得と表示
                     {
-                        // The variable is reused here for GetFisheyeCropSize's result, which is
+                        // checkResult now takes GetFisheyeCropSize's result, which is
                         // always 0, so the crop size is always applied.
-                        GetImageResolution = GetFisheyeCropSize(cropInfo.ImageWidth, cropInfo.ImageHeight, cropInfo.CropStyle, out cropWidth, out cropHeight);
-                        if (GetImageResolution == 0)
+                        checkResult = GetFisheyeCropSize(cropInfo.ImageWidth, cropInfo.ImageHeight, cropInfo.CropStyle, out cropWidth, out cropHeight);
+                        if (checkResult == 0)
                         {
                             UserViewCtrls[NowSelectViewNum].SetFCropSize(cropWidth, cropHeight, cropInfo.ImageWidth, cropInfo.ImageHeight);
                         }
@@ -1089,7 +1089,7 @@ namespace ASM970.monitor
         /// <summary>
         /// 魚眼補正の切り出し情報をレジストリで初期化する。ASM970-Monitor が起動した初回パネル表示時に行う特別な示。
         /// </summary>
-        private int setFisheyeCropSizePos(int viewNum, bool GetImageResolution = true, ClsPSAPISetting PSAPISet = null)
+        private int setFisheyeCropSizePos(int viewNum, bool checkImageResolution = true, ClsPSAPISetting PSAPISet = null)
         {
             int ret = 0;
 
@@ -1130,9 +1130,7 @@ namespace ASM970.monitor
                 FisheyeCropInfo[fisheyeCropInfoKey] = cropInfo;
             }
 
-            // The parameter of this name controls whether the rescale happens. The view property
-            // with the same name is 0 when the resolution is known.
-            if (GetImageResolution)
+            if (checkImageResolution)
             {
                 //UserView.ImageResolutionのチェックを行う
                 ret = UserViewCtrls[viewNum].GetImageResolution;
