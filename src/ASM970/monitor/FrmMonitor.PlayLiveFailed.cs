@@ -147,7 +147,7 @@ namespace ASM970.monitor
                                                 // marked with an error as well.
                                                 if (uView.IPAddr.Equals(lView.IPAddr) &&
                                                     uView.IsVisible &&
-                                                    playIconState == 0)
+                                                    playIconState == (int)VideoStatus.PREVIEW)
                                                 {
                                                     // Each other view on the same recorder is released
                                                     // one at a time, so the shared count drops by one
